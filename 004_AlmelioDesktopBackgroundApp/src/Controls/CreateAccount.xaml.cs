@@ -1,0 +1,39 @@
+using System.Windows;
+using System.Windows.Controls;
+using Almelio.Desktop.BackgroundApp.Controls;
+using System.Windows.Input;
+using GalaSoft.MvvmLight.Messaging;
+
+namespace Almelio.Desktop.BackgroundApp.Controls
+{
+	/// <summary>
+	/// Interaction logic for CreateAccount.xaml
+	/// </summary>
+	public partial class CreateAccount : Window
+	{
+		public CreateAccount()
+		{
+			this.InitializeComponent();
+            Owner = Application.Current.MainWindow;
+            // Only a "Close" message whose sender is this window's current DataContext closes it.
+            // Setting DialogResult requires the window to have been opened with ShowDialog.
+            Messenger.Default.Register<NotificationMessage>(this, (nm) =>
+                {
+                    if (nm.Notification == "Close" && nm.Sender == DataContext)
+                    {
+                        DialogResult = true;
+                        Close();
+                    }
+                });
+
+            MouseDown += CreateAccount_MouseDown;
+		}
+
+        void CreateAccount_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            // DragMove works only while the left button is down.
+            if(e.ChangedButton == MouseButton.Left)
+                DragMove();
+        }
+	}
+}

@@ -1,0 +1,139 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+using System.Threading;
+
+namespace Almelio.Desktop.BackgroundApp.Helpers
+{
+    /// <summary>
+    /// Connectivity state pushed by COM network-list events instead of polling; this object is
+    /// itself the sink passed to Advise.
+    /// </summary>
+    internal class NetworkStatusServiceUpdated : NETWORKLIST.INetworkListManagerEvents
+    {
+        private int m_cookie;
+        private IConnectionPoint m_icp;
+        private NETWORKLIST.INetworkListManager m_nlm;
+
+        public NETWORKLIST.INetworkListManager NLM
+        {
+            get { return m_nlm; }
+        }
+
+        public bool IsConnected { get; private set; }
+
+        /// <summary>
+        ///     Singleton pattern.
+        /// </summary>
+        private static NetworkStatusServiceUpdated _instance;
+
+        private static readonly object syncRoot = new object();
+
+        private NetworkStatusChangedHandler NetworkStatusChangedHandler;
+
+        public event NetworkStatusChangedHandler NetworkStatusChanged
+        {
+            add { NetworkStatusChangedHandler = (NetworkStatusChangedHandler)Delegate.Combine(NetworkStatusChangedHandler, value); }
+            remove { NetworkStatusChangedHandler = (NetworkStatusChangedHandler)Delegate.Remove(NetworkStatusChangedHandler, value); }
+        }
+
+        private NetworkStatusServiceUpdated()
+        {
+            // The COM class is created from its CLSID; the result must cast to NetworkListManager
+            // or construction throws.
+            Type nlmType = Marshal.GetTypeFromCLSID(new Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B"));
+            m_nlm = (NETWORKLIST.NetworkListManager)Activator.CreateInstance(nlmType);
+
+            // Subscribing here means ConnectivityChanged can arrive before any CheckConnection
+            // call.
+            AdviseforNetworklistManager();
+        }
+
+        public static NetworkStatusServiceUpdated Instance
+        {
+            get
+            {
+                // If _instance does not exist, instantiate the singleton
+                if (_instance == null)
+                {
+                    // Lock thread for interaction
+                    lock (syncRoot)
+                    {
+                        // If _instance does not exist, instantiate the singleton
+                        if (_instance == null)
+                        {
+                            _instance = new NetworkStatusServiceUpdated();
+                        }
+                    }
+                }
+
+                // Return the _instance of the Singleton
+                return _instance;
+            }
+        }
+
+        public void CheckConnection()
+        {
+            // Reads the current state directly, so IsConnected is correct without waiting for an
+            // event.
+            IsConnected = NLM.IsConnectedToInternet;
+            // Each Advise stores a new cookie in m_cookie, and UnAdviseforNetworklistManager
+            // releases only the one stored last.
+            AdviseforNetworklistManager();
+        }
+
+        /// <summary>
+        /// The checks are independent, not else-if, so one change can raise the event more than
+        /// once: a value with both IPv4 and IPv6 internet flags raises true twice.
+        /// </summary>
+        public void ConnectivityChanged(NETWORKLIST.NLM_CONNECTIVITY newConnectivity)
+        {
+            // Disconnected
+            if (newConnectivity == NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_DISCONNECTED)
+            {
+                IsConnected = false;
+                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+            }
+
+            // Connected to the IPv4 Internet
+            if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0)
+            {
+                IsConnected = true;
+                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+            }
+
+            // Connected to the IPv6 Internet
+            if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
+            {
+                IsConnected = true;
+                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+            }
+
+            // Any value without an internet flag, such as local-only connectivity, counts as
+            // offline; a disconnected value also reaches this branch after the first one.
+            if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) == 0 &&
+                (newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) == 0)
+            {
+                IsConnected = false;
+                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+            }
+        }
+
+        public void AdviseforNetworklistManager()
+        {
+            // The manager must expose IConnectionPointContainer; the connection point is looked up
+            // by the sink interface's GUID.
+            var cpc = (IConnectionPointContainer) m_nlm;
+            var g = typeof (NETWORKLIST.INetworkListManagerEvents).GUID;
+            cpc.FindConnectionPoint(ref g, out m_icp);
+
+            m_icp.Advise(this, out m_cookie);
+        }
+
+        public void UnAdviseforNetworklistManager()
+        {
+            Console.WriteLine("Unsubscribing the INetworkListManagerEvents");
+            m_icp.Unadvise(m_cookie);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System.IO;
+using Almelio.Desktop.BackgroundApp.WebApi;
+using Almelio.Desktop.BackgroundApp.WebApi.Objects;
+using NLog;
+
+namespace Almelio.Desktop.BackgroundApp.Services.MonitoringSystems
+{
+    class DeviceService : IDeviceService
+    {
+        private readonly IDriveWatchdog _driweWatchDog;
+        readonly Logger _log = LogManager.GetCurrentClassLogger();
+        
+        /// <summary>
+        /// Subscribes here, so every DriveConnected raised from now on runs Start.
+        /// </summary>
+        public DeviceService(IDriveWatchdog driveWatchDog)
+        {
+            _driweWatchDog = driveWatchDog;
+            _driweWatchDog.DriveConnected += _driweWatchDog_DriveConnected;
+        }
+
+        private void _driweWatchDog_DriveConnected(object sender, DriveEventArgs e)
+        {
+            Start(sender, e);
+        }
+
+        public void Start(object sender, DriveEventArgs e)
+        {
+            // Listing errors, such as a drive that is not ready, propagate to the code that raises
+            // DriveConnected.
+            Directory.GetDirectories(e.DriveLetter);
+        }
+        
+
+        public void Stop()
+        {
+
+        }
+    }
+}

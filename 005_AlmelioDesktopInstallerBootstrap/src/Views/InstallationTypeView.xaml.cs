@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+using Almelio.Desktop.Installer.BootstrapperApplication.ViewModels;
+
+namespace Almelio.Desktop.Installer.BootstrapperApplication.Views
+{
+  public partial class InstallationTypeView : UserControl
+  {
+    public InstallationTypeView(InstallationTypeViewModel installtypeViewModel)
+    {
+      // DataContext is set first so bindings created by InitializeComponent find the view model at
+      // once.
+      this.DataContext = installtypeViewModel;
+      InitializeComponent();
+    }
+  }
+}
