@@ -1,0 +1,2 @@
+// Installer host example (placeholder until written).
+static class Program { static void Main() { } }

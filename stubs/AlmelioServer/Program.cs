@@ -1,0 +1,3 @@
+// Movie server stand-in (placeholder until written).
+var app = WebApplication.CreateBuilder(args).Build();
+app.Run();
