@@ -22,6 +22,8 @@ namespace Almelio.Desktop.ReportingSystem
     {
         Onboarding_Start,
         Onboarding_Done,
+        ShowOnboarding,
+        ViewExperience,
 
     }
 
@@ -45,6 +47,11 @@ namespace Almelio.Desktop.ReportingSystem
         automatic,
         semi_auto,
         semi_auto_edit,
+        CreateFromMainWindow,
+        NewEvent,
+        CurrentEvent,
+        SemiAuto,
+        Auto,
     }
 
     /// <summary>
@@ -70,6 +77,7 @@ namespace Almelio.Desktop.ReportingSystem
     {
         Normal,
         Notification,
+        Installer,
     }
 
 
@@ -86,12 +94,18 @@ namespace Almelio.Desktop.ReportingSystem
         Movie_ready_Notification_shown,
         Notification_Close,
         Notification_Press,
+        Created,
+        Close,
+        Play,
     }
 
     public enum GoPremiumOperation
     {
         Go_Premium_Message_shown,
         Go_Premium_Press,
+        Shown,
+        Pressed,
+        GoPremiumClick,
     }
 
     public enum ThemeOperation
@@ -203,5 +217,8 @@ namespace Almelio.Desktop.ReportingSystem
         automatic,
         semi_auto,
         suggested,
+        Semi,
+        OnlyAuto,
+        SemiAuto,
     }
 }

@@ -3,9 +3,9 @@ using System.Threading.Tasks;
 namespace Almelio.Desktop.ReportingSystem
 {
     /// <summary>
-    /// Marker interface grouping the profile property sets; it has no members and is internal.
+    /// Marker interface grouping the profile property sets; it has no members.
     /// </summary>
-    interface ISet
+    public interface ISet
     {
     }
 

@@ -13,6 +13,10 @@ namespace Almelio.Desktop.ReportingSystem
         Music_Screen,
         Movies_Screen, 
         Settings_Screen,
+        Themes,
+        AddFootageScreen,
+        SelectFootage,
+        RecentMostAffecting,
         
     }
 }
