@@ -6,6 +6,8 @@ using System.Net.NetworkInformation;
 using System.Threading;
 
 namespace Almelio.Desktop.BackgroundApp.Helpers {
+    public delegate void NetworkStatusChangedHandler(object sender, NetworkStatusChangedArgs e);
+
     public class NetworkStatusChangedArgs
     {
 		public bool isConnection { get; set; }

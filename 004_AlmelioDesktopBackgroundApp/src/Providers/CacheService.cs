@@ -1,4 +1,3 @@
-using Microsoft.WindowsAPICodePack.Shell;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.Properties;
 using Almelio.Desktop.BackgroundApp.WebApi;
@@ -375,14 +374,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             UInt64 folderSize = 0;
             foreach (string name in files)
             {
-                using (var shellFile = ShellFile.FromFilePath(name))
-                {
-                    // Files whose shell Size property is empty add nothing to the total.
-                    if ((shellFile.Properties.System.Size.Value) != null)
-                    {
-                        folderSize += (shellFile.Properties.System.Size.Value).Value;
-                    }
-                }
+                folderSize += (UInt64)new FileInfo(name).Length;
             }
 
             return (Int32)folderSize / TO_MEGABYTES;
@@ -406,31 +398,6 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         }
 
         #endregion
-
-        /// <summary>
-        /// Caches the thumbnail of a local file
-        /// </summary>
-        public string cacheLocalFile(string fileName)
-        {
-            try
-            {
-                // The shell thumbnail is saved as JPEG under the file's own name in
-                // AppCacheDirectory, so the next cache wipe removes it. Any failure returns an
-                // empty string instead of a path.
-                using (var shellFile = ShellObject.FromParsingName(fileName))
-                {
-                    Bitmap shellThumb = shellFile.Thumbnail.Bitmap;
-                    string video_name = shellFile.Properties.System.FileName.Value;
-                    shellThumb.Save(Path.Combine(AppCacheDirectory, video_name), ImageFormat.Jpeg);
-                    shellThumb.Dispose();
-                    return System.IO.Path.Combine(AppCacheDirectory, video_name);
-                }
-            }
-            catch
-            {
-                return String.Empty;
-            }
-        }
 
     }
 }

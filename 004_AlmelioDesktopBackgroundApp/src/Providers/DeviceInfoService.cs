@@ -7,7 +7,7 @@ using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 
 namespace Almelio.Desktop.BackgroundApp.Providers
 {
-    public class DeviceInfoService
+    public class DeviceInfoService : SingletonBase<DeviceInfoService>
     {
         /// <summary>
         /// Type reports these numbers as ints, so the values must stay as they are.
@@ -60,12 +60,5 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             Token = "<PUSH_REGISTRATION_TOKEN>";
         }
 
-    }
-
-    public class DeviceInfoServiceSingle : SingletonBase<DeviceInfoService>
-    {
-        public DeviceInfoServiceSingle()
-        {
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using Almelio.Desktop.BackgroundApp.Core;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Newtonsoft.Json;
 

@@ -17,7 +17,6 @@ using Almelio.Desktop.ReportingSystem;
 using NLog;
 using GalaSoft.MvvmLight.Threading;
 using Newtonsoft.Json;
-using Almelio.Desktop.BackgroundApp.Core;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Application = System.Windows.Application;
 

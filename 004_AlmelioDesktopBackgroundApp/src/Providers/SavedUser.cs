@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.WebApi;
-using RestSharp.Portable;
 
 namespace Almelio.Desktop.BackgroundApp.Providers
 {

@@ -2,24 +2,13 @@ using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.BackgroundApp.WebApi;
 using NLog;
-using Almelio.Desktop.BackgroundApp.Providers.ReportSystemIntegration;
-using Almelio.Desktop.BackgroundApp.Controls;
-using System.ServiceProcess;
-using Almelio.Desktop.BackgroundApp.WebApi.Objects.JSONSchemas;
 using System.Windows;
-using Almelio.Desktop.BackgroundApp.Web.Helper;
-using Almelio.Desktop.BackgroundApp.View;
-using Almelio.Desktop.BackgroundApp.Utilites;
-using Almelio.Desktop.BackgroundApp.ViewModel;
-using Almelio.Desktop.ReportingSystem;
-using Almelio.Desktop.AppDebuggingSystem;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System.Net.Http;
 using GalaSoft.MvvmLight;
 
 namespace Almelio.Desktop.BackgroundApp.Providers
 {
-    public class UserInfoService
+    public class UserInfoService : SingletonBase<UserInfoService>
     {
         /// <summary>
         /// Private setters mean only this class can assign the credentials and language.
@@ -55,7 +44,5 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         }
 
     }
-    public class UserInfoServiceSingle : SingletonBase<UserInfoService>
-    { }
 
 }

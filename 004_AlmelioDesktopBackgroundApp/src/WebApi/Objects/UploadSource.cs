@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Almelio.Desktop.BackgroundApp.WebApi.Domain;
 
 namespace Almelio.Desktop.BackgroundApp.WebApi.Objects
 {
