@@ -55,8 +55,9 @@ namespace Almelio.Desktop.BackgroundApp.Configuration
                 try
                 {
                     // Any failure here is logged, and the in-memory defaults still apply for this
-                    // run. That includes a missing Almelio folder or the file appearing
-                    // meanwhile, since CreateNew throws if it exists.
+                    // run. That includes the file appearing meanwhile, since CreateNew throws if
+                    // it exists.
+                    Directory.CreateDirectory(Path.GetDirectoryName(MONITOR_CONFIG_FILENAME));
                     using (FileStream fs = File.Open(MONITOR_CONFIG_FILENAME, FileMode.CreateNew, FileAccess.Write))
                     {
                         using (StreamWriter sw = new StreamWriter(fs))
