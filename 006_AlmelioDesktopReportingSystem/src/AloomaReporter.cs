@@ -12,7 +12,7 @@ namespace Almelio.Desktop.ReportingSystem
     public sealed class AloomaReporter : IReporter
     {
         private IRestClient restClient = new RestClient("https://almelio.alooma.io/rest");
-        readonly string Token = "YOUR_ALOOMA_TOKEN";
+        internal readonly string Token = "YOUR_ALOOMA_TOKEN";
         public string user_hash { get; set; }
 
         public AloomaReporter()
@@ -24,7 +24,7 @@ namespace Almelio.Desktop.ReportingSystem
         /// Shared send path for every report except exit. It returns false on any exception as well
         /// as on an unsuccessful response, so callers only ever see true or false.
         /// </summary>
-        async Task<bool> SendReport(IReport report)
+        internal async Task<bool> SendReport(IReport report)
         {
             try
             {
