@@ -115,7 +115,8 @@ namespace RestSharp.Portable
                 {
                     var part = new ByteArrayContent(f.Data);
                     part.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-                    multipart.Add(part, "\"" + f.Name + "\"", "\"" + f.FileName + "\"");
+                    part.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data") { Name = "\"" + f.Name + "\"", FileName = "\"" + f.FileName + "\"" };
+                    multipart.Add(part);
                 }
                 content = multipart;
             }
