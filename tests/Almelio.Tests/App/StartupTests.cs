@@ -28,8 +28,9 @@ namespace Almelio.Tests.App
         [Fact]
         public void FirstStartUpgradesSettingsOnceOverDefaults()
         {
-            Assert.NotNull(TestHome.Path);
+            Assert.NotNull(TestHome.AppData);
             var settings = Settings.Default;
+            settings.Reset();
             Assert.False(settings.Upgraded);
             Assert.Equal("Normal", settings.MainWindowState);
             Assert.True(settings.FirstRun);
@@ -53,7 +54,10 @@ namespace Almelio.Tests.App
         [Fact]
         public void ConfigurationHostLoadsEventsConfigAndCreatesGrabberConfig()
         {
-            var grabber = Path.Combine(TestHome.AppData, "Almelio", "grabber.config.json");
+            var almelio = Path.Combine(TestHome.AppData, "Almelio");
+            var grabber = Path.Combine(almelio, "grabber.config.json");
+            if (Directory.Exists(almelio))
+                Directory.Delete(almelio, true);
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
             var host = new ConfigurationHost();
