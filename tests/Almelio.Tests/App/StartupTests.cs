@@ -30,15 +30,19 @@ namespace Almelio.Tests.App
         {
             Assert.NotNull(TestHome.AppData);
             var settings = Settings.Default;
-            settings.Reset();
-            Assert.False(settings.Upgraded);
-            Assert.Equal("Normal", settings.MainWindowState);
-            Assert.True(settings.FirstRun);
-            Assert.Equal("OFF", settings.AutomaticMode);
-            Assert.Equal(string.Empty, settings.SessionId);
-            Assert.Equal("http://www.moviemaker.example", settings.ServerUrl);
-            Assert.Contains("{0}", settings.RedirectToUpgradeAccount);
+            Func<string, string> byDefault = name => (string)settings.Properties[name].DefaultValue;
+            Assert.Equal("False", byDefault("Upgraded"));
+            Assert.Equal("Normal", byDefault("MainWindowState"));
+            Assert.Equal("True", byDefault("FirstRun"));
+            Assert.Equal("OFF", byDefault("AutomaticMode"));
+            Assert.Equal(string.Empty, byDefault("SessionId"));
+            Assert.Equal("http://www.moviemaker.example", byDefault("ServerUrl"));
+            Assert.Contains("{0}", byDefault("RedirectToUpgradeAccount"));
 
+            // A first start of this version: settings not upgraded yet.
+            settings.Upgraded = false;
+            settings.HighQuality = false;
+            settings.Save();
             StartupSettings();
             Assert.True(settings.Upgraded);
             Assert.True(settings.HighQuality);
