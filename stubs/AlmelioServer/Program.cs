@@ -198,10 +198,12 @@ api.MapGet("/video/mine", (HttpContext c) =>
         curr_page = page, num_pages = (mine.Count + sz - 1) / sz, total_items = mine.Count
     });
 });
+// The client reads session_status only under status OK, so an unknown session answers OK with ERR.
 api.MapGet("/video/check", (HttpContext c) =>
 {
     var m = Find(c, x => x.Vsid.ToString() == P(c.Request, "vsid"));
-    return m == null ? Fail("No such movie") : Ok(new { status = "OK", error = "", session_status = m.Status, estimate = m.Status == "PRCS" ? 30 : 0, hash = m.Hash });
+    return Ok(m == null ? new { status = "OK", error = "No such movie", session_status = "ERR", estimate = 0, hash = "" }
+        : new { status = "OK", error = "", session_status = m.Status, estimate = m.Status == "PRCS" ? 30 : 0, hash = m.Hash });
 });
 api.MapGet("/video/{hash}", (string hash, HttpContext c) =>
 {
