@@ -1,7 +1,6 @@
 using System.IO;
 using System.Drawing;
 
-using Microsoft.WindowsAPICodePack.Shell;
 using Newtonsoft.Json;
 
 namespace Almelio.Desktop.Media.Database {
