@@ -10,6 +10,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using NLog;
 using Almelio.Desktop.BackgroundApp.Helpers;
+using Almelio.Desktop.BackgroundApp.Services.MonitoringSystems;
 
 namespace Almelio.Desktop.BackgroundApp.Model
 {

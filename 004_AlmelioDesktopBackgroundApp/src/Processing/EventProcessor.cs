@@ -7,6 +7,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
   using Almelio.Desktop.BackgroundApp.Controls.Balloons;
   using Almelio.Desktop.BackgroundApp.Helpers;
   using Almelio.Desktop.BackgroundApp.Providers;
+  using Almelio.Desktop.BackgroundApp.Services.MonitoringSystems;
   using Almelio.Desktop.Media.Database;
   using Almelio.Desktop.ReportingSystem;
   using NLog;

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Almelio.Tests.App
 {
+    [Collection("AppData")]
     public class StartupTests
     {
         /// <summary>
