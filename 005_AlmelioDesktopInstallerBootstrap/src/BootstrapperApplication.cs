@@ -46,6 +46,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
                     System.Windows.MessageBox.Show("Another instance of the installer is already running. You may only run one at a time.", "Installer already running", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                     this.Engine.Log(LogLevel.Verbose, "Installer already running");
                     this.Engine.Quit(Convert.ToInt32(Result.TryAgain));
+                    return;
                 }
             }
             this.Engine.Log(LogLevel.Standard,String.Format("Command args  Run: {0}",String.Join(";",this.Command.GetCommandLineArgs())));

@@ -1,6 +1,5 @@
 using Almelio.Desktop.Installer.BootstrapperApplication.Enums;
 using Almelio.Desktop.Installer.BootstrapperApplication.Views;
-using Almelio.Desktop.Registry;
 
 namespace Almelio.Desktop.Installer.BootstrapperApplication.ViewModels
 {
