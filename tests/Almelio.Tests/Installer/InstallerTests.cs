@@ -13,6 +13,11 @@ using Bundle = Almelio.Desktop.Installer.BootstrapperApplication.BootstrapperApp
 
 namespace Almelio.Tests.Installer
 {
+    /// <summary>
+    /// The installer's jobs, driven through the engine stand-in as Burn would. HKCU lives under the
+    /// HOME that Almelio.runsettings gives the run, shared with the other registry tests.
+    /// </summary>
+    [Collection("Registry")]
     public class InstallerTests
     {
         private const int UserExit = unchecked((int)0x80070642);
@@ -24,7 +29,6 @@ namespace Almelio.Tests.Installer
         public InstallerTests()
         {
             Directory.CreateDirectory(root);
-            Environment.SetEnvironmentVariable("HOME", root);
             payload = Path.Combine(root, "almelio.exe");
             File.WriteAllText(payload, "program");
         }
