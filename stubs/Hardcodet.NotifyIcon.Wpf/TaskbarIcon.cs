@@ -1,0 +1,40 @@
+// Stand-in for Hardcodet.NotifyIcon.Wpf's TaskbarIcon, which the build's package feed does not serve. Written from
+// 004's only use (Providers/NotificationService.cs): an App.xaml resource "NotifyIcon" of this type, fetched with
+// FindResource and disposed at shutdown. While it lives it shows the program's own icon in the notification area
+// (through WinForms' NotifyIcon); Dispose removes it.
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://www.hardcodet.net/taskbar", "Hardcodet.Wpf.TaskbarNotification")]
+
+namespace Hardcodet.Wpf.TaskbarNotification
+{
+    public class TaskbarIcon : FrameworkElement, IDisposable
+    {
+        private System.Windows.Forms.NotifyIcon notifyIcon;
+
+        public TaskbarIcon()
+        {
+            string exe = Assembly.GetEntryAssembly()?.Location;
+            notifyIcon = new System.Windows.Forms.NotifyIcon
+            {
+                Icon = string.IsNullOrEmpty(exe) ? SystemIcons.Application : Icon.ExtractAssociatedIcon(exe),
+                Text = string.IsNullOrEmpty(exe) ? string.Empty : Path.GetFileNameWithoutExtension(exe),
+                Visible = true
+            };
+        }
+
+        public void Dispose()
+        {
+            if (notifyIcon == null)
+                return;
+            notifyIcon.Visible = false;
+            notifyIcon.Dispose();
+            notifyIcon = null;
+        }
+    }
+}
