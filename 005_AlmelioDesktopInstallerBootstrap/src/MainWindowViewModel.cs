@@ -99,12 +99,15 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
             Bootstrapper.Engine.Plan(action);
         }
 
-        /// <summary>Ends the bootstrapper's dispatcher loop, after which Run quits with FinalResult.</summary>
+        /// <summary>
+        /// Ends the bootstrapper's dispatcher loop, after which Run quits with FinalResult. The end is
+        /// queued, so it also holds when asked for before the loop runs (the window's start-up guards).
+        /// </summary>
         public void Exit()
         {
             if (Bootstrapper.Dispatcher != null)
             {
-                Bootstrapper.Dispatcher.InvokeShutdown();
+                Bootstrapper.Dispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Normal);
             }
         }
 
