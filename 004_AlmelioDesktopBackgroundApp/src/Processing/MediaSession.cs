@@ -6,7 +6,6 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     using System.Linq;
     using System.Threading;
     using Helpers;
-    using Media.Badge;
     using Newtonsoft.Json;
     using Properties;
     using WebApi.Objects;

@@ -13,7 +13,6 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     using Almelio.Desktop.BackgroundApp.ViewModel;
     using Almelio.Desktop.BackgroundApp.WebApi;
     using Almelio.Desktop.BackgroundApp.WebApi.Objects;
-    using Microsoft.WindowsAPICodePack.Shell;
     using NLog;
     using System;
     using System.Collections.Generic;

@@ -169,5 +169,23 @@ namespace Almelio.Desktop.BackgroundApp.Properties {
                 return ResourceManager.GetString("AddMoreFootageHeader", resourceCulture);
             }
         }
+        
+        internal static string Scanning_Folders {
+            get {
+                return ResourceManager.GetString("Scanning_Folders", resourceCulture);
+            }
+        }
+        
+        internal static string Scan_Completed_New_Events {
+            get {
+                return ResourceManager.GetString("Scan_Completed_New_Events", resourceCulture);
+            }
+        }
+        
+        internal static string Scan_Completed_No_Events {
+            get {
+                return ResourceManager.GetString("Scan_Completed_No_Events", resourceCulture);
+            }
+        }
     }
 }

@@ -3,7 +3,6 @@ using Almelio.Desktop.BackgroundApp.View;
 using Almelio.Desktop.BackgroundApp.WebApi;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.ReportingSystem;
-using Microsoft.WindowsAPICodePack.Shell;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
