@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using System.Text;
 
 namespace Almelio.Desktop.Media.Database {
@@ -34,28 +33,28 @@ namespace Almelio.Desktop.Media.Database {
 
 		public ImageObject(string path) : base(path) {
 			Meta = new ImageMeta();
-			using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read)) {
-				Image image;
-				try {
-					image = Image.FromStream(stream, false, false);
-				} catch (ArgumentException ex) {
-					throw new IOException(string.Format("{0} is not a readable image", path), ex);
-				}
-				using (image) {
-					Width = image.Width;
-					Height = image.Height;
-					foreach (var item in image.PropertyItems) {
-						if (item.Id == EXIF_DATE_TAKEN) {
-							DateTime taken;
-							string text = Encoding.ASCII.GetString(item.Value).TrimEnd('\0', ' ');
-							if (DateTime.TryParseExact(text, "yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out taken)) {
-								DateOfInterest = taken;
-							}
-						} else if (item.Id == EXIF_ORIENTATION && item.Value.Length >= 2) {
-							int orientation = BitConverter.ToUInt16(item.Value, 0);
-							if (orientation > 0 && orientation < ORIENTATIONS.Length) {
-								Meta.Rotation = ORIENTATIONS[orientation];
-							}
+			Image image;
+			try {
+				// From the file rather than a stream: libgdiplus reads the EXIF tags only on this path.
+				image = Image.FromFile(path);
+			} catch (Exception ex) when (ex is ArgumentException || ex is OutOfMemoryException) {
+				// GDI+ reports a file it cannot decode as out of memory.
+				throw new IOException(string.Format("{0} is not a readable image", path), ex);
+			}
+			using (image) {
+				Width = image.Width;
+				Height = image.Height;
+				foreach (var item in image.PropertyItems) {
+					if (item.Id == EXIF_DATE_TAKEN) {
+						DateTime taken;
+						string text = Encoding.ASCII.GetString(item.Value).TrimEnd('\0', ' ');
+						if (DateTime.TryParseExact(text, "yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out taken)) {
+							DateOfInterest = taken;
+						}
+					} else if (item.Id == EXIF_ORIENTATION && item.Value.Length >= 2) {
+						int orientation = BitConverter.ToUInt16(item.Value, 0);
+						if (orientation > 0 && orientation < ORIENTATIONS.Length) {
+							Meta.Rotation = ORIENTATIONS[orientation];
 						}
 					}
 				}

@@ -51,7 +51,7 @@ namespace Almelio.Desktop.Media {
 		}
 
 		/// <summary>
-		/// The clockwise rotation in degrees (0, 90, 180, 270) a player applies to the stream, from its display matrix or rotate tag.
+		/// The rotation in degrees (0, 90, 180, 270) a player applies to the stream, from its display matrix or rotate tag.
 		/// </summary>
 		public static int Rotation(JToken stream) {
 			var matrix = (stream["side_data_list"] ?? new JArray()).FirstOrDefault(d => d["rotation"] != null);

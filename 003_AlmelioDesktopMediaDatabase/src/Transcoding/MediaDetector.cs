@@ -5,7 +5,7 @@ namespace Almelio.Desktop.Media.Transcoding {
 	public class MediaDetector {
 		public struct FormatInfo {
 			/// <summary>
-			/// Clockwise degrees: 0, 90, 180 or 270.
+			/// Degrees: 0, 90, 180 or 270.
 			/// </summary>
 			public int rotation;
 		}
