@@ -3,8 +3,8 @@
 // events in the engine's order:
 //   Detect: DetectBegin, DetectRelatedBundle (when another version is registered), DetectComplete
 //   Plan:   PlanComplete
-//   Apply:  ApplyBegin; per package ExecuteFilesInUse (when programs run from InstallDir), ResolveSource (when
-//           the payload is missing), Progress; then ApplyComplete.
+//   Apply:  ApplyBegin; ResolveSource for each payload that is missing; per package ExecuteFilesInUse (when
+//           programs run from InstallDir) and Progress; then ApplyComplete.
 // Installing or repairing copies each package's payload file into InstallDir and registers the bundle there
 // (InstallDir\bundle.registration holds the WixBundleVersion variable); uninstalling removes both. A canceled
 // or failed apply takes back the files it copied.
@@ -24,13 +24,13 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
         public const int UserExit = unchecked((int)0x80070642);
         private const int Failed = unchecked((int)0x80004005);
 
-        private readonly IList<Package> packages;
+        private readonly List<Package> packages;
         private readonly BlockingCollection<Action> steps = new BlockingCollection<Action>();
         private LaunchAction plannedAction;
 
-        public Engine(IList<Package> packages)
+        public Engine(IEnumerable<Package> packages)
         {
-            this.packages = packages;
+            this.packages = new List<Package>(packages);
             StringVariables = new Variables<string>();
             var thread = new Thread(() =>
             {
@@ -125,6 +125,11 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
             {
                 return UserExit;
             }
+            // Cache first: every payload is at hand before any package is executed.
+            if (plannedAction != LaunchAction.Uninstall && !packages.TrueForAll(Acquire))
+            {
+                return Failed;
+            }
             for (int i = 0; i < packages.Count; i++)
             {
                 int status = ExecutePackage(packages[i], copied);
@@ -151,6 +156,29 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
             return 0;
         }
 
+        private bool Acquire(Package package)
+        {
+            if (package.Payload == null || File.Exists(package.Payload))
+            {
+                return true;
+            }
+            var resolve = new ResolveSourceEventArgs(package.Id, package.Payload, package.DownloadSource);
+            Application.OnResolveSource(resolve);
+            if (resolve.Result == Result.Download && !String.IsNullOrEmpty(package.DownloadSource))
+            {
+                using (var client = new WebClient())
+                {
+                    client.DownloadFile(package.DownloadSource, package.Payload);
+                }
+            }
+            if (!File.Exists(package.Payload))
+            {
+                Log(LogLevel.Error, "Payload not found: " + package.Payload);
+                return false;
+            }
+            return true;
+        }
+
         private int ExecutePackage(Package package, List<string> copied)
         {
             IList<string> running = ProcessesIn(InstallDir);
@@ -171,28 +199,13 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
             if (plannedAction == LaunchAction.Uninstall)
             {
                 File.Delete(target);
-                return 0;
             }
-            if (!File.Exists(package.Payload))
+            else
             {
-                var resolve = new ResolveSourceEventArgs(package.Id, package.Payload, package.DownloadSource);
-                Application.OnResolveSource(resolve);
-                if (resolve.Result == Result.Download && !String.IsNullOrEmpty(package.DownloadSource))
-                {
-                    using (var client = new WebClient())
-                    {
-                        client.DownloadFile(package.DownloadSource, package.Payload);
-                    }
-                }
-                if (!File.Exists(package.Payload))
-                {
-                    Log(LogLevel.Error, "Payload not found: " + package.Payload);
-                    return Failed;
-                }
+                Directory.CreateDirectory(InstallDir);
+                File.Copy(package.Payload, target, true);
+                copied.Add(target);
             }
-            Directory.CreateDirectory(InstallDir);
-            File.Copy(package.Payload, target, true);
-            copied.Add(target);
             return 0;
         }
 
