@@ -100,9 +100,8 @@ namespace Almelio.Desktop.BackgroundApp
             // was launched from.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
 
-            // Attach to global exception logging
+            // Attach to global exception logging (App.xaml attaches the dispatcher handler)
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
-            Current.DispatcherUnhandledException += Application_DispatcherUnhandledException;
 
             _notifService = new NotificationService();
 
@@ -110,7 +109,7 @@ namespace Almelio.Desktop.BackgroundApp
             // Load user configuration 
             _config = new ConfigurationHost();
             _log.Debug("Creating api client...");
-            _apiClient = new ApiClient(ALMELIO_SERVER_URL);
+            _apiClient = new ApiClient(Settings.Default.ServerUrl);
 
             // DistinctId must be set before AppOpenReport so the open report carries the device
             // id.
@@ -142,6 +141,11 @@ namespace Almelio.Desktop.BackgroundApp
             Utils.OpenMainWindow();
             SetRegistryKeyForBrowser();
             SetVersionInRegistry();
+        }
+
+        private void NotifyIcon_TrayMouseDoubleClick(object sender, RoutedEventArgs e)
+        {
+            Utils.OpenMainWindow();
         }
 
         private void SetRegistryKeyForBrowser()
@@ -219,7 +223,6 @@ namespace Almelio.Desktop.BackgroundApp
 
             // Detach global exception logging
             AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
-            Current.DispatcherUnhandledException -= Application_DispatcherUnhandledException;
 
             NotificationService.Close();
             ViewModelLocator.Cleanup();

@@ -1,7 +1,8 @@
 // Stand-in for Hardcodet.NotifyIcon.Wpf's TaskbarIcon, which the build's package feed does not serve. Written from
 // 004's only use (Providers/NotificationService.cs): an App.xaml resource "NotifyIcon" of this type, fetched with
-// FindResource and disposed at shutdown. While it lives it shows the program's own icon in the notification area
-// (through WinForms' NotifyIcon); Dispose removes it.
+// FindResource and disposed at shutdown; App.xaml sets its Icon and handles TrayMouseDoubleClick. While it lives
+// it shows the program's own icon (or the Icon set) in the notification area (through WinForms' NotifyIcon);
+// Dispose removes it.
 using System;
 using System.Drawing;
 using System.IO;
@@ -26,6 +27,32 @@ namespace Hardcodet.Wpf.TaskbarNotification
                 Text = string.IsNullOrEmpty(exe) ? string.Empty : Path.GetFileNameWithoutExtension(exe),
                 Visible = true
             };
+            notifyIcon.DoubleClick += (s, e) => RaiseEvent(new RoutedEventArgs(TrayMouseDoubleClickEvent, this));
+        }
+
+        public static readonly DependencyProperty IconProperty = DependencyProperty.Register("Icon", typeof(Icon), typeof(TaskbarIcon),
+            new PropertyMetadata(null, (d, e) =>
+            {
+                var taskbarIcon = (TaskbarIcon)d;
+                if (taskbarIcon.notifyIcon != null && e.NewValue != null)
+                    taskbarIcon.notifyIcon.Icon = (Icon)e.NewValue;
+            }));
+
+        /// <summary>The icon shown in the notification area.</summary>
+        public Icon Icon
+        {
+            get { return (Icon)GetValue(IconProperty); }
+            set { SetValue(IconProperty, value); }
+        }
+
+        public static readonly RoutedEvent TrayMouseDoubleClickEvent = EventManager.RegisterRoutedEvent("TrayMouseDoubleClick",
+            RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(TaskbarIcon));
+
+        /// <summary>Raised when the icon is double-clicked.</summary>
+        public event RoutedEventHandler TrayMouseDoubleClick
+        {
+            add { AddHandler(TrayMouseDoubleClickEvent, value); }
+            remove { RemoveHandler(TrayMouseDoubleClickEvent, value); }
         }
 
         public void Dispose()

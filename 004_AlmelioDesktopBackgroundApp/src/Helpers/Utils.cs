@@ -11,6 +11,7 @@ using System.Windows.Media;
 using Almelio.Desktop.BackgroundApp.Properties;
 using Almelio.Desktop.BackgroundApp.Providers;
 using Almelio.Desktop.RegistryHandler;
+using Almelio.Desktop.Resources;
 using GalaSoft.MvvmLight.Threading;
 
 namespace Almelio.Desktop.BackgroundApp.Helpers
@@ -44,6 +45,14 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
                 window.WindowState = Settings.Default.MainWindowState == WindowState.Maximized.ToString() ? WindowState.Maximized : WindowState.Normal;
                 window.Activate();
             });
+        }
+
+        /// <summary>
+        /// The tray icon: the resources library writes its notification icon beside the program.
+        /// </summary>
+        public static System.Drawing.Icon GetNotificationIcon()
+        {
+            return new System.Drawing.Icon(Path.GetFullPath(ResourceManager.Instance.GetNotificationAppIcon()));
         }
 
         public static Version GetApplicationVersion()
