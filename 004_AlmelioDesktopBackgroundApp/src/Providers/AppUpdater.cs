@@ -73,7 +73,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
 
                 _log.Debug("Checking for updates...");
                 var updateInfo = await _apiClient.CheckUpdate("", "");
-                if (updateInfo.status == WebApiStatus.OK && Version.Parse(updateInfo.last_ver) > Utils.GetApplicationVersion())
+                if (updateInfo.status == STATUS_VALUE.OK && Version.Parse(updateInfo.last_ver) > Utils.GetApplicationVersion())
                 {
                     _log.Debug("Update detected: new version - {0} available", updateInfo.last_ver);
                     var bw = new BackgroundWorker();
