@@ -1,3 +1,5 @@
+extern alias DesktopResources;
+
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -11,7 +13,7 @@ using System.Windows.Media;
 using Almelio.Desktop.BackgroundApp.Properties;
 using Almelio.Desktop.BackgroundApp.Providers;
 using Almelio.Desktop.RegistryHandler;
-using Almelio.Desktop.Resources;
+using DesktopResources::Almelio.Desktop.Resources;
 using GalaSoft.MvvmLight.Threading;
 
 namespace Almelio.Desktop.BackgroundApp.Helpers
