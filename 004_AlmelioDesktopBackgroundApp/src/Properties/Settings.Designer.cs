@@ -176,7 +176,7 @@ namespace Almelio.Desktop.BackgroundApp.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("http://www.moviemaker.example/account/upgrade?sessionid={0}&ua={1}")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://www.moviemaker.example/upgrade?sessionid={0}&ua={1}")]
         public string RedirectToUpgradeAccount {
             get {
                 return ((string)(this["RedirectToUpgradeAccount"]));
