@@ -18,9 +18,14 @@ namespace Almelio.Desktop.BackgroundApp.Caching
         private static readonly string THUMBS_BASE = Path.Combine(Store.ALMELIO_APPDATA, "Thumbs");
         private static readonly Logger _log = LogManager.GetCurrentClassLogger();
 
+        public static string GetThumbPath(IMediaObjectBase item)
+        {
+            return Path.Combine(THUMBS_BASE, Path.GetFileNameWithoutExtension(item.SrcPath) + ".jpg");
+        }
+
         public static void CacheItem(IMediaObjectBase item)
         {
-            var thumbPath = Path.Combine(THUMBS_BASE, Path.GetFileNameWithoutExtension(item.SrcPath) + ".jpg");
+            var thumbPath = GetThumbPath(item);
             if (File.Exists(thumbPath))
                 return;
             try

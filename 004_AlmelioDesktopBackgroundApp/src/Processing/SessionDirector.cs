@@ -319,8 +319,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                     this._apiClient.AddVideoMetadata(new VideoMetadata { Vsid = this.VsId, audio_track_id = audioTrackId, theme_id = ((this._sessionData.ThemeID != 0) ? this._sessionData.ThemeID.ToString() : "auto"), video_title = this._sessionData.Name });
                 }
 
-                ResponseCode result = _apiClient.MakeVideoSession(this.VsId);
-                if (result == ResponseCode.OK)
+                STATUS_VALUE result = _apiClient.MakeVideoSession(this.VsId);
+                if (result == STATUS_VALUE.OK)
                 {
                     var ids = SimpleIoc.Default.GetInstance<IMovieService>();
                     ids.ChangePollingInterval(INPROGRESS_POLLING_INTERVAL);

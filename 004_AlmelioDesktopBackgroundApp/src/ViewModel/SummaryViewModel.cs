@@ -17,7 +17,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Threading;
 using GalaSoft.MvvmLight.Messaging;
 
-using Microsoft.WindowsAPICodePack.Shell;
+using Almelio.Desktop.BackgroundApp.Caching;
 
 using Almelio.Desktop.BackgroundApp.ViewModel;
 using Almelio.Desktop.BackgroundApp.Model;
@@ -444,10 +444,16 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             {
                 try
                 {
-                    using (var shellFile = Microsoft.WindowsAPICodePack.Shell.ShellFile.FromFilePath(path.SrcPath))
+                    // A photo is read as it is; a clip through the thumbnail cache (a frame from ffmpeg).
+                    string thumbPath = path.SrcPath;
+                    if (path is IVideoObject)
                     {
-                        shellFile.Thumbnail.AllowBiggerSize = true;
-                        bitmaps.Add(Helpers.Imaging.CropImage((System.Drawing.Bitmap)shellFile.Thumbnail.LargeBitmap.Clone(), SIZE));
+                        ThumbnailCache.CacheItem(path);
+                        thumbPath = ThumbnailCache.GetThumbPath(path);
+                    }
+                    using (var image = System.Drawing.Image.FromFile(thumbPath))
+                    {
+                        bitmaps.Add(Helpers.Imaging.CropImage(new Bitmap(image), SIZE));
                     }
                 }
                 catch (Exception exc) { _log.Error("Gallery element(photo) creation failed:", exc); }
@@ -531,26 +537,6 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             }
 
             return result;
-        }
-
-        /// <summary>
-        /// Returns true as soon as one item is taller than wide. Items without size properties do
-        /// not count, and an empty list gives false.
-        /// </summary>
-        private bool IsPortraitContent(IList<string> mediaCollection)
-        {
-            foreach (string item in mediaCollection)
-            {
-                using (var shellFile = Microsoft.WindowsAPICodePack.Shell.ShellFile.FromFilePath(item))
-                {
-                    uint? height = shellFile.Properties.System.Image.VerticalSize.Value;
-                    uint? widht = shellFile.Properties.System.Image.HorizontalSize.Value;
-
-                    if (height > widht && height != null && widht != null)
-                        return true;
-                }
-            }
-            return false;
         }
 
         private void SendSummaryTitleReport()

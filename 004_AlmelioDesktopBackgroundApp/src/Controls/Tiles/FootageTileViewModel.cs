@@ -1,9 +1,7 @@
 using System;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Almelio.Desktop.BackgroundApp.DTOs;
 using Almelio.Desktop.BackgroundApp.Processing;
-using Almelio.Desktop.Localization;
 using Almelio.Desktop.Media;
 using Almelio.Desktop.Media.Database;
 using NLog;
