@@ -96,6 +96,10 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel {
             oldSender = sender as TrackTileViewModel;
         }
 
+        /// <summary>
+        /// A library track goes to the server by its id (the movie's meta); AudioTrackSource stays
+        /// for a local audio file, which the pipeline uploads.
+        /// </summary>
         void TrackSelected(object sender, EventArgs e) {
             StopPlaying();
             var track = ((TrackTileViewModel)sender).Track;
@@ -103,14 +107,13 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel {
             SessionContent.TrackName = track.title;
             SessionContent.TrackAuthor = track.artist;
             SessionContent.TrackThumbnail = track.thumb;
-            SessionContent.AudioTrackSource = track.url;
 
             CustomNavigation.Instance.TracksJournal.Add(new TrackPage {
                 TrackId = SessionContent.AudioTrackID,
                 TrackName = track.title,
                 TrackAuthor = track.artist,
                 TrackThumbnail = track.thumb,
-                TrackAudioSource = track.url
+                TrackAudioSource = SessionContent.AudioTrackSource
             });
             CustomNavigation.Instance.UpdateNavList(PageName.Tracks);
             ViewModelLocator.Main.CurrentPageVM = new SummaryViewModel(SessionContent, createFlow);

@@ -59,11 +59,6 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
             get { return DataFromCache.GetDataFromCache(Track.thumb); }
         }
 
-        public string Duration
-        {
-            get { return TimeSpan.FromSeconds(Track.duration).ToString(@"m\:ss"); }
-        }
-
         /// <summary>
         /// The track's address while it plays, null when stopped (the view's player is bound to it).
         /// </summary>
