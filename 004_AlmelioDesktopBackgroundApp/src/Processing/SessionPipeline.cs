@@ -606,7 +606,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 return newSession;
             }
 
-            return new MediaSession(0, new SessionContent());
+            return new MediaSession(0, sessionData);
         }
 
         /// <summary>
