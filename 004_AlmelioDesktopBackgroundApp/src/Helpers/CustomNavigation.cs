@@ -74,6 +74,16 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
         private static readonly CustomNavigation instance = new CustomNavigation();
         private readonly List<PageName> _pages = new List<PageName>();
 
+        // The page Back opens for each journal entry (Events has none: the caller shows the events list).
+        private static readonly Dictionary<PageName, Func<SessionContent, ViewModelBase>> Pages = new Dictionary<PageName, Func<SessionContent, ViewModelBase>>
+        {
+            { PageName.MyMovies, content => ViewModelLocator.MyMovies },
+            { PageName.Footage, content => new SelectFootageViewModel(content) },
+            { PageName.Themes, content => new MoviesThemesViewModel(content) },
+            { PageName.Tracks, content => new TracksViewModel(TrackFilter.theme, content) },
+            { PageName.Summary, content => new SummaryViewModel(content) }
+        };
+
         public static CustomNavigation Instance
         {
             get { return instance; }
@@ -151,21 +161,8 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
                 page = _pages.Last();
                 _pages.RemoveAt(_pages.Count - 1);
             }
-            switch (page)
-            {
-                case PageName.MyMovies:
-                    return ViewModelLocator.MyMovies;
-                case PageName.Footage:
-                    return new SelectFootageViewModel(content);
-                case PageName.Themes:
-                    return new MoviesThemesViewModel(content);
-                case PageName.Tracks:
-                    return new TracksViewModel(TrackFilter.theme, content);
-                case PageName.Summary:
-                    return new SummaryViewModel(content);
-                default:
-                    return null;
-            }
+            Func<SessionContent, ViewModelBase> create;
+            return Pages.TryGetValue(page, out create) ? create(content) : null;
         }
     }
 }
