@@ -158,7 +158,7 @@ api.MapGet("/musiclib/themes", (HttpRequest r) => Ok(new
     status = "OK",
     themes = data["themes"].AsArray().Select(t => new
     {
-        id = (int)t["id"], name = (string)t["name"], thumb = $"{Host(r)}/media/themes/{t["id"]}.jpg",
+        id = (int)t["id"], title = (string)t["title"], thumb = $"{Host(r)}/media/themes/{t["id"]}.jpg",
         large_thumb = $"{Host(r)}/media/themes/{t["id"]}.jpg", preview = $"{Host(r)}/media/themes/{t["id"]}.mp4"
     })
 }));
@@ -172,11 +172,11 @@ api.MapGet("/musiclib/theme/{id}", (string id, HttpRequest r) =>
         {
             new
             {
-                id = (int)t["id"], name = (string)t["name"],
+                id = (int)t["id"], title = (string)t["title"],
                 track = t["tracks"].AsArray().Select(k => new
                 {
-                    id = (int)k["id"], name = (string)k["name"], author = (string)k["author"],
-                    thumb = $"{Host(r)}/media/tracks/{k["id"]}.jpg", preview = $"{Host(r)}/media/tracks/{k["id"]}.m4a"
+                    id = (int)k["id"], title = (string)k["title"], artist = (string)k["artist"], duration = (int)k["duration"],
+                    thumb = $"{Host(r)}/media/tracks/{k["id"]}.jpg", url = $"{Host(r)}/media/tracks/{k["id"]}.m4a"
                 })
             }
         }
@@ -329,15 +329,15 @@ app.MapGet("/media/{kind}/{file}", (string kind, string file) =>
     var name = Path.GetFileNameWithoutExtension(file);
     if (type == null || Path.GetFileName(file) != file) return Results.NotFound();
     if (kind is "movies" or "thumbs") return File.Exists(Path.Combine(store, file)) ? Results.File(Path.Combine(store, file), type) : Results.NotFound();
-    var ids = data["themes"].AsArray().SelectMany(t => kind == "themes" ? new[] { t } : t["tracks"].AsArray().ToArray()).Select(t => t["id"].ToString());
-    if (kind is not ("themes" or "tracks") || !ids.Contains(name)) return Results.NotFound();
+    var item = data["themes"].AsArray().SelectMany(t => kind == "themes" ? new[] { t } : t["tracks"].AsArray().ToArray()).FirstOrDefault(t => t["id"].ToString() == name);
+    if (kind is not ("themes" or "tracks") || item == null) return Results.NotFound();
     var path = Path.Combine(store, kind + "-" + file);
     lock (store)
         if (!File.Exists(path) && !(type switch
             {
                 "image/jpeg" => Ffmpeg("-f", "lavfi", "-i", "testsrc=s=320x180", "-frames:v", "1", path),
                 "video/mp4" => Ffmpeg("-f", "lavfi", "-i", "testsrc=d=3:s=320x180", "-pix_fmt", "yuv420p", path),
-                _ => Ffmpeg("-f", "lavfi", "-i", $"sine=f={200 + 10 * int.Parse(name)}:d=3", path)
+                _ => Ffmpeg("-f", "lavfi", "-i", $"sine=f={200 + 10 * int.Parse(name)}:d={item["duration"]}", path)
             }))
             return Results.StatusCode(500);
     return Results.File(path, type);
