@@ -90,7 +90,8 @@ namespace Almelio.Tests.Server
         }
     }
 
-    [CollectionDefinition(Name)]
+    /// <summary>Runs apart from the other collections: its tests sign in through the app's client and its settings.</summary>
+    [CollectionDefinition(Name, DisableParallelization = true)]
     public class ServerCollection : ICollectionFixture<ServerFixture>
     {
         public const string Name = "Server";
