@@ -26,8 +26,17 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                     }
                 });
 
+            // A closed window must not take the next "Close" (DialogResult would throw).
+            Closed += (s, e) => Messenger.Default.Unregister(this);
+
             MouseDown += CreateAccount_MouseDown;
 		}
+
+        private void PB_Password_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            // A PasswordBox's password cannot be bound.
+            ((CreateAccountModel)DataContext).Password = PB_Password.Password;
+        }
 
         void CreateAccount_MouseDown(object sender, MouseButtonEventArgs e)
         {

@@ -41,7 +41,8 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         }
 
         /// <summary>
-        /// The login window closes on a "Close" message sent by its DataContext.
+        /// The login window closes on a "Close" message sent by its DataContext. ApiClient calls this
+        /// and notifyWindowToError from pool threads, so both go through the UI dispatcher.
         /// </summary>
         public void notifyWindowToClose()
         {
@@ -50,7 +51,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
         public void notifyWindowToError(string message)
         {
-            ConnectionStatus = message;
+            DispatcherHelper.CheckBeginInvokeOnUI(() => ConnectionStatus = message);
         }
 
         /// <summary>
@@ -91,7 +92,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
         public void notifyWindowToError(string message)
         {
-            ConnectionStatus = message;
+            DispatcherHelper.CheckBeginInvokeOnUI(() => ConnectionStatus = message);
         }
     }
 }

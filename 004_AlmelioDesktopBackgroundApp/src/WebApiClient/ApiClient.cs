@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using Almelio.Desktop.BackgroundApp.Controls;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.Properties;
@@ -154,7 +155,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                     else
                     {
                         Settings.Default.User = new SavedUser(string.Empty, string.Empty).ToString();
-                        this.authorizeClient();
+                        // The login window must be made on the UI thread.
+                        DispatcherHelper.CheckBeginInvokeOnUI(this.authorizeClient);
                     }
                 }));
             }
