@@ -26,6 +26,11 @@ using NLog;
 namespace Almelio.Desktop.BackgroundApp.Controls
 {
     /// <summary>
+    /// A footage tile was selected (counter +1) or unselected (counter -1).
+    /// </summary>
+    public delegate void SelectTileHandler(object sender, int counter);
+
+    /// <summary>
     /// Backs a tile list. Each constructor fills ControlList from a different source (footage,
     /// events, movies, themes or tracks), and only the two footage constructors put an
     /// AddFootageTileViewModel in front.
