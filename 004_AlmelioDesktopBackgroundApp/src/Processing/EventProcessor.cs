@@ -1,6 +1,7 @@
 namespace Almelio.Desktop.BackgroundApp.Processing
 {
   using GalaSoft.MvvmLight.Ioc;
+  using GalaSoft.MvvmLight.Messaging;
   using GalaSoft.MvvmLight.Threading;
   using Almelio.Desktop.BackgroundApp.Caching;
   using Almelio.Desktop.BackgroundApp.Configuration;
@@ -83,6 +84,14 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       });
       _waitingTimer.Start();
 
+      // MainViewModel asks for the scanning toast the first time the events screen opens. It is
+      // shown while the scan has not handed over its events yet.
+      Messenger.Default.Register<MessageFromMessenger>(this, Message.SHOW_SCANNING, m =>
+      {
+        if (!IsInitialized)
+          NotificationService.ShowScanningToast(new ScanningViewModel());
+      });
+
       // Registers this instance in the default container so that others resolve the same object as
       // IEventProcessor.
       SimpleIoc.Default.Register<IEventProcessor>(() => this);
@@ -129,8 +138,13 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       }
       else if (IsInitialized)
       {
+        // Events found after the list was handed over reach the events screen through a reload.
+        Messenger.Default.Send(Message.RELOAD_EVENTS);
         ShowScanCompletedNotification();
       }
+
+      // The scan is over, so its scanning toast goes.
+      DispatcherHelper.RunAsync(() => NotificationService.CloseNotification<ScanningViewModel>());
     }
 
     private void InitializeEventsList()
@@ -159,7 +173,21 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     /// <param name="e">The <see cref="ScanFolderFinishedEventArgs" /> instance containing the event data.</param>
     void _folderWatchdog_ScanFolderFinished(object sender, ScanFolderFinishedEventArgs e)
     {
-      _folderWatchdog_ScanFolderCompleted(null, e.FolderDb);
+      _folderWatchdog_ScanFolderCompleted(null, WithoutHiddenFiles(e.FolderDb));
+    }
+
+    /// <summary>
+    /// The folder's footage without the files the user hid with their events.
+    /// </summary>
+    private Store WithoutHiddenFiles(Store store)
+    {
+      var hideEventHelper = new HideEventHelper();
+      var visible = new Store();
+      foreach (var item in store.Content.Where(x => !hideEventHelper.IsHidden(x.SrcPath)))
+      {
+        visible.Add(item);
+      }
+      return visible;
     }
 
     /// <summary>
@@ -300,8 +328,6 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       
       syncEvent.Reset();
       CreateEventsFromFolder(folder, store);
-      // Set once a folder passes the filters, whether or not any event was kept.
-      _isNewEventsFounded = true;
       syncEvent.Set();
     }
 
@@ -370,6 +396,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 SelectedFootage = GetThumbnailsForEventTile(preEventList),
                 IsNew = true
               });
+              _isNewEventsFounded = true;
             }
           }
         }

@@ -35,6 +35,16 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
     }
 
     /// <summary>
+    /// A left click on the edit button opens its menu (edit, hide) under it.
+    /// </summary>
+    private void EditBtn_Click(object sender, RoutedEventArgs e)
+    {
+      EventContextMenu.PlacementTarget = EditBtn;
+      EventContextMenu.Placement = PlacementMode.Bottom;
+      EventContextMenu.IsOpen = true;
+    }
+
+    /// <summary>
     /// The menu template holds plain Buttons, not MenuItems, so a click does not close the popup by
     /// itself.
     /// </summary>

@@ -300,10 +300,10 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
 
                             session.ReportError += (object sender, SessionErrorEventArgs error) =>
                             {
-                                // ERROR and FILE_NOT_FOUNDED reset the tile and show a dialog.
+                                // FATAL and FILE_NOT_FOUNDED reset the tile and show a dialog.
                                 // CANCEL resets without a dialog. Any other level is only logged,
                                 // and the tile stays as it is.
-                                if (error.ErrLvl == SessionErrorEventArgs.ERROR_LEVEL.ERROR)
+                                if (error.ErrLvl == SessionErrorEventArgs.ERROR_LEVEL.FATAL)
                                 {
                                     ResetToNormalState();
 
