@@ -54,7 +54,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls
             // InternalChildren must be read before the generator is used.
             UIElementCollection children = InternalChildren;
             IItemContainerGenerator generator = ItemContainerGenerator;
-            if (count > 0)
+            if (first <= last)
             {
                 GeneratorPosition start = generator.GeneratorPositionFromIndex(first);
                 int childIndex = start.Offset == 0 ? start.Index : start.Index + 1;
