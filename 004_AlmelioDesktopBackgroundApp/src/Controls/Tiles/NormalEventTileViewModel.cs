@@ -265,9 +265,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                         // All three limits are inclusive. If any one is exceeded, accounts without
                         // an active package get the upgrade window and the others get the
                         // add-footage prompt.
-                        if (footageDuration <= settings.general.session_limit.max_duration
-                            && content.photoSrcPath.Count <= settings.general.session_limit.max_images
-                            && content.videoSrcPath.Count <= settings.general.session_limit.max_clips)
+                        if (IsWithinSessionLimits(settings, content, footageDuration))
                         {
                             // Swapping the tile before the session is created turns
                             // CreateSessionCmd off: its CanExecute allows a start only while
@@ -414,6 +412,16 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
         #endregion
 
         #region Private Methods
+
+        /// <summary>
+        /// The plan's limits on duration, photos and clips, all inclusive.
+        /// </summary>
+        internal static bool IsWithinSessionLimits(WebApi.Objects.UserSettings settings, SessionContent content, long footageDuration)
+        {
+            return footageDuration <= settings.general.session_limit.max_duration
+                && content.photoSrcPath.Count <= settings.general.session_limit.max_images
+                && content.videoSrcPath.Count <= settings.general.session_limit.max_clips;
+        }
 
         private void ShowUpgradeNotification(string title, string message, string caption)
         {
