@@ -218,6 +218,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             });
             Messenger.Default.Register<VideoItem>(this, NotificationType.MovieDone, item =>
             {
+                DispatcherHelper.CheckBeginInvokeOnUI(() => MovieDone(item));
             });
             Messenger.Default.Register<VideoItem>(this, NotificationType.MovieError, item =>
             {
