@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows;
 using Almelio.Desktop.BackgroundApp.Properties;
 using Almelio.Desktop.BackgroundApp.ViewModel;
+using Almelio.Desktop.RegistryHandler;
 using MahApps.Metro.Controls;
 
 namespace Almelio.Desktop.BackgroundApp
@@ -18,6 +19,29 @@ namespace Almelio.Desktop.BackgroundApp
             InitializeComponent();
             DataContext = ViewModelLocator.Main;
             StateChanged += MainWindow_StateChanged;
+
+            // The first run (or an install that asks for it) opens on the onboarding tour.
+            if (Settings.Default.FirstRun || CRegistryHandler.Instance.ShowOnboarding)
+            {
+                Model.IsActionMenuVisible = false;
+                Model.CurrentPageVM = new WelcomeViewModel();
+                Model.PropertyChanged += Model_PropertyChanged;
+            }
+            else
+            {
+                Model.ExecuteEventViewCommand();
+            }
+        }
+
+        private void Model_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Once the user leaves the tour it is not shown again.
+            if (e.PropertyName != "CurrentPageVM" || Model.CurrentPageVM is WelcomeViewModel)
+                return;
+            Model.PropertyChanged -= Model_PropertyChanged;
+            Settings.Default.FirstRun = false;
+            Settings.Default.Save();
+            CRegistryHandler.Instance.ShowOnboarding = false;
         }
 
         private MainViewModel Model

@@ -210,7 +210,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls
         /// </summary>
         private void ShowNotification(string message)
         {
-            var vm = new NotificationViewModel("OOPS...",message);
+            var vm = new NotificationViewModel("OOPS...", message, string.Empty);
 
             new AddFootagePopUp
             {

@@ -98,6 +98,14 @@ namespace Almelio.Desktop.BackgroundApp.View
             Reporter.Instance.OnboardingReport(OnboardingEvent.ViewExperience);
         }
 
+        /// <summary>
+        /// The page dots select their page.
+        /// </summary>
+        private void Link_Click(object sender, RoutedEventArgs e)
+        {
+            Flip.SelectedIndex = LinkPanel.Children.IndexOf((UIElement)sender);
+        }
+
         private void SetMarginForTitle(int marginSize)
         {
             // Thickness is a struct, so it is copied, changed and assigned back.

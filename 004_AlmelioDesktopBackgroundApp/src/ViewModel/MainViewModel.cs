@@ -350,6 +350,25 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             BrowserWindowForUpgrade view = new BrowserWindowForUpgrade { DataContext = vm };
             // This blocks until the upgrade window closes.
             view.ShowDialog();
+
+            // The purchase may have happened in the browser: the settings are read again, and only
+            // a paid account sends ACCOUNT_UPGRADED (which hides the premium item).
+            Task.Run(async () =>
+            {
+                try
+                {
+                    var settings = await ApiClient.GetUserSettings();
+                    SingletonBase<UserInfoService>.Instance.UserSettings = settings;
+                    if (settings != null && settings.active_package != null)
+                    {
+                        Messenger.Default.Send(Message.ACCOUNT_UPGRADED);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _log.Error("Settings after the upgrade page:", ex);
+                }
+            });
         }
 
         public void ExecuteSelectFootageCommand()
