@@ -79,20 +79,33 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                     var bw = new BackgroundWorker();
                     bw.DoWork += async (param0, param1) =>
                     {
-                        if (!Settings.Default.UpgradeRequired)
+                        // This runs outside Check's try: a failed download is logged here, and the
+                        // next check may run.
+                        try
                         {
-                            _updaterPath = await DownloadUpdate(updateInfo);
+                            if (!Settings.Default.UpgradeRequired)
+                            {
+                                _updaterPath = await DownloadUpdate(updateInfo);
+                            }
+                            else
+                            {
+                                _updaterPath = GetDownloadedInstaller();
+                            }
+                            _log.Debug("Download completed. Update ready");
+                            if (!string.IsNullOrEmpty(_updaterPath))
+                            {
+                                Settings.Default.UpgradeRequired = true;
+                                Settings.Default.Save();
+                                await RunOnUI(() => ShowUI(updateInfo, _updaterPath));
+                            }
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            _updaterPath = GetDownloadedInstaller();
-                        }
-                        _log.Debug("Download completed. Update ready");
-                        if (!string.IsNullOrEmpty(_updaterPath))
-                        {
-                            Settings.Default.UpgradeRequired = true;
-                            Settings.Default.Save();
-                            await DispatcherHelper.RunAsync(() => ShowUI(updateInfo, _updaterPath));
+                            _log.Error("Updater exception:", ex);
+                            lock (this)
+                            {
+                                IsChecking = false;
+                            }
                         }
                     };
                     bw.RunWorkerAsync();
@@ -102,7 +115,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                     _log.Debug("No update available: latest version - {0} is installed", updateInfo.last_ver);
                     if (!(bool)state)
                     {
-                        await DispatcherHelper.RunAsync(() =>
+                        await RunOnUI(() =>
                         {
                             NoUpdateWindow popupUpdate = new NoUpdateWindow();
                             popupUpdate.ShowDialog();
@@ -125,6 +138,15 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             {
                 _log.Error("Updater exception:", ex);
             }
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread. Kept apart from the checks so that they run where no
+        /// WPF dispatcher exists (the tests under Mono).
+        /// </summary>
+        private static Task RunOnUI(Action action)
+        {
+            return DispatcherHelper.RunAsync(action).Task;
         }
 
         private async Task<string> DownloadUpdate(UpdateData updateInfo)
