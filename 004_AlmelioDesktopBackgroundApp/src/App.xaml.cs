@@ -18,6 +18,7 @@ using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.BackgroundApp.WebApiClient;
 using Microsoft.Win32;
 using NLog;
+using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using Almelio.Desktop.ReportingSystem;
 
@@ -141,6 +142,9 @@ namespace Almelio.Desktop.BackgroundApp
             Utils.OpenMainWindow();
             SetRegistryKeyForBrowser();
             SetVersionInRegistry();
+            // Now that the services and the main window listen for IsAuthorized: the saved session
+            // signs in again, else the login form opens (the saved user, if any, signs in silently).
+            Messenger.Default.Send(string.IsNullOrEmpty(Settings.Default.SessionId) ? Message.RELOGIN : Message.AUTHORIZE_AFTER_RECONNECT);
         }
 
         private void NotifyIcon_TrayMouseDoubleClick(object sender, RoutedEventArgs e)

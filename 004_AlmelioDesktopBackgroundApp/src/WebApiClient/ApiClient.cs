@@ -85,7 +85,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             this._restClient.AddDefaultParameter("User-Agent", (object)applicationUserAgent, ParameterType.HttpHeader);
             this._restClient.CookieContainer = this.GetCookiesFromSettings();
             this._restClient.Proxy = WebRequest.DefaultWebProxy;
-            this.AuthorizeUserWithCookies();
+            // The saved session is tried once App's services and main window listen for IsAuthorized
+            // (App sends AUTHORIZE_AFTER_RECONNECT, or RELOGIN when there is none).
             Messenger.Default.Register<NotificationMessage>((object)this, (Action<NotificationMessage>)(nm =>
             {
                 if (nm.Notification == Almelio.Desktop.BackgroundApp.Helpers.Message.RELOGIN.Notification)
