@@ -4,7 +4,6 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 using Almelio.Desktop.BackgroundApp.Helpers;
-using Almelio.Desktop.BackgroundApp.Properties;
 using Almelio.Desktop.BackgroundApp.Providers;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.BackgroundApp.WebApiClient;
@@ -16,8 +15,9 @@ using Xunit;
 namespace Almelio.Tests.App
 {
     /// <summary>
-    /// Log in, sign up, staying logged in and sign-out through ApiClient against the server stand-in. The login and
-    /// sign-up windows and what they show (ViewModelLocator.Login/CreateAccount through the UI dispatcher) are WPF.
+    /// Log in and sign up through ApiClient against the server stand-in (staying logged in and sign-out:
+    /// SettingsServerTests). The login and sign-up windows and the error texts they show (ViewModelLocator.Login and
+    /// CreateAccount, set through the UI dispatcher) are WPF.
     /// </summary>
     [Collection(ServerCollection.Name)]
     public class AccountTests
@@ -30,19 +30,14 @@ namespace Almelio.Tests.App
             Messenger.Reset();
         }
 
-        private ApiClient NewClient()
-        {
-            // Each client registers itself in SimpleIoc as IApiClient.
-            SimpleIoc.Default.Reset();
-            return new ApiClient(_server.BaseUrl);
-        }
-
         /// <summary>
         /// A client as the login and sign-up handlers of authorizeClient hand it to the server: with a new cookie jar.
         /// </summary>
         private ApiClient NewLoginClient()
         {
-            var api = NewClient();
+            // Each client registers itself in SimpleIoc as IApiClient.
+            SimpleIoc.Default.Reset();
+            var api = new ApiClient(_server.BaseUrl);
             var restClient = typeof(ApiClient).GetField("_restClient", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(api);
             restClient.GetType().GetProperty("CookieContainer").SetValue(restClient, new CookieContainer());
             return api;
@@ -98,39 +93,6 @@ namespace Almelio.Tests.App
             Assert.Equal(STATUS_VALUE.FAIL, again.CreateAccount("Bob", "secret2", email).Result);
             Assert.Contains("400", again.LastHttpErrorStatus);
             Assert.False(again.IsAuthorized);
-        }
-
-        [Fact]
-        public void SavedCookiesAuthorizeTheNextStartUntilSignOut()
-        {
-            try
-            {
-                var email = NewEmail();
-                var api = NewLoginClient();
-                Assert.Equal(STATUS_VALUE.OK, api.CreateAccount("Ann Lee", "secret1", email).Result);
-                // The last step of authorizeProcess after a login or sign-up (its earlier steps open the main window).
-                Settings.Default.User = new SavedUser(email, "secret1").ToString();
-                typeof(ApiClient).GetMethod("SaveCookiesToSettings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(api, null);
-                Assert.False(string.IsNullOrEmpty(Settings.Default.SessionId));
-
-                // The next start: App, once its services listen, has the saved session tried.
-                var next = NewClient();
-                Messenger.Default.Send(Message.AUTHORIZE_AFTER_RECONNECT);
-                WaitAuthorized(next);
-                Assert.Equal(api.GetSessionId(), next.GetSessionId());
-
-                Messenger.Default.Send(Message.SIGNOUT);
-                Assert.False(next.IsAuthorized);
-                Assert.Null(SingletonBase<UserInfoService>.Instance.UserSettings);
-                Assert.Equal(string.Empty, Settings.Default.SessionId);
-                Assert.Equal(string.Empty, new SavedUser(Settings.Default.User).Login);
-                Settings.Default.Reload();
-                Assert.Equal(string.Empty, Settings.Default.SessionId);
-            }
-            finally
-            {
-                SimpleIoc.Default.Reset();
-            }
         }
     }
 }

@@ -81,7 +81,8 @@ namespace Almelio.Tests.App
             Settings.Default.User = new SavedUser(email, "secret").ToString();
 
             SimpleIoc.Default.Unregister<IApiClient>();
-            var api = new ApiClient(_server.BaseUrl); // signs in again with the saved cookies
+            var api = new ApiClient(_server.BaseUrl);
+            Messenger.Default.Send(Message.AUTHORIZE_AFTER_RECONNECT); // App's last startup step: signs in again with the saved cookies
             WaitFor(() => api.IsAuthorized);
             Assert.NotNull(SingletonBase<UserInfoService>.Instance.UserSettings);
 
