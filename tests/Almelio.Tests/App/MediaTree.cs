@@ -40,10 +40,10 @@ namespace Almelio.Tests.App
             return path;
         }
 
-        public string Clip(string dir, string name, DateTime taken)
+        public string Clip(string dir, string name, DateTime taken, int seconds = 2)
         {
             var path = Path.Combine(dir, name);
-            var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -y -f lavfi -i testsrc=d=2:s=320x240 -pix_fmt yuv420p \"" + path + "\"") { UseShellExecute = false });
+            var ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -y -f lavfi -i testsrc=d=" + seconds + ":s=320x240 -pix_fmt yuv420p \"" + path + "\"") { UseShellExecute = false });
             ffmpeg.WaitForExit();
             File.SetLastWriteTime(path, taken);
             return path;
