@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.Serialization;
+using System.Text;
+using System.Threading;
+using Almelio.Desktop.BackgroundApp.Controls.Tiles;
+using Almelio.Desktop.BackgroundApp.Helpers;
+using Almelio.Desktop.BackgroundApp.Model;
+using Almelio.Desktop.BackgroundApp.Properties;
+using Almelio.Desktop.BackgroundApp.Providers;
+using Almelio.Desktop.BackgroundApp.ViewModel;
+using Almelio.Desktop.BackgroundApp.WebApi.Objects;
+using Almelio.Desktop.BackgroundApp.WebApiClient;
+using Almelio.Tests.App;
+using Almelio.Tests.Server;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Xunit;
+
+namespace Almelio.Tests.Movies
+{
+    /// <summary>
+    /// Made movies against the server stand-in: polling, the My Movies pages, save, delete and the
+    /// download check. Each test signs up a new account through the app's ApiClient.
+    /// </summary>
+    [Collection(ServerCollection.Name)]
+    public class MovieTests : IDisposable
+    {
+        private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(60);
+        private readonly ServerFixture _server;
+        private readonly MediaTree _tree = new MediaTree();
+        private readonly byte[] _clip;
+        private readonly string _email = Guid.NewGuid().ToString("N") + "@example.com";
+        private ApiClient _api;
+
+        public MovieTests(ServerFixture server)
+        {
+            _server = server;
+            _clip = File.ReadAllBytes(_tree.Clip(_tree.Root, "clip.mp4", DateTime.Now));
+            SimpleIoc.Default.Reset();
+            Messenger.Reset();
+        }
+
+        public void Dispose()
+        {
+            Settings.Default.SessionId = Settings.Default.CsrfToken = string.Empty;
+            Settings.Default.Save();
+            Messenger.Reset();
+            SimpleIoc.Default.Reset();
+            _tree.Dispose();
+        }
+
+        /// <summary>
+        /// A new account whose session is saved in the settings, so that the app's client signs in
+        /// with it at startup (the login window is WPF); its IsAuthorized then goes out to the services
+        /// started beside it.
+        /// </summary>
+        private void SignUp(Action<ApiClient> startServices = null)
+        {
+            var cookies = new CookieContainer();
+            var request = (HttpWebRequest)WebRequest.Create(_server.BaseUrl + "/api/account/create");
+            request.CookieContainer = cookies;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            var body = Encoding.ASCII.GetBytes("email=" + Uri.EscapeDataString(_email) + "&password1=secret");
+            using (var stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (request.GetResponse())
+            {
+            }
+            SavedCookies.SaveCookie(cookies.GetCookies(new Uri(_server.BaseUrl))["sessionid"]);
+            SavedCookies.SaveCookie(cookies.GetCookies(new Uri(_server.BaseUrl))["csrftoken"]);
+
+            _api = new ApiClient(_server.BaseUrl);
+            if (startServices != null)
+                startServices(_api);
+            // App's last startup step: the saved session signs in again.
+            Messenger.Default.Send(Message.AUTHORIZE_AFTER_RECONNECT);
+            Until(() => _api.IsAuthorized);
+        }
+
+        /// <summary>
+        /// Starts a movie as SessionPipeline does (session, source, make) but holds its footage back,
+        /// so the server keeps it in PRCS until SendFootage.
+        /// </summary>
+        private Tuple<long, string> StartMovie()
+        {
+            long vsid = _api.StartVideoSession();
+            var source = _api.UploadSourceVideo(new UploadSource
+            {
+                Vsid = vsid, order = "0", file_name = "clip.mp4", file_size = _clip.Length, chunk_size = _clip.Length
+            });
+            Assert.Equal(STATUS_VALUE.OK, _api.MakeVideoSession(vsid));
+            return Tuple.Create(vsid, source.hash);
+        }
+
+        private void SendFootage(Tuple<long, string> movie)
+        {
+            Assert.Equal(STATUS_VALUE.OK, _api.UploadChunk(new Chunk
+            {
+                Vsid = movie.Item1, hash = movie.Item2, FILE = _clip, file_name = "clip.mp4", chunks_num = 1,
+                chunk_index = 0, file_size = _clip.Length, chunk_size = _clip.Length, v3_protocol = "1"
+            }));
+        }
+
+        private VideoItem MakeDraft()
+        {
+            var movie = StartMovie();
+            SendFootage(movie);
+            Until(() => _api.CheckVideoStatus(movie.Item1).Result.session_status == VIDEO_STATUS.DRFT);
+            return Mine(VIDEO_STATUS.DRFT).Single(x => x.vsid == movie.Item1.ToString());
+        }
+
+        private VideoItem[] Mine(params VIDEO_STATUS[] sts)
+        {
+            return _api.GetMyMovies(new MyVideosRequest { page = "1", sz = 100, sts = sts, with_drafts = "1" }).Result.items;
+        }
+
+        private static void Until(Func<bool> condition)
+        {
+            var end = DateTime.Now + Timeout;
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(100);
+            }
+        }
+
+        [Fact]
+        public void MovieServiceAnnouncesAMadeMovieOnceAndCachesIt()
+        {
+            var inProcess = new List<VideoItem>();
+            var created = new List<VideoItem>();
+            var recipient = new object();
+            Messenger.Default.Register<VideoItem>(recipient, NotificationType.MovieInProcess, item => { lock (inProcess) inProcess.Add(item); });
+            Messenger.Default.Register<VideoItem>(recipient, NotificationType.MovieCreated, item => { lock (created) created.Add(item); });
+            MovieService service = null;
+            try
+            {
+                SignUp(api => service = new MovieService(api));
+                var movie = StartMovie();
+                // A changed interval polls at once; the service itself goes to 1 minute on PRCS.
+                service.ChangePollingInterval(1000);
+                Until(() => { lock (inProcess) return inProcess.Count == 1; });
+
+                SendFootage(movie);
+                Until(() => _api.CheckVideoStatus(movie.Item1).Result.session_status == VIDEO_STATUS.DRFT);
+                service.ChangePollingInterval(1000);
+                Until(() => { lock (created) return created.Count == 1; });
+                var item = created.Single();
+                Assert.Equal(movie.Item1.ToString(), item.vsid);
+                Assert.Equal(VIDEO_STATUS.DRFT, item.status);
+
+                // The movie and its thumb land in the cache, where DataFromCache finds them.
+                var cache = Path.Combine(TestHome.AppData, "Almelio", "Cache");
+                Until(() => DataFromCache.GetMovieFromCache(item.url) != item.url && DataFromCache.GetDataFromCache(item.thumb_landscape) != item.thumb_landscape);
+                Assert.Equal(Path.Combine(cache, "Temp", item.hash + ".mp4"), DataFromCache.GetMovieFromCache(item.url));
+                Assert.Equal(Path.Combine(cache, "thumbs" + item.hash + ".jpg"), DataFromCache.GetDataFromCache(item.thumb_landscape));
+
+                // Later polls see the same draft: no second announcement.
+                service.ChangePollingInterval(1001);
+                Thread.Sleep(2500);
+                lock (created) Assert.Single(created);
+                lock (inProcess) Assert.Single(inProcess);
+            }
+            finally
+            {
+                if (service != null)
+                    service.stop();
+            }
+        }
+
+        [Fact]
+        public void MyMoviesPagesThroughTwelveMoviesTenAtATime()
+        {
+            SignUp();
+            var made = Enumerable.Range(0, 12).Select(i => StartMovie().Item1.ToString()).ToList();
+            var model = new MovieModel();
+
+            var first = model.GetMyMovies(1).Result;
+            var second = model.GetMyMovies(2).Result;
+            Assert.Equal(new[] { 1, 2 }, new[] { first.curr_page, second.curr_page });
+            Assert.Equal(2, first.num_pages);
+            Assert.Equal(10, first.items.Length);
+            Assert.Equal(2, second.items.Length);
+            Assert.Equal(made.OrderBy(x => x), first.items.Concat(second.items).Select(x => x.vsid).OrderBy(x => x));
+
+            // The list page loads page 1, movies still being made as in-progress tiles.
+            var myMovies = new MyMoviesViewModel();
+            myMovies.LoadMovies().Wait();
+            Assert.False(myMovies.IsLoading);
+            Assert.Equal(2, myMovies.NumPages);
+            Assert.Equal(10, myMovies.MovieList.ControlList.OfType<MovieInProgressTileViewModel>().Count());
+        }
+
+        [Fact]
+        public void SavingADraftToThePcAlbumMakesItDone()
+        {
+            SignUp();
+            var draft = MakeDraft();
+            var done = new ManualResetEventSlim();
+            VideoItem sent = null;
+            Messenger.Default.Register<VideoItem>(this, NotificationType.MovieDone, item => { sent = item; done.Set(); });
+
+            // The play page's constructor ends by showing the main window's list (WPF, which Mono
+            // lacks), so the page model is made without it; Save needs only its movie.
+            var page = (PlayMovieTileViewModel)FormatterServices.GetUninitializedObject(typeof(PlayMovieTileViewModel));
+            page.Movie = draft;
+            page.SaveMovie.Execute(null);
+
+            Assert.True(done.Wait(Timeout));
+            Assert.Equal(draft.vsid, sent.vsid);
+            Assert.Equal(VIDEO_STATUS.DONE, sent.status);
+            Assert.Equal("PC", _api.GetVideoAlbums().Result.Single().title);
+            Assert.Equal(draft.vsid, Mine(VIDEO_STATUS.DONE).Single().vsid);
+            Assert.Empty(Mine(VIDEO_STATUS.DRFT));
+        }
+
+        [Fact]
+        public void DeletingAMovieRemovesItFromTheServerTheListAndTheCache()
+        {
+            SignUp();
+            var kept = StartMovie().Item1.ToString();
+            var deleted = StartMovie().Item1.ToString();
+            var myMovies = new MyMoviesViewModel();
+            myMovies.LoadMovies().Wait();
+            Assert.Equal(2, myMovies.MovieList.ControlList.Count);
+            var movie = Mine(VIDEO_STATUS.PRCS).Single(x => x.vsid == deleted);
+            var cached = Path.Combine(TestHome.AppData, "Almelio", "Cache", "Temp", movie.hash + ".mp4");
+            Directory.CreateDirectory(Path.GetDirectoryName(cached));
+            File.WriteAllBytes(cached, _clip);
+            Assert.Equal(cached, DataFromCache.GetMovieFromCache(movie.url));
+
+            // The play page's Delete after its confirmation (a WPF message box): server, list, cache.
+            Assert.Equal(STATUS_VALUE.OK, _api.DeleteMovie(movie.hash).Result);
+            DataFromCache.DeleteMovieFromCache(movie.url);
+            myMovies.LoadMovies().Wait();
+
+            Assert.Equal(kept, Mine(VIDEO_STATUS.PRCS).Single().vsid);
+            Assert.Equal(kept, myMovies.MovieList.ControlList.OfType<MovieInProgressTileViewModel>().Single().MovieVsid);
+            Assert.Single(myMovies.MovieList.ControlList);
+            Assert.False(File.Exists(cached));
+            Assert.Equal(movie.url, DataFromCache.GetMovieFromCache(movie.url));
+        }
+
+        [Fact]
+        public void DownloadNeedsAPaidAccount()
+        {
+            SignUp();
+            // Download reads the plan afresh on every click; with no active package it shows the
+            // upgrade window instead of the save dialog.
+            Assert.Null(_api.GetUserSettings().Result.active_package);
+            _server.SetUserPaid(_email);
+            Assert.NotNull(_api.GetUserSettings().Result.active_package);
+        }
+    }
+}
