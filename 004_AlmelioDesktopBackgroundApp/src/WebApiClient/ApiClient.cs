@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+using GalaSoft.MvvmLight.Threading;
 using Almelio.Desktop.BackgroundApp.Controls;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.Properties;
@@ -84,7 +85,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             this._restClient.AddDefaultParameter("User-Agent", (object)applicationUserAgent, ParameterType.HttpHeader);
             this._restClient.CookieContainer = this.GetCookiesFromSettings();
             this._restClient.Proxy = WebRequest.DefaultWebProxy;
-            this.AuthorizeUserWithCookies();
+            // The saved session is tried once App's services and main window listen for IsAuthorized
+            // (App sends AUTHORIZE_AFTER_RECONNECT, or RELOGIN when there is none).
             Messenger.Default.Register<NotificationMessage>((object)this, (Action<NotificationMessage>)(nm =>
             {
                 if (nm.Notification == Almelio.Desktop.BackgroundApp.Helpers.Message.RELOGIN.Notification)
@@ -154,7 +156,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                     else
                     {
                         Settings.Default.User = new SavedUser(string.Empty, string.Empty).ToString();
-                        this.authorizeClient();
+                        // The login window must be made on the UI thread.
+                        DispatcherHelper.CheckBeginInvokeOnUI(this.authorizeClient);
                     }
                 }));
             }
