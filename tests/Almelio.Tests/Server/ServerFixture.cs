@@ -20,6 +20,9 @@ namespace Almelio.Tests.Server
 
         public string BaseUrl { get; }
 
+        /// <summary>The server's temp folder (its uploads are kept under it).</summary>
+        public string Folder { get { return _tempDir; } }
+
         public ServerFixture()
         {
             var root = AppDomain.CurrentDomain.BaseDirectory;
