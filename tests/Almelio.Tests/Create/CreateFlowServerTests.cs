@@ -70,8 +70,12 @@ namespace Almelio.Tests.Create
                 Settings.Default.SessionId = Settings.Default.CsrfToken = string.Empty;
                 Settings.Default.Save();
                 Assert.True(client.IsAuthorized);
+                // Other tests' sign-out messages are not for this client.
+                Messenger.Default.Unregister(client);
                 _api = new RecordingApiClient(client);
             }
+            // The signed-in account's settings, which another test's sign-out may have cleared.
+            SingletonBase<UserInfoService>.Instance.UserSettings = Task.Run(() => _api.GetUserSettings()).Result;
             if (!SimpleIoc.Default.IsRegistered<IApiClient>() || SimpleIoc.Default.GetInstance<IApiClient>() != _api)
             {
                 SimpleIoc.Default.Reset();
