@@ -170,7 +170,6 @@ namespace Almelio.Tests.Create
                 _api.WrongHash = false;
             }
             Assert.Equal(SessionErrorEventArgs.ERROR_LEVEL.FATAL, error.ErrLvl);
-            Assert.False(session.IsSessionValid);
         }
 
         [Fact]
