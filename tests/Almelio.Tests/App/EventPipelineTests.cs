@@ -63,7 +63,8 @@ namespace Almelio.Tests.App
                 Assert.All(events, e => Assert.True(e.IsNew));
                 Assert.Contains(events[0].Footage, m => m is IVideoObject);
 
-                // Asked again, the same events are no longer new.
+                // Asked again, the same events are no longer new (the model marks them old after its callback returns).
+                SpinWait.SpinUntil(() => processor.EventsStore.All(e => !e.IsNew), TimeSpan.FromSeconds(10));
                 IAsyncResult second = model.BeginGetEventsAsync(null, r => { }, null);
                 Assert.Empty(model.EndGetEventsAsync(second));
                 Assert.Equal(1, calls);
