@@ -1,5 +1,4 @@
 using System;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
@@ -18,10 +17,9 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
     /// A theme on the themes page: Preview plays the theme's video in the tile (PlayThemeEvent lets
     /// the page stop the one playing before), Select raises ThemeSelectedEvent.
     /// </summary>
-    public class ThemeTileViewModel : ViewModelBase
+    public class ThemeTileViewModel : PreviewTileViewModel
     {
         private readonly Theme _theme;
-        private string _playingSource;
 
         public event EventHandler<ThemeSelectedEventArgs> ThemeSelectedEvent;
         public event EventHandler<string> PlayThemeEvent;
@@ -36,13 +34,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
             _theme = theme;
             PlayTheme = new RelayCommand(() =>
             {
-                if (PlayingSource != null)
-                {
-                    StopTheme();
-                    return;
-                }
-                PlayingSource = _theme.preview;
-                if (PlayThemeEvent != null)
+                if (TogglePreview(_theme.preview) && PlayThemeEvent != null)
                     PlayThemeEvent(this, _theme.preview);
             });
             SelectTheme = new RelayCommand(() =>
@@ -63,28 +55,9 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
             get { return DataFromCache.GetDataFromCache(_theme.large_thumb); }
         }
 
-        /// <summary>
-        /// The preview's address while it plays, null when stopped (the view's player is bound to it).
-        /// </summary>
-        public string PlayingSource
-        {
-            get { return _playingSource; }
-            private set
-            {
-                _playingSource = value;
-                RaisePropertyChanged(() => PlayingSource);
-                RaisePropertyChanged(() => IsPlaying);
-            }
-        }
-
-        public bool IsPlaying
-        {
-            get { return _playingSource != null; }
-        }
-
         public void StopTheme()
         {
-            PlayingSource = null;
+            StopPreview();
         }
     }
 }

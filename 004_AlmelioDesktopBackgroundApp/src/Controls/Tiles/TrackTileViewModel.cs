@@ -1,5 +1,4 @@
 using System;
-using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
@@ -10,10 +9,8 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
     /// A track on the tracks page: Preview plays the track in the tile (PlayTrackEvent lets the
     /// page stop the one playing before), Select raises TrackSelectedEvent.
     /// </summary>
-    public class TrackTileViewModel : ViewModelBase
+    public class TrackTileViewModel : PreviewTileViewModel
     {
-        private string _playingSource;
-
         public event EventHandler TrackSelectedEvent;
         public event EventHandler<string> PlayTrackEvent;
 
@@ -27,13 +24,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
             Track = track;
             PlayTrack = new RelayCommand(() =>
             {
-                if (PlayingSource != null)
-                {
-                    StopTrack();
-                    return;
-                }
-                PlayingSource = Track.url;
-                if (PlayTrackEvent != null)
+                if (TogglePreview(Track.url) && PlayTrackEvent != null)
                     PlayTrackEvent(this, Track.url);
             });
             SelectTrack = new RelayCommand(() =>
@@ -59,28 +50,9 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
             get { return DataFromCache.GetDataFromCache(Track.thumb); }
         }
 
-        /// <summary>
-        /// The track's address while it plays, null when stopped (the view's player is bound to it).
-        /// </summary>
-        public string PlayingSource
-        {
-            get { return _playingSource; }
-            private set
-            {
-                _playingSource = value;
-                RaisePropertyChanged(() => PlayingSource);
-                RaisePropertyChanged(() => IsPlaying);
-            }
-        }
-
-        public bool IsPlaying
-        {
-            get { return _playingSource != null; }
-        }
-
         public void StopTrack()
         {
-            PlayingSource = null;
+            StopPreview();
         }
     }
 }
