@@ -20,8 +20,9 @@ namespace Almelio.Tests.App
     {
         /// <summary>
         /// App.Application_Startup's services, created and started in its order with its arguments; the
-        /// server address points at a closed port of this machine. (AppUpdater is left out: its check,
-        /// which its timer starts at once, awaits the WPF dispatcher, which Mono lacks.)
+        /// server address points at a closed port of this machine. (AppUpdater is left out: the check its
+        /// timer starts at once would reset the saved upgrade state in the background while later tests run;
+        /// SettingsServerTests runs it against the server stand-in.)
         /// </summary>
         [Fact]
         public void ServicesStartInAppOrder()
