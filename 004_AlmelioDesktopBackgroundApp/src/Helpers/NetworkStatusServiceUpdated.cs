@@ -39,10 +39,7 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
 
         private NetworkStatusServiceUpdated()
         {
-            // The COM class is created from its CLSID; the result must cast to NetworkListManager
-            // or construction throws.
-            Type nlmType = Marshal.GetTypeFromCLSID(new Guid("DCB00C01-570F-4A9B-8D69-199FDBA5723B"));
-            m_nlm = (NETWORKLIST.NetworkListManager)Activator.CreateInstance(nlmType);
+            m_nlm = new NETWORKLIST.NetworkListManager();
 
             // Subscribing here means ConnectivityChanged can arrive before any CheckConnection
             // call.
