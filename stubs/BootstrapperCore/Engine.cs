@@ -68,7 +68,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
             {
                 Version version = new Version(StringVariables["WixBundleVersion"]);
                 Version registered = File.Exists(Registration) ? new Version(File.ReadAllText(Registration).Trim()) : null;
-                Application.OnDetectBegin(new DetectBeginEventArgs(registered == version, packages.Count));
+                Application.OnDetectBegin(new DetectBeginEventArgs(registered == version));
                 if (registered != null && registered != version)
                 {
                     RelatedOperation operation = registered > version ? RelatedOperation.Downgrade : RelatedOperation.MajorUpgrade;
@@ -137,7 +137,7 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
                 {
                     return status;
                 }
-                var progress = new ProgressEventArgs(100, (i + 1) * 100 / packages.Count);
+                var progress = new ProgressEventArgs((i + 1) * 100 / packages.Count);
                 Application.OnProgress(progress);
                 if (progress.Result == Result.Cancel)
                 {

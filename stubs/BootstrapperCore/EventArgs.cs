@@ -22,15 +22,13 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 
     public class DetectBeginEventArgs : ResultEventArgs
     {
-        public DetectBeginEventArgs(bool installed, int packageCount)
+        public DetectBeginEventArgs(bool installed)
         {
             Installed = installed;
-            PackageCount = packageCount;
         }
 
         /// <summary>True when this very version of the bundle is registered on the machine.</summary>
         public bool Installed { get; private set; }
-        public int PackageCount { get; private set; }
     }
 
     public class DetectRelatedBundleEventArgs : ResultEventArgs
@@ -67,13 +65,11 @@ namespace Microsoft.Tools.WindowsInstallerXml.Bootstrapper
 
     public class ProgressEventArgs : ResultEventArgs
     {
-        public ProgressEventArgs(int progressPercentage, int overallPercentage)
+        public ProgressEventArgs(int overallPercentage)
         {
-            ProgressPercentage = progressPercentage;
             OverallPercentage = overallPercentage;
         }
 
-        public int ProgressPercentage { get; private set; }
         public int OverallPercentage { get; private set; }
     }
 
