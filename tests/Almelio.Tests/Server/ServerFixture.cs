@@ -54,6 +54,8 @@ namespace Almelio.Tests.Server
                 {
                     using (var client = new WebClient())
                         client.DownloadString(BaseUrl + "/api/windows/ver");
+                    // The app's reports go here too, not to the analytics service the reporter names.
+                    Reporting.ReporterTests.PointAt(Desktop.ReportingSystem.Reporter.Instance, BaseUrl + "/");
                     return;
                 }
                 catch (WebException) when (i < 300 && !_server.HasExited)
