@@ -5,21 +5,11 @@ using System.Windows;
 
 namespace MahApps.Metro.Controls.Dialogs
 {
-    public enum MessageDialogResult
-    {
-        Negative = 0,
-        Affirmative = 1
-    }
-
     public static class DialogManager
     {
-        public static Task<MessageDialogResult> ShowMessageAsync(MetroWindow window, string title, string message)
+        public static Task ShowMessageAsync(MetroWindow window, string title, string message)
         {
-            return window.Dispatcher.InvokeAsync(() =>
-            {
-                MessageBox.Show(window, message, title);
-                return MessageDialogResult.Affirmative;
-            }).Task;
+            return window.Dispatcher.InvokeAsync(() => MessageBox.Show(window, message, title)).Task;
         }
     }
 }
