@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Almelio.Desktop.BackgroundApp;
 using Almelio.Desktop.BackgroundApp.Configuration;
 using Almelio.Desktop.BackgroundApp.Model;
@@ -20,9 +21,7 @@ namespace Almelio.Tests.App
     {
         /// <summary>
         /// App.Application_Startup's services, created and started in its order with its arguments; the
-        /// server address points at a closed port of this machine. (AppUpdater is left out: the check its
-        /// timer starts at once would reset the saved upgrade state in the background while later tests run;
-        /// SettingsServerTests runs it against the server stand-in.)
+        /// server address points at a closed port of this machine.
         /// </summary>
         [Fact]
         public void ServicesStartInAppOrder()
@@ -47,12 +46,17 @@ namespace Almelio.Tests.App
                 eventProcessor.Start();
                 var movieService = new MovieService(apiClient);
                 var cacheService = new CacheService(apiClient);
+                // AppUpdater's timer checks at once; with no server answering, the check clears the upgrade flag.
+                Settings.Default.UpgradeRequired = true;
+                var appUpdater = new AppUpdater(apiClient);
                 var eventModel = new EventModel(driveWatchdog, folderWatchdog, eventProcessor);
 
                 Assert.Same(apiClient, SimpleIoc.Default.GetInstance<IApiClient>());
                 Assert.Same(eventProcessor, SimpleIoc.Default.GetInstance<IEventProcessor>());
                 Assert.Same(movieService, SimpleIoc.Default.GetInstance<IMovieService>());
                 Assert.Same(eventModel, SimpleIoc.Default.GetInstance<EventModel>());
+                Assert.Same(appUpdater, SimpleIoc.Default.GetInstance<AppUpdater>());
+                Assert.True(SpinWait.SpinUntil(() => !Settings.Default.UpgradeRequired && !appUpdater.IsChecking, TimeSpan.FromSeconds(20)));
                 Assert.True(Directory.Exists(Path.Combine(TestHome.AppData, "Almelio", "Cache")));
 
                 driveWatchdog.Stop();
