@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Specialized;
 using System.Net;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Almelio.Desktop.BackgroundApp.Helpers;
@@ -29,12 +28,7 @@ namespace Almelio.Tests.App
 
         private static void WaitFor(Func<bool> condition)
         {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(20), "timed out");
-                Thread.Sleep(100);
-            }
+            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(20)), "timed out");
         }
 
         /// <summary>

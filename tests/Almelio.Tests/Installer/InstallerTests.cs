@@ -51,11 +51,7 @@ namespace Almelio.Tests.Installer
 
         private static void WaitFor(Func<bool> condition)
         {
-            for (int i = 0; i < 500 && !condition(); i++)
-            {
-                Thread.Sleep(20);
-            }
-            Assert.True(condition());
+            Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10)));
         }
 
         private static T Page<T>(MainWindowViewModel main) where T : class

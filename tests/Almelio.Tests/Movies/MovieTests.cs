@@ -121,12 +121,7 @@ namespace Almelio.Tests.Movies
 
         private static void Until(Func<bool> condition)
         {
-            var end = DateTime.Now + Timeout;
-            while (!condition())
-            {
-                Assert.True(DateTime.Now < end, "timed out");
-                Thread.Sleep(100);
-            }
+            Assert.True(SpinWait.SpinUntil(condition, Timeout), "timed out");
         }
 
         [Fact]
