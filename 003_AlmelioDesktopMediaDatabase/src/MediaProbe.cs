@@ -30,7 +30,7 @@ namespace Almelio.Desktop.Media {
 					if (process.ExitCode != 0) {
 						throw new IOException(string.Format("{0} is not readable media: {1}", path, errors.Result.Trim().Split('\n').Last()));
 					}
-					return JObject.Parse(json);
+					return JObject.Load(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None });
 				}
 			} catch (Win32Exception ex) {
 				throw new IOException("ffprobe could not be started", ex);
