@@ -103,12 +103,12 @@ namespace Almelio.Desktop.ReportingSystem
 
         public void SelectFootageDoneReport(CreateFlow flow, int videos, int photos, int total, int addedVideos, int addedPhotos, int addedTotal)
         {
-            SendEvent("select_footage_done");
+            Send(() => new SelectFootageDoneReport(flow, videos, photos, total, addedVideos, addedPhotos, addedTotal));
         }
 
         public void CreateMovieReport(CreateFlow? flow, AutoType type, string vsid, int videos, int photos, int total, int duration, string theme, string track)
         {
-            SendEvent("create_movie");
+            Send(() => new CreateMovieReport(flow, type, vsid, videos, photos, total, duration, theme, track));
         }
 
         public void CreateMovieEngageReport(bool isCreator, bool isCreatorAuto, bool isCreatorManual, bool isCreatorSemiAuto)

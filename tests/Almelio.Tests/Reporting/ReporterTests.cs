@@ -84,13 +84,20 @@ namespace Almelio.Tests.Reporting
         }
 
         [Fact]
-        public void MovieCreatedPostsAnEventWithTheDeviceProperties()
+        public void MovieCreatedAndFootageDoneCarryTheirValues()
         {
             Reporter.Instance.CreateMovieReport(CreateFlow.Auto, AutoType.OnlyAuto, "42", 2, 3, 5, 30, "party", "track");
+            var movie = _server.NextEvent("create_movie").Json;
+            Reporter.Instance.SelectFootageDoneReport(CreateFlow.NewEvent, 4, 6, 10, 1, 2, 3);
+            var footage = _server.NextEvent("select_footage_done").Json;
 
-            var json = _server.NextEvent("create_movie").Json;
-            Assert.Equal(HelpersForReporter.GetDeviceId(), (string)json["properties"]["device_id"]);
-            Assert.Equal("windows", (string)json["properties"]["origin"]);
+            Assert.Equal(HelpersForReporter.GetDeviceId(), (string)movie["device_id"]);
+            Assert.Equal(new object[] { "Auto", "OnlyAuto", "42", 2, 3, 5, 30, "party", "track" },
+                new object[] { (string)movie["flow"], (string)movie["type"], (string)movie["session_id"], (int)movie["num_videos"], (int)movie["num_photos"],
+                    (int)movie["num_total"], (int)movie["duration"], (string)movie["theme"], (string)movie["track"] });
+            Assert.Equal(new object[] { "NewEvent", 4, 6, 10, 1, 2, 3 },
+                new object[] { (string)footage["flow"], (int)footage["num_videos"], (int)footage["num_photos"], (int)footage["num_total"],
+                    (int)footage["num_added_videos"], (int)footage["num_added_photos"], (int)footage["num_added_total"] });
         }
 
         [Fact]
