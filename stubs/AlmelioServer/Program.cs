@@ -5,7 +5,8 @@
 // The rendering is a plain stand-in: ffmpeg turns the first uploaded clip (else photo) into a short
 // clip, no real edit. Media, installer and upgrade-page URLs are its own, built from the request's host.
 // The upgrade page is a billing stand-in: it takes no payment and never upgrades an account; only the
-// test-only calls under /test/ mark a user paid or set the version that api/windows/ver answers.
+// test-only calls under /test/ mark a user paid or set the version that api/windows/ver answers; they exist
+// only when the tests start it with --TestCalls true, and answer 404 otherwise.
 // Start: dotnet run --project stubs/AlmelioServer -- --urls http://127.0.0.1:5080
 using System.Diagnostics;
 using System.Net;
@@ -188,7 +189,6 @@ api.MapGet("/video/mine", (HttpContext c) =>
 {
     var r = c.Request;
     var sts = P(r, "sts").Split(',').SelectMany(s => s is "OK" or "VRERD" ? new[] { "DONE", "DRFT" } : new[] { s }).ToHashSet();
-    if (P(r, "with_drafts") != "1") sts.Remove("DRFT");
     int sz = int.TryParse(P(r, "sz"), out var a) && a > 0 ? a : 10, page = int.TryParse(P(r, "p"), out var b) && b > 0 ? b : 1;
     List<Movie> mine;
     lock (gate) mine = movies.Where(m => m.Owner == Me(c) && sts.Contains(m.Status)).OrderByDescending(m => m.Vsid).ToList();
@@ -352,21 +352,25 @@ app.MapGet("/upgrade", (HttpRequest r) =>
     return Results.Content($"<html><body><h1>Go Premium</h1><p>{who}</p><p>Billing stand-in: no payment is taken and no account is upgraded here.</p></body></html>", "text/html");
 });
 
-// Test-only calls: the only way to mark a user paid or to set the version api/windows/ver answers.
-app.MapPost("/test/users/{email}/paid", (string email) =>
+// Test-only calls, mapped only with --TestCalls true (the tests' switch): the only way to mark a user
+// paid or to set the version api/windows/ver answers.
+if (app.Configuration.GetValue<bool>("TestCalls"))
 {
-    lock (gate)
+    app.MapPost("/test/users/{email}/paid", (string email) =>
     {
-        if (!users.TryGetValue(email, out var u)) return Results.NotFound();
-        u.Paid = true;
-    }
-    return Ok();
-});
-app.MapPost("/test/version", (HttpRequest r) =>
-{
-    lock (gate) (version, notes) = (P(r, "last_ver"), P(r, "release_notes"));
-    return Ok();
-});
+        lock (gate)
+        {
+            if (!users.TryGetValue(email, out var u)) return Results.NotFound();
+            u.Paid = true;
+        }
+        return Ok();
+    });
+    app.MapPost("/test/version", (HttpRequest r) =>
+    {
+        lock (gate) (version, notes) = (P(r, "last_ver"), P(r, "release_notes"));
+        return Ok();
+    });
+}
 
 app.Run();
 

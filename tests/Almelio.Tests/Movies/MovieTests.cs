@@ -196,6 +196,8 @@ namespace Almelio.Tests.Movies
         {
             SignUp();
             var draft = MakeDraft();
+            // My Movies' own request lists the draft.
+            Assert.Contains(new MovieModel().GetMyMovies(1).Result.items, x => x.vsid == draft.vsid);
             var done = new ManualResetEventSlim();
             VideoItem sent = null;
             Messenger.Default.Register<VideoItem>(this, NotificationType.MovieDone, item => { sent = item; done.Set(); });

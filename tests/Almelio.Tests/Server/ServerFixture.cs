@@ -37,7 +37,7 @@ namespace Almelio.Tests.Server
 
             // The server keeps its files under the temp folder, which is this fixture's own and deleted at the end.
             Directory.CreateDirectory(_tempDir);
-            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + dll + "\" --urls " + BaseUrl)
+            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + dll + "\" --TestCalls true --urls " + BaseUrl)
             {
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
