@@ -92,6 +92,18 @@ namespace Almelio.Desktop.BackgroundApp.Processing
           NotificationService.ShowScanningToast(new ScanningViewModel());
       });
 
+      // A change of the scan folders (Settings) gathers the events anew from the folders the
+      // grabber config holds now; the events screen asks for them again on the same message.
+      Messenger.Default.Register<NotificationMessage>(this, m =>
+      {
+        if (m.Notification == Message.REINIT_EVENTS.Notification)
+        {
+          _folderWatchdog.Stop();
+          ReinitProcessor();
+          _folderWatchdog.Start();
+        }
+      });
+
       // Registers this instance in the default container so that others resolve the same object as
       // IEventProcessor.
       SimpleIoc.Default.Register<IEventProcessor>(() => this);

@@ -61,4 +61,11 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         }
 
     }
+
+    public class DeviceInfoServiceSingle : SingletonBase<DeviceInfoService>
+    {
+        public DeviceInfoServiceSingle()
+        {
+        }
+    }
 }

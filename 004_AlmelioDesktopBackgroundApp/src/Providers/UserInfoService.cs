@@ -44,5 +44,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         }
 
     }
+    public class UserInfoServiceSingle : SingletonBase<UserInfoService>
+    { }
 
 }

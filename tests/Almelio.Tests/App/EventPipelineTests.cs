@@ -1,15 +1,19 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Almelio.Desktop.BackgroundApp;
 using Almelio.Desktop.BackgroundApp.Configuration;
+using Almelio.Desktop.BackgroundApp.Controls.SettingsForm;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.Model;
 using Almelio.Desktop.BackgroundApp.Processing;
 using Almelio.Desktop.BackgroundApp.WebApi;
+using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.Media.Database;
 using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using Xunit;
 
 namespace Almelio.Tests.App
@@ -70,6 +74,64 @@ namespace Almelio.Tests.App
                 Assert.Equal(1, calls);
                 Assert.Equal(3, processor.EventsStore.Count);
                 SimpleIoc.Default.Reset();
+            }
+        }
+
+        [Fact]
+        public void ScanFoldersChangedInSettingsAreScannedAgain()
+        {
+            using (var tree = new MediaTree())
+            {
+                var day = new DateTime(2021, 6, 12, 10, 0, 0);
+                var beach = tree.Dir("Beach Day");
+                var party = tree.Dir("Party");
+                for (int i = 0; i < 4; i++)
+                {
+                    tree.Photo(beach, "b" + i + ".jpg", 1200, 1000, day.AddMinutes(10 * i));
+                    tree.Photo(party, "p" + i + ".jpg", 1200, 1000, day.AddDays(3).AddMinutes(10 * i));
+                }
+                tree.WriteGrabberConfig(beach);
+
+                Messenger.Reset();
+                SimpleIoc.Default.Reset();
+                SimpleIoc.Default.Register<IApiClient>(() => null);
+                var config = new ConfigurationHost();
+                var folderWatchdog = new FolderWatchdog(config);
+                var processor = new EventProcessor(folderWatchdog, config);
+                var model = new EventModel(new DriveWatchdog(config), folderWatchdog, processor);
+                var handedOut = new BlockingCollection<string[]>();
+                AsyncCallback receive = r => handedOut.Add(model.EndGetEventsAsync(r).Select(e => e.EventName).OrderBy(n => n).ToArray());
+                Func<string[]> next = () =>
+                {
+                    string[] names;
+                    Assert.True(handedOut.TryTake(out names, TimeSpan.FromSeconds(60)), "no events handed out");
+                    return names;
+                };
+                // As the events screen does on REINIT_EVENTS: its list is emptied and the model asked again.
+                Messenger.Default.Register<NotificationMessage>(this, m =>
+                {
+                    if (m.Notification == Message.REINIT_EVENTS.Notification)
+                        model.BeginGetEventsAsync(null, receive, null);
+                });
+                try
+                {
+                    model.BeginGetEventsAsync(null, receive, null);
+                    folderWatchdog.Start();
+                    processor.Start();
+                    Assert.Equal(new[] { "Beach Day" }, next());
+
+                    var settings = new SettingsModel(new UserSettings());
+                    settings.AddFolder(party);
+                    Assert.Equal(new[] { "Beach Day", "Party" }, next());
+                    settings.RemoveFolder(party);
+                    Assert.Equal(new[] { "Beach Day" }, next());
+                    Assert.Single(processor.EventsStore);
+                }
+                finally
+                {
+                    Messenger.Reset();
+                    SimpleIoc.Default.Reset();
+                }
             }
         }
     }

@@ -13,7 +13,7 @@ namespace Almelio.Tests.App
     {
         /// <summary>
         /// The settings window's scan folders: one added and one removed in the grabber config
-        /// (ConfigService.UpdateJsonConfig), each followed by the message the events list acts on.
+        /// (ConfigService.UpdateJsonConfig), each followed by the message on which the events are gathered anew.
         /// </summary>
         [Fact]
         public void ScanFolderIsAddedAndRemovedInGrabberConfig()
@@ -35,7 +35,7 @@ namespace Almelio.Tests.App
                     model.RemoveFolder(first);
                     Assert.Equal(new[] { second }, ConfigService.GetFoldersFromConfig());
                     Assert.Equal(new[] { second }, model.Folders);
-                    Assert.Equal(new[] { Message.RELOAD_EVENTS.Notification, Message.REINIT_EVENTS.Notification }, sent);
+                    Assert.Equal(new[] { Message.REINIT_EVENTS.Notification, Message.REINIT_EVENTS.Notification }, sent);
                 }
                 finally
                 {

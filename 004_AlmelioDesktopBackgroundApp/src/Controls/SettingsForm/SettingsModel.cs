@@ -122,7 +122,8 @@ namespace Almelio.Desktop.BackgroundApp.Controls.SettingsForm
         public ICommand SignOutCommand { get; private set; }
 
         /// <summary>
-        /// Adds the folder to the grabber config; the events list merges what the new folder adds.
+        /// Adds the folder to the grabber config; the folders are scanned again and the events list is
+        /// built anew with it.
         /// </summary>
         public void AddFolder(string folder)
         {
@@ -130,11 +131,12 @@ namespace Almelio.Desktop.BackgroundApp.Controls.SettingsForm
                 return;
             ConfigService.UpdateJsonConfig(folder, UpdateFilter.add);
             Folders.Add(folder);
-            Messenger.Default.Send(Message.RELOAD_EVENTS);
+            Messenger.Default.Send(Message.REINIT_EVENTS);
         }
 
         /// <summary>
-        /// Removes the folder from the grabber config; the events list is built again without it.
+        /// Removes the folder from the grabber config; the folders are scanned again and the events
+        /// list is built anew without it.
         /// </summary>
         public void RemoveFolder(string folder)
         {

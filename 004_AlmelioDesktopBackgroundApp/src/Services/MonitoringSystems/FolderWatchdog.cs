@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Almelio.Desktop.BackgroundApp.Configuration;
+using Almelio.Desktop.BackgroundApp.Providers;
 using Almelio.Desktop.BackgroundApp.Services.MonitoringSystems;
 using Almelio.Desktop.Media.Database;
 using NLog;
@@ -26,7 +27,7 @@ namespace Almelio.Desktop.BackgroundApp
     }
 
     /// <summary>
-    /// Scans the configured folders on a background thread: one store per directory, raised as
+    /// Scans the folders the grabber config holds at each start on a background thread: one store per directory, raised as
     /// ScanFolderFinished, then ScanCompleted with all of them; a stopped scan raises ScanAborted.
     /// </summary>
     public class FolderWatchdog : IFolderWatchdog
@@ -60,7 +61,7 @@ namespace Almelio.Desktop.BackgroundApp
         private void Scan(CancellationToken token)
         {
             var all = new Store();
-            var folders = _config.SearchFolders ?? new List<string>();
+            var folders = ConfigService.GetFoldersFromConfig();
             bool anyFolder = false;
             try
             {
