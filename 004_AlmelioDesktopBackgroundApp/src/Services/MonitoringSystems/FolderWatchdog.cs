@@ -27,8 +27,9 @@ namespace Almelio.Desktop.BackgroundApp
     }
 
     /// <summary>
-    /// Scans the folders the grabber config holds at each start on a background thread: one store per directory, raised as
-    /// ScanFolderFinished, then ScanCompleted with all of them; a stopped scan raises ScanAborted.
+    /// Scans the folders the grabber config holds at each start on a background thread: one store
+    /// per directory, raised as ScanFolderFinished, then ScanCompleted with all of them; a stopped
+    /// scan raises ScanAborted.
     /// </summary>
     public class FolderWatchdog : IFolderWatchdog
     {
