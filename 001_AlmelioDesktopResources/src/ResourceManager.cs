@@ -36,11 +36,10 @@ namespace Almelio.Desktop.Resources
             {
 
 
-                var image = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromStream(stream);
-                System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(image.GetHicon());
-                // OpenWrite does not truncate, so a shorter icon written over a longer existing
-                // file leaves its old trailing bytes.
-                using (var fs = System.IO.File.OpenWrite("ic_drawer.ico"))
+                using (var image = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromStream(stream))
+                using (System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(image.GetHicon()))
+                // Create truncates, so no bytes of a longer earlier icon are left behind.
+                using (var fs = System.IO.File.Create("ic_drawer.ico"))
                 {
                     icon.Save(fs);
                 }
@@ -58,10 +57,10 @@ namespace Almelio.Desktop.Resources
             try
             {
                 var dst = System.IO.Path.ChangeExtension(pngPath, "ico");
-                using (var fs = System.IO.File.OpenWrite(dst))
+                using (var fs = System.IO.File.Create(dst))
+                using (var image = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromFile(pngPath))
+                using (System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(image.GetHicon()))
                 {
-                    var image = (System.Drawing.Bitmap)System.Drawing.Bitmap.FromFile(pngPath);
-                    System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(image.GetHicon());
                     icon.Save(fs);
                 }
                 return dst;

@@ -148,7 +148,7 @@ namespace Almelio.Desktop.RegistryHandler
                         // If the app key is missing it is created here and true is returned, so
                         // the first read on a fresh profile reports a first install and later
                         // reads find the key.
-                        Registry.CurrentUser.CreateSubKey(AppRegistryKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                        Registry.CurrentUser.CreateSubKey(AppRegistryKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                         return true;
                     }
                 }
@@ -264,8 +264,8 @@ namespace Almelio.Desktop.RegistryHandler
                         {
                             // The key is created here, so setting this property makes the app key
                             // exist for the setters that do not create it themselves.
-                            RegistryKey regKey = Registry.CurrentUser.CreateSubKey(AppRegistryKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree);
-                            regKey.SetValue(RegistrySilentInstallValue, value.ToString(), RegistryValueKind.String);
+                            using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(AppRegistryKeyName, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                                regKey.SetValue(RegistrySilentInstallValue, value.ToString(), RegistryValueKind.String);
                         }
                     }
                 }

@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Drawing;
 
 using Newtonsoft.Json;
@@ -19,9 +22,10 @@ namespace Almelio.Desktop.Media.Database {
 			_owner = thumbOwner;
 			// Keeps a clone, so the caller may dispose its bitmap; a null thumb throws here.
 			_thumbnail = (Bitmap)thumb.Clone();
-			// Only the file name without extension is kept, so two owners with the same base name
-			// in different folders map to one thumbnail path.
-			_thumbnailPath = Path.Combine(THUMBS_BASE, Path.GetFileNameWithoutExtension(_owner) + ".jpg");
+			// The file name without extension, and the MD5 of the whole path, so that owners with the
+			// same base name in different folders or with other extensions get their own thumbnails.
+			using (var md5 = MD5.Create())
+				_thumbnailPath = Path.Combine(THUMBS_BASE, Path.GetFileNameWithoutExtension(_owner) + "_" + BitConverter.ToString(md5.ComputeHash(Encoding.ASCII.GetBytes(_owner))).Replace("-", "") + ".jpg");
 		}
 		private string ThumbnailPath {
 			get { return _thumbnailPath; }

@@ -117,8 +117,8 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
         }
 
         /// <summary>
-        /// Entries that parse as integers are taken as process ids, and those processes are killed;
-        /// other entries are only logged. Result Ok lets execution go on.
+        /// Entries that parse as integers are taken as process ids, and those processes are killed
+        /// (one that has exited already is passed over); other entries are only logged. Result Ok lets execution go on.
         /// </summary>
         private void BootstrapperApplication_ExecuteFilesInUse(object sender, ExecuteFilesInUseEventArgs e)
         {
@@ -129,8 +129,14 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
                 int processId;
                 if (int.TryParse(file, out processId))
                 {
-                    System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(processId);
-                    process.Kill();
+                    try
+                    {
+                        using (System.Diagnostics.Process process = System.Diagnostics.Process.GetProcessById(processId))
+                            process.Kill();
+                    }
+                    // The process has exited since the engine listed it.
+                    catch (ArgumentException) { }
+                    catch (InvalidOperationException) { }
                 }
 
                 e.Result = Result.Ok;

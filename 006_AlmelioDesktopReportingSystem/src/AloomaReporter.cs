@@ -202,9 +202,9 @@ namespace Almelio.Desktop.ReportingSystem
                     result.TrySetResult(false);
             });
 
-            // Reading Result blocks the calling thread until the completion source holds a value.
+            // Awaiting the completion source leaves the calling thread free until it holds a value.
             // The value is true only when SendReportOnExit saw 200 OK.
-            return result.Task.Result;
+            return await result.Task;
         }
         
         public async void SendErrorReport(string type, string details)

@@ -123,7 +123,7 @@ namespace Almelio.Desktop.ReportingSystem
                 var client = new RestClient("http://pixel.is-web.com");
 
                 var request = new RestRequest("/", HttpMethod.Post);
-                request.AddParameter("psh", HexStringFromBytes(sha1.ComputeHash(Encoding.ASCII.GetBytes(str4hash))), ParameterType.UrlSegment);
+                request.AddParameter("psh", HexStringFromBytes(sha1.ComputeHash(Encoding.ASCII.GetBytes(str4hash))));
                 request.AddParameter("AC", AccountName);
                 request.AddParameter("UID", campaign.Uid);
                 request.AddParameter("conv_type", convType);

@@ -55,7 +55,14 @@ namespace ObjectDumper
 
             // Store references of objects
             // NB : Some objects reference each other which could cause a infinite recursion, this to avoid it 
-            private HashSet<object> seenObjects = new HashSet<object>();
+            // They are compared by reference, so equal but distinct values are not taken as seen
+            private HashSet<object> seenObjects = new HashSet<object>(new ReferenceComparer());
+
+            private class ReferenceComparer : IEqualityComparer<object>
+            {
+                public new bool Equals(object x, object y) { return ReferenceEquals(x, y); }
+                public int GetHashCode(object obj) { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj); }
+            }
 
             // Type of info to dump
             private DumpStyle mDumpStyle;

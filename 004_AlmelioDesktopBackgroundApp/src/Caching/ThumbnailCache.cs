@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.Media.Database;
 using NLog;
 
@@ -10,7 +11,7 @@ namespace Almelio.Desktop.BackgroundApp.Caching
 {
     /// <summary>
     /// Keeps a small JPEG of each event tile's footage under %AppData%\Almelio\Thumbs, named as the
-    /// media library's thumbnails are (the file name without its extension).
+    /// media library's thumbnails are (the file name without its extension and the MD5 of its path).
     /// </summary>
     internal static class ThumbnailCache
     {
@@ -20,7 +21,7 @@ namespace Almelio.Desktop.BackgroundApp.Caching
 
         public static string GetThumbPath(IMediaObjectBase item)
         {
-            return Path.Combine(THUMBS_BASE, Path.GetFileNameWithoutExtension(item.SrcPath) + ".jpg");
+            return Path.Combine(THUMBS_BASE, Path.GetFileNameWithoutExtension(item.SrcPath) + "_" + item.SrcPath.CalculateMD5HashFromString() + ".jpg");
         }
 
         public static void CacheItem(IMediaObjectBase item)

@@ -33,7 +33,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Helpers
                     }
                     else
                     {
-                        Registry.CurrentUser.CreateSubKey(@"Software\Almelio\Almelio Background App", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                        Registry.CurrentUser.CreateSubKey(@"Software\Almelio\Almelio Background App", RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                         return true;
                     }
                 }
@@ -60,8 +60,8 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Helpers
                     }
                     else
                     {
-                        var newKey = Registry.CurrentUser.CreateSubKey(@"Software\Almelio\Almelio Background App", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                        newKey.SetValue(registrySilentValueName, "True", RegistryValueKind.String);
+                        using (var newKey = Registry.CurrentUser.CreateSubKey(@"Software\Almelio\Almelio Background App", RegistryKeyPermissionCheck.ReadWriteSubTree))
+                            newKey.SetValue(registrySilentValueName, "True", RegistryValueKind.String);
                     }
                 }
 
@@ -86,8 +86,8 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Helpers
                     }
                     else
                     {
-                        var newKey = Registry.CurrentUser.CreateSubKey(@"Software\Almelio\Almelio Background App", RegistryKeyPermissionCheck.ReadWriteSubTree);
-                        newKey.SetValue(registryMixPanelLogsValueName, "True", RegistryValueKind.String);
+                        using (var newKey = Registry.CurrentUser.CreateSubKey(@"Software\Almelio\Almelio Background App", RegistryKeyPermissionCheck.ReadWriteSubTree))
+                            newKey.SetValue(registryMixPanelLogsValueName, "True", RegistryValueKind.String);
                     }
                 }
 

@@ -51,12 +51,14 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Helpers
 
         public static string CalculateMD5HashFromString(string input)
         {
-            MD5 md5 = System.Security.Cryptography.MD5.Create();
-            byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
+            using (MD5 md5 = System.Security.Cryptography.MD5.Create())
+            {
+                byte[] inputBytes = System.Text.Encoding.ASCII.GetBytes(input);
 
-            byte[] hash = md5.ComputeHash(inputBytes);
+                byte[] hash = md5.ComputeHash(inputBytes);
 
-            return ByteArrToString(hash);
+                return ByteArrToString(hash);
+            }
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Almelio.Desktop.Installer.BootstrapperApplication;
 using Almelio.Desktop.Installer.BootstrapperApplication.Enums;
@@ -146,6 +148,23 @@ namespace Almelio.Tests.Installer
             Directory.CreateDirectory(InstallDir);
             File.WriteAllText(Path.Combine(InstallDir, "bundle.registration"), "2.0.0.0");
             Assert.Equal(InstallationMode.DetectedNewer, Page<InstallViewModel>(Start()).InstallationMode);
+        }
+
+        [Fact]
+        public void FilesInUseOfAProcessThatHasExitedLetTheRunGoOn()
+        {
+            var bundle = new Bundle();
+            bundle.Initialize(new Engine(new List<Package>()), new Command(Display.Full, new string[0]));
+            int exited;
+            using (var process = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                exited = process.Id;
+            }
+            var inUse = new ExecuteFilesInUseEventArgs("AlmelioSetup", new List<string> { exited.ToString() });
+            // The handler that Run attaches to the engine's ExecuteFilesInUse.
+            typeof(Bundle).GetMethod("BootstrapperApplication_ExecuteFilesInUse", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bundle, new object[] { bundle, inUse });
+            Assert.Equal(Result.Ok, inUse.Result);
         }
 
         [Fact]

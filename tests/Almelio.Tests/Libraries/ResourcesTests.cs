@@ -32,6 +32,11 @@ namespace Almelio.Tests.Libraries
                 Assert.Equal(Path.Combine(dir, "logo.ico"), ico);
                 using (var icon = new Icon(ico))
                     Assert.Equal(32, icon.Width);
+                // A longer file already there is written over whole.
+                byte[] written = File.ReadAllBytes(ico);
+                File.AppendAllText(ico, new string('x', 4096));
+                ResourceManager.Instance.PngResourceToIco(png);
+                Assert.Equal(written, File.ReadAllBytes(ico));
 
                 Assert.Equal(string.Empty, ResourceManager.Instance.PngResourceToIco(Path.Combine(dir, "missing.png")));
             }

@@ -48,7 +48,8 @@ namespace Almelio.Tests.Reporting
                     var pixel = server.Next();
                     Assert.Equal("POST", pixel.Method);
                     Assert.Equal("http://pixel.is-web.com/", pixel.Target);
-                    Assert.Equal("AC=YOUR_ACCOUNT_NAME&UID=u-1&conv_type=create", pixel.Body);
+                    // psh is the SHA-1 of the secure key followed by the fields sent after it.
+                    Assert.Equal("psh=3072717364e733fd4c11024a0da521787a9588c1&AC=YOUR_ACCOUNT_NAME&UID=u-1&conv_type=create", pixel.Body);
 
                     // The installation goes to the app's server over https, which the local proxy refuses to open.
                     server.Status = 502;
