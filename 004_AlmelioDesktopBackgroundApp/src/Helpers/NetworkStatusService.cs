@@ -84,8 +84,8 @@ namespace Almelio.Desktop.BackgroundApp.Helpers {
             {
                 IsConnected = IsAvailableNetworkActive();
                 // Raised on the timer's thread-pool thread, so handlers that touch the UI must
-                // marshal to it themselves.
-                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+                // marshal to it themselves. With no handler subscribed nothing is raised.
+                NetworkStatusChangedHandler?.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
             }
         }
 

@@ -74,14 +74,15 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
             // Reads the current state directly, so IsConnected is correct without waiting for an
             // event.
             IsConnected = NLM.IsConnectedToInternet;
-            // Each Advise stores a new cookie in m_cookie, and UnAdviseforNetworklistManager
-            // releases only the one stored last.
-            AdviseforNetworklistManager();
+            // Subscribes only when not subscribed yet (the constructor normally has), so there is
+            // one sink and UnAdviseforNetworklistManager releases it.
+            if (m_cookie == 0)
+                AdviseforNetworklistManager();
         }
 
         /// <summary>
-        /// The checks are independent, not else-if, so one change can raise the event more than
-        /// once: a value with both IPv4 and IPv6 internet flags raises true twice.
+        /// The checks form one else-if chain, so each change raises the event once: a value with
+        /// both IPv4 and IPv6 internet flags raises true through the IPv4 branch only.
         /// </summary>
         public void ConnectivityChanged(NETWORKLIST.NLM_CONNECTIVITY newConnectivity)
         {
@@ -89,30 +90,30 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
             if (newConnectivity == NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_DISCONNECTED)
             {
                 IsConnected = false;
-                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+                NetworkStatusChangedHandler?.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
             }
 
             // Connected to the IPv4 Internet
-            if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0)
+            else if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) != 0)
             {
                 IsConnected = true;
-                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+                NetworkStatusChangedHandler?.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
             }
 
             // Connected to the IPv6 Internet
-            if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
+            else if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) != 0)
             {
                 IsConnected = true;
-                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+                NetworkStatusChangedHandler?.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
             }
 
-            // Any value without an internet flag, such as local-only connectivity, counts as
-            // offline; a disconnected value also reaches this branch after the first one.
-            if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) == 0 &&
+            // Any other value without an internet flag, such as local-only connectivity, counts
+            // as offline.
+            else if ((newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV4_INTERNET) == 0 &&
                 (newConnectivity & NETWORKLIST.NLM_CONNECTIVITY.NLM_CONNECTIVITY_IPV6_INTERNET) == 0)
             {
                 IsConnected = false;
-                NetworkStatusChangedHandler.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
+                NetworkStatusChangedHandler?.Invoke(this, new NetworkStatusChangedArgs(IsConnected));
             }
         }
 
@@ -131,6 +132,7 @@ namespace Almelio.Desktop.BackgroundApp.Helpers
         {
             Console.WriteLine("Unsubscribing the INetworkListManagerEvents");
             m_icp.Unadvise(m_cookie);
+            m_cookie = 0;
         }
     }
 }
