@@ -97,7 +97,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel {
                                 item.ThemeSelectedEvent +=
                                     MoviesThemesViewModel_ThemeSelectedEvent;
                                 item.PlayThemeEvent += MoviesThemesViewModel_PlayThemeEvent;
-                                item.CreateFlow = createFlow;
+                                item.CreateFlow = this.createFlow;
                             }
                         }
                         catch (Exception ex) {
@@ -115,7 +115,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel {
                     ViewModelLocator.Main.CurrentPageVM = vm;
                 });
 
-                Reporter.Instance.SelectFootageOrThemesScreenEnterReport(Screen.Themes, createFlow);
+                Reporter.Instance.SelectFootageOrThemesScreenEnterReport(Screen.Themes, this.createFlow);
 
             }
             catch (Exception ex) {
