@@ -290,9 +290,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             FootageList.SelectTileEvent += FootageList_SelectTileEvent;
 
             sessionContent.Duration = 30;
-            // This stores the display name, which may already be cut to 25 characters plus "...",
-            // not the full event name.
-            sessionContent.Name = EventName;
+            // This stores the full event name, not the display name that may be cut to 25
+            // characters plus "...".
+            sessionContent.Name = FullEventName;
 
             BackCmd = new RelayCommand(() =>
             {
@@ -603,10 +603,10 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 sessionContent.videoSrcPath = new List<IVideoObject>();
                 sessionContent.unselectedSrcPath = new List<IMediaObjectBase>();
                 PHOTO_DURATION = userSettings.general.session_limit.image_pt;
-                // This walks the view, not ControlList. With the selected-only filter on,
-                // unselected tiles are filtered out and never reach unselectedSrcPath. The
-                // Contains checks drop a media object that appears in more than one tile.
-                foreach (FootageTileViewModel footageTile in _view.OfType<FootageTileViewModel>())
+                // This walks ControlList, not the view, so unselected tiles reach unselectedSrcPath
+                // even with the selected-only filter on. The Contains checks drop a media object
+                // that appears in more than one tile.
+                foreach (FootageTileViewModel footageTile in FootageList.ControlList.OfType<FootageTileViewModel>())
                 {
                     if (footageTile.IsSelected && footageTile.IsVideo && !sessionContent.videoSrcPath.Contains((IVideoObject)footageTile.MediaObject))
                     {
