@@ -36,6 +36,9 @@ namespace Almelio.Desktop.BackgroundApp.View
             // Each load starts with the all-clips choice highlighted, whatever was chosen last
             // time.
             ViewAll.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF5E5A73");
+            ViewSelected.Background = Brushes.Transparent;
+            ViewAll.FontFamily = new FontFamily(new Uri("pack://application:,,,/"), "./Fonts/#Proxima Nova Light");
+            ViewSelected.FontFamily = new FontFamily(new Uri("pack://application:,,,/"), "./Fonts/#Proxima Nova Thin");
             ViewAllBottom.FontFamily = new FontFamily(new Uri("pack://application:,,,/"), "./Fonts/#Proxima Nova");
             SelectedBottom.FontFamily = new FontFamily(new Uri("pack://application:,,,/"), "./Fonts/#Proxima Nova Thin");
         }
@@ -54,10 +57,15 @@ namespace Almelio.Desktop.BackgroundApp.View
         private void ResizeList_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
             // A jump from 40 or more straight to 0 fails the OldValue <= 20 test below, so the
-            // header stays collapsed; this flag lets the next wheel-up restore it.
+            // header stays collapsed; this flag lets the next wheel-up restore it, until the list
+            // leaves 0 again.
             if (e.OldValue >= 40 && e.NewValue == 0)
             {
                 _isScrollHide = true;
+            }
+            else if (e.NewValue != 0)
+            {
+                _isScrollHide = false;
             }
             // Collapse at 40 or more, restore only on reaching 0 from 20 or less; values in
             // between leave the header as it is.
@@ -95,9 +103,10 @@ namespace Almelio.Desktop.BackgroundApp.View
 
         private void BigText_Loaded(object sender, RoutedEventArgs e)
         {
-            // Measured once, before any collapse sets Height to 0, so it holds the height to
-            // restore.
-            _bigTextHeight = BigText.ActualHeight;
+            // Measured while the header is shown; a load while it is collapsed (Height 0) keeps
+            // the height measured before, so it holds the height to restore.
+            if (BigText.ActualHeight > 0)
+                _bigTextHeight = BigText.ActualHeight;
         }
 
         private void ViewAll_Click(object sender, RoutedEventArgs e)
