@@ -202,16 +202,18 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                     _p.AddRange(SessionContent.videoSrcPath);
                     List<BitmapImage> b = GetImage(_p);
 
-                    // Picks are independent and may repeat the same thumbnail. The list must hold
-                    // at least one image here, and GetImage leaves out files whose thumbnail
-                    // failed.
-                    EventImageFirst = b[r.Next(0, b.Count - 1)];
-                    EventImageSecond = b[r.Next(0, b.Count - 1)];
-                    EventImageThird = b[r.Next(0, b.Count - 1)];
-                    EventImageForth = b[r.Next(0, b.Count - 1)];
+                    // Picks are independent and may repeat the same thumbnail. GetImage leaves out
+                    // files whose thumbnail failed, and with none left the images stay unset.
+                    if (b.Count > 0)
+                    {
+                        EventImageFirst = b[r.Next(0, b.Count)];
+                        EventImageSecond = b[r.Next(0, b.Count)];
+                        EventImageThird = b[r.Next(0, b.Count)];
+                        EventImageForth = b[r.Next(0, b.Count)];
+                    }
 
                     if (SessionContent.photoSrcPath.Count > 0)
-                        imageForMovies = SessionContent.photoSrcPath[r.Next(0, SessionContent.photoSrcPath.Count - 1)].SrcPath;
+                        imageForMovies = SessionContent.photoSrcPath[r.Next(0, SessionContent.photoSrcPath.Count)].SrcPath;
                 });
 
             //actiom of back button
@@ -258,8 +260,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                             _creationRunning = true;
                             // Makes WPF query the CanExecute delegate again, which now returns
                             // false because _creationRunning is set, so the button is disabled
-                            // while creation runs.
-                            CommandManager.InvalidateRequerySuggested();
+                            // while creation runs. The requery is raised on the UI thread, whose
+                            // dispatcher runs it.
+                            DispatcherHelper.CheckBeginInvokeOnUI(CommandManager.InvalidateRequerySuggested);
                         }
 
                         try
