@@ -49,13 +49,20 @@ namespace Almelio.Desktop.BackgroundApp.Controls
             TranslateTransform translateFromRight = new TranslateTransform();
             translateFromRight.X = -(double)textBlock.Tag;
 
-            //If the effects already use this distance, leave them as they are
-            if (textBlock.TextEffects.Count > 0 && (textBlock.TextEffects.First().Transform as TranslateTransform).X == translateFromLeft.X)
+            //If the effects already use this distance and match the Text's length, leave them as they are
+            if (textBlock.TextEffects.Count == textBlock.Text.Length && (textBlock.TextEffects.First().Transform as TranslateTransform).X == translateFromLeft.X)
                 return;
 
             //Remove effects beyond the end of the Text
             while (textBlock.TextEffects.Count > textBlock.Text.Length)
                 textBlock.TextEffects.RemoveAt(textBlock.TextEffects.Count - 1);
+
+            //Give the kept effects this distance and stretch them to the end of the Text
+            for (int i = 0; i < textBlock.TextEffects.Count; i++)
+            {
+                textBlock.TextEffects[i].PositionCount = textBlock.Text.Length - i;
+                textBlock.TextEffects[i].Transform = translateFromLeft;
+            }
 
             //Create local TextEffects according to the Text in the TextBlock beginning at the LastTextLength
             for (int i = textBlock.TextEffects.Count; i < textBlock.Text.Length; i++)
