@@ -62,13 +62,13 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
         /// <summary>
         /// This is an exact comparison with 100. When items stay within 0 to 100, the mean reaches
-        /// 100 only when every item is at 100.
+        /// 100 only when every item is at 100. With no items it is false, as SessionProgress is 0.
         /// </summary>
         public bool IsPreparationCompleted
         {
             get
             {
-                double el = this.ProgressAggregator.Values.Select(x => x.PreparationProgress).Average();
+                double el = this.ProgressAggregator.Values.Select(x => x.PreparationProgress).DefaultIfEmpty().Average();
                 return el == 100;
             }
         }
@@ -77,7 +77,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         {
             get
             {
-                double item = ProgressAggregator.Values.Select(x => x.UploadProgress).Average();
+                double item = ProgressAggregator.Values.Select(x => x.UploadProgress).DefaultIfEmpty().Average();
                 return item == 100;
             }
         }
