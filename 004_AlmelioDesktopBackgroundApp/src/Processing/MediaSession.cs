@@ -129,7 +129,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         private void ProgressReport(Object state)
         {
             // Nothing is reported while progress is 0. Once it reaches exactly 100, that last
-            // report is sent and then Change(-1, -1) stops further callbacks.
+            // report is sent and then the timer is disposed, which stops further callbacks.
             if(SessionProgress > 0)
             {
                 _log.Debug("Reporting progress to the Event vsid {0}: {1:F2}", VsId, SessionProgress);
@@ -137,7 +137,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
             }
             if (SessionProgress == 100)
             {
-                _progressTimer.Change(-1, -1);
+                _progressTimer.Dispose();
             }
         }
 
