@@ -715,7 +715,9 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 {
                     _log.Error("Session {0} is not started", session.VsId);
 
-                    _apiClient.CancelVideoSession(session.VsId);
+                    // The catch below cancels it on the server and drops it here, so none of its
+                    // media is queued.
+                    throw new Exception(string.Format("Session {0} is not started", session.VsId));
                 }
 
                 // Media is queued only after every source is registered above, so _sourceHashMap

@@ -173,6 +173,22 @@ namespace Almelio.Tests.Create
         }
 
         [Fact]
+        public void RefusedMakeDropsTheSession()
+        {
+            var content = Content(new[] { Photo("unmade.jpg", 640, 480) }, new string[0]);
+            var session = SessionPipeline.CreateSession(content);
+            SessionErrorEventArgs error = null;
+            session.ReportError += (s, e) => error = e;
+            // A session already made is refused when it is made again.
+            Assert.Equal(STATUS_VALUE.OK, _api.MakeVideoSession(session.VsId));
+            SessionPipeline.StartSession(session).Wait();
+
+            Assert.False(session.IsSessionValid);
+            Assert.DoesNotContain(session, SessionPipeline.ActiveSessions);
+            Assert.Equal(SessionErrorEventArgs.ERROR_LEVEL.FATAL, error.ErrLvl);
+        }
+
+        [Fact]
         public void TracksPageListsTheThemesTracks()
         {
             var vm = new TracksViewModel(TrackFilter.theme, new SessionContent { ThemeID = 1 });
