@@ -15,6 +15,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     using Almelio.Desktop.BackgroundApp.WebApi.Objects;
     using NLog;
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Collections.Specialized;
@@ -48,9 +49,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         /// <summary>
         /// Filled in StartSession with the hash the server returns for each source object. The
         /// upload loop indexes it directly, so an object with no entry throws KeyNotFoundException,
-        /// which the loop handles as a fatal upload error.
+        /// which the loop handles as a fatal upload error. It is concurrent, since StartSession fills
+        /// it on a pool thread while the upload loop reads it.
         /// </summary>
-        private static Dictionary<IMediaObjectBase, string> _sourceHashMap = new Dictionary<IMediaObjectBase, string>();
+        private static IDictionary<IMediaObjectBase, string> _sourceHashMap = new ConcurrentDictionary<IMediaObjectBase, string>();
 
         /// <summary>
         /// These are overwritten by every source registration in StartSession. The last server

@@ -136,7 +136,7 @@ namespace Almelio.Tests.Create
             Assert.Empty(errors);
             Assert.Contains(_api.CheckVideoStatus(session.VsId).Result.session_status, new[] { VIDEO_STATUS.PRCS, VIDEO_STATUS.DRFT });
 
-            var hashes = (Dictionary<IMediaObjectBase, string>)typeof(SessionPipeline).GetField("_sourceHashMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var hashes = (IDictionary<IMediaObjectBase, string>)typeof(SessionPipeline).GetField("_sourceHashMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             foreach (IMediaObjectBase item in content.photoSrcPath.Cast<IMediaObjectBase>().Concat(content.videoSrcPath))
             {
                 string hash = hashes[item];
