@@ -357,9 +357,11 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 {
                                     // Images within the limit are still rotated and re-saved, so
                                     // every successfully prepared image is uploaded from a temp
-                                    // file.
+                                    // file. The format is taken first: a turned image's raw format is
+                                    // an in-memory bitmap, which has no encoder.
+                                    var format = image.RawFormat;
                                     image.RotateFlip(srcImage.Meta.Rotation);
-                                    image.Save(tempFile, image.RawFormat);
+                                    image.Save(tempFile, format);
                                 }
 
                                 uploadItem.TempFileName = tempFile;
