@@ -131,7 +131,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             {
                                 this._log.Error("Video processing critical exception: ", e);
 
-                                this._progressAggregator[videoSrc].SetPreparationCompleted(); trancodingSync.Set();
+                                // Cleared, not set: the next video's wait is for its own encoder.
+                                this._progressAggregator[videoSrc].SetPreparationCompleted(); trancodingSync.Reset();
                             }
                         }
                     }
