@@ -152,8 +152,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         try
                         {
                             using (var imgFileStream = new FileStream(imgSrc.SrcPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            using (var photo = Image.FromStream(imgFileStream))
                             {
-                                var photo = Image.FromStream(imgFileStream);
                                 photo.RotateFlip(imgSrc.Meta.Rotation);     // Rotate according metadata
                                 int maxPhotoSize = UserInfoService.Instance.UserSettings.general.transcoding.photo.max_dimension;
                                 string resPath = Path.GetTempFileName();
@@ -170,13 +170,15 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
 									_log.Debug("New image size: {0}x{1}", resWidth, resHeight);
 
-                                    Image resImage = new Bitmap(resWidth, resHeight);
-                                    using(var graphics = Graphics.FromImage(resImage))
+                                    using (Image resImage = new Bitmap(resWidth, resHeight))
                                     {
-                                        graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-										graphics.DrawImage(photo, 0, 0, resWidth, resHeight);
+                                        using(var graphics = Graphics.FromImage(resImage))
+                                        {
+                                            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                                            graphics.DrawImage(photo, 0, 0, resWidth, resHeight);
+                                        }
+                                        resImage.Save(resPath, photo.RawFormat);
                                     }
-									resImage.Save(resPath, photo.RawFormat);
                                 }
                                 else
                                 {
