@@ -154,6 +154,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             using (var imgFileStream = new FileStream(imgSrc.SrcPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                             using (var photo = Image.FromStream(imgFileStream))
                             {
+                                var photoFormat = photo.RawFormat;          // Before the turn, after which it has no encoder
                                 photo.RotateFlip(imgSrc.Meta.Rotation);     // Rotate according metadata
                                 int maxPhotoSize = UserInfoService.Instance.UserSettings.general.transcoding.photo.max_dimension;
                                 string resPath = Path.GetTempFileName();
@@ -177,12 +178,12 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                             graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                                             graphics.DrawImage(photo, 0, 0, resWidth, resHeight);
                                         }
-                                        resImage.Save(resPath, photo.RawFormat);
+                                        resImage.Save(resPath, photoFormat);
                                     }
                                 }
                                 else
                                 {
-                                    photo.Save(resPath, photo.RawFormat);
+                                    photo.Save(resPath, photoFormat);
                                 }
 
                                 await this._uploadQueue.SendAsync(new UploadItem { SrcFileName = imgSrc, TempFileName = resPath, IsPhoto = true });
