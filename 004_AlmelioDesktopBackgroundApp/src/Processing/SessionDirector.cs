@@ -329,6 +329,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                     var ids = SimpleIoc.Default.GetInstance<IMovieService>();
                     ids.ChangePollingInterval(INPROGRESS_POLLING_INTERVAL);
                 }
+                else
+                {
+                    throw new Exception(string.Format("Session {0} is not started", this.VsId));
+                }
 
                 this.OnReportProgress(null, new SessionProgressEventArgs(Resources.Uploading_Footage, 100));
 
