@@ -131,7 +131,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             {
                                 this._log.Error("Video processing critical exception: ", e);
 
-                                this._progressAggregator[videoSrc].SetPreparationCompleted(); trancodingSync.Set();
+                                // Cleared, not set: the next video's wait is for its own encoder.
+                                this._progressAggregator[videoSrc].SetPreparationCompleted(); trancodingSync.Reset();
                             }
                         }
                     }
@@ -151,8 +152,9 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         try
                         {
                             using (var imgFileStream = new FileStream(imgSrc.SrcPath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                            using (var photo = Image.FromStream(imgFileStream))
                             {
-                                var photo = Image.FromStream(imgFileStream);
+                                var photoFormat = photo.RawFormat;          // Before the turn, after which it has no encoder
                                 photo.RotateFlip(imgSrc.Meta.Rotation);     // Rotate according metadata
                                 int maxPhotoSize = UserInfoService.Instance.UserSettings.general.transcoding.photo.max_dimension;
                                 string resPath = Path.GetTempFileName();
@@ -169,17 +171,19 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
 									_log.Debug("New image size: {0}x{1}", resWidth, resHeight);
 
-                                    Image resImage = new Bitmap(resWidth, resHeight);
-                                    using(var graphics = Graphics.FromImage(resImage))
+                                    using (Image resImage = new Bitmap(resWidth, resHeight))
                                     {
-                                        graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-										graphics.DrawImage(photo, 0, 0, resWidth, resHeight);
+                                        using(var graphics = Graphics.FromImage(resImage))
+                                        {
+                                            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                                            graphics.DrawImage(photo, 0, 0, resWidth, resHeight);
+                                        }
+                                        resImage.Save(resPath, photoFormat);
                                     }
-									resImage.Save(resPath, photo.RawFormat);
                                 }
                                 else
                                 {
-                                    photo.Save(resPath, photo.RawFormat);
+                                    photo.Save(resPath, photoFormat);
                                 }
 
                                 await this._uploadQueue.SendAsync(new UploadItem { SrcFileName = imgSrc, TempFileName = resPath, IsPhoto = true });
@@ -324,6 +328,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 {
                     var ids = SimpleIoc.Default.GetInstance<IMovieService>();
                     ids.ChangePollingInterval(INPROGRESS_POLLING_INTERVAL);
+                }
+                else
+                {
+                    throw new Exception(string.Format("Session {0} is not started", this.VsId));
                 }
 
                 this.OnReportProgress(null, new SessionProgressEventArgs(Resources.Uploading_Footage, 100));

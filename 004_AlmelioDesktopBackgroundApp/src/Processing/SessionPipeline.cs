@@ -15,6 +15,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     using Almelio.Desktop.BackgroundApp.WebApi.Objects;
     using NLog;
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Collections.Specialized;
@@ -48,9 +49,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         /// <summary>
         /// Filled in StartSession with the hash the server returns for each source object. The
         /// upload loop indexes it directly, so an object with no entry throws KeyNotFoundException,
-        /// which the loop handles as a fatal upload error.
+        /// which the loop handles as a fatal upload error. It is concurrent, since StartSession fills
+        /// it on a pool thread while the upload loop reads it.
         /// </summary>
-        private static Dictionary<IMediaObjectBase, string> _sourceHashMap = new Dictionary<IMediaObjectBase, string>();
+        private static IDictionary<IMediaObjectBase, string> _sourceHashMap = new ConcurrentDictionary<IMediaObjectBase, string>();
 
         /// <summary>
         /// These are overwritten by every source registration in StartSession. The last server
@@ -355,9 +357,11 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 {
                                     // Images within the limit are still rotated and re-saved, so
                                     // every successfully prepared image is uploaded from a temp
-                                    // file.
+                                    // file. The format is taken first: a turned image's raw format is
+                                    // an in-memory bitmap, which has no encoder.
+                                    var format = image.RawFormat;
                                     image.RotateFlip(srcImage.Meta.Rotation);
-                                    image.Save(tempFile, image.RawFormat);
+                                    image.Save(tempFile, format);
                                 }
 
                                 uploadItem.TempFileName = tempFile;
@@ -715,7 +719,9 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 {
                     _log.Error("Session {0} is not started", session.VsId);
 
-                    _apiClient.CancelVideoSession(session.VsId);
+                    // The catch below cancels it on the server and drops it here, so none of its
+                    // media is queued.
+                    throw new Exception(string.Format("Session {0} is not started", session.VsId));
                 }
 
                 // Media is queued only after every source is registered above, so _sourceHashMap

@@ -136,7 +136,7 @@ namespace Almelio.Tests.Create
             Assert.Empty(errors);
             Assert.Contains(_api.CheckVideoStatus(session.VsId).Result.session_status, new[] { VIDEO_STATUS.PRCS, VIDEO_STATUS.DRFT });
 
-            var hashes = (Dictionary<IMediaObjectBase, string>)typeof(SessionPipeline).GetField("_sourceHashMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var hashes = (IDictionary<IMediaObjectBase, string>)typeof(SessionPipeline).GetField("_sourceHashMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             foreach (IMediaObjectBase item in content.photoSrcPath.Cast<IMediaObjectBase>().Concat(content.videoSrcPath))
             {
                 string hash = hashes[item];
@@ -169,6 +169,22 @@ namespace Almelio.Tests.Create
             {
                 _api.WrongHash = false;
             }
+            Assert.Equal(SessionErrorEventArgs.ERROR_LEVEL.FATAL, error.ErrLvl);
+        }
+
+        [Fact]
+        public void RefusedMakeDropsTheSession()
+        {
+            var content = Content(new[] { Photo("unmade.jpg", 640, 480) }, new string[0]);
+            var session = SessionPipeline.CreateSession(content);
+            SessionErrorEventArgs error = null;
+            session.ReportError += (s, e) => error = e;
+            // A session already made is refused when it is made again.
+            Assert.Equal(STATUS_VALUE.OK, _api.MakeVideoSession(session.VsId));
+            SessionPipeline.StartSession(session).Wait();
+
+            Assert.False(session.IsSessionValid);
+            Assert.DoesNotContain(session, SessionPipeline.ActiveSessions);
             Assert.Equal(SessionErrorEventArgs.ERROR_LEVEL.FATAL, error.ErrLvl);
         }
 
