@@ -63,7 +63,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 #region garbage
                 if (Directory.Exists(temporaryFolderThatMustBeDeleted))
                 {
-                    Directory.Delete(temporaryFolderThatMustBeDeleted);
+                    Directory.Delete(temporaryFolderThatMustBeDeleted, true);
                 }
                 if (!Directory.Exists(AppUpdateDirectory))
                 {
@@ -89,7 +89,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                             }
                             else
                             {
-                                _updaterPath = GetDownloadedInstaller();
+                                _updaterPath = GetDownloadedInstaller() ?? await DownloadUpdate(updateInfo);
                             }
                             _log.Debug("Download completed. Update ready");
                             if (!string.IsNullOrEmpty(_updaterPath))
@@ -101,7 +101,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                         }
                         catch (Exception ex)
                         {
-                            _log.Error("Updater exception:", ex);
+                            _log.Error(ex, "Updater exception:");
                             lock (this)
                             {
                                 IsChecking = false;
@@ -136,7 +136,11 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             }
             catch (Exception ex)
             {
-                _log.Error("Updater exception:", ex);
+                _log.Error(ex, "Updater exception:");
+                lock (this)
+                {
+                    IsChecking = false;
+                }
             }
         }
 
@@ -173,18 +177,13 @@ namespace Almelio.Desktop.BackgroundApp.Providers
 
             UpdateWindow popupUpdate = new UpdateWindow();
             popupUpdate.DataContext = new NotificationViewModel("What's new in this version?", "", "VERSION UPDATE", null,
-                updateInfo.release_notes.Split(new[] { "\r\n" }, StringSplitOptions.None));
+                updateInfo.release_notes?.Split(new[] { "\r\n" }, StringSplitOptions.None));
             bool? popupResult = popupUpdate.ShowDialog();
             if (popupResult.HasValue && popupResult.Value)
             {
                 // close the app
                 System.Windows.Application.Current.MainWindow.Close();
-                Process.Start(new ProcessStartInfo("cmd.exe")
-                {
-                    CreateNoWindow = true,
-                    WindowStyle = ProcessWindowStyle.Hidden,
-                    Arguments = "/C \"\"" + updatePath + "\" /updatemode\""
-                });
+                Process.Start(updatePath, "/updatemode");
 
                 Settings.Default.UpgradeRequired = false;
                 Settings.Default.Save();

@@ -47,6 +47,10 @@ namespace Almelio.Tests.App
                 var movieService = new MovieService(apiClient);
                 var cacheService = new CacheService(apiClient);
                 // AppUpdater's timer checks at once; with no server answering, the check clears the upgrade flag.
+                // First it deletes an older version's temporary folder, files and all.
+                var oldTemp = Path.Combine(TestHome.AppData, "Almelio_Temp");
+                Directory.CreateDirectory(oldTemp);
+                File.WriteAllText(Path.Combine(oldTemp, "setup.log"), "old");
                 Settings.Default.UpgradeRequired = true;
                 var appUpdater = new AppUpdater(apiClient);
                 var eventModel = new EventModel(driveWatchdog, folderWatchdog, eventProcessor);
@@ -57,6 +61,7 @@ namespace Almelio.Tests.App
                 Assert.Same(eventModel, SimpleIoc.Default.GetInstance<EventModel>());
                 Assert.Same(appUpdater, SimpleIoc.Default.GetInstance<AppUpdater>());
                 Assert.True(SpinWait.SpinUntil(() => !Settings.Default.UpgradeRequired && !appUpdater.IsChecking, TimeSpan.FromSeconds(20)));
+                Assert.False(Directory.Exists(oldTemp));
                 Assert.True(Directory.Exists(Path.Combine(TestHome.AppData, "Almelio", "Cache")));
 
                 driveWatchdog.Stop();

@@ -34,7 +34,8 @@ namespace Almelio.Tests.App
         /// <summary>
         /// The update check against the server stand-in: a newer version's installer is downloaded and
         /// UpgradeRequired is set (the update window, which needs WPF, is not reached here); once the
-        /// versions match, the check finds none, deletes the installer and clears the flag.
+        /// versions match, the check finds none, deletes the installer and clears the flag. A flag left set without
+        /// its installer downloads it again; a version that cannot be read fails that check only.
         /// </summary>
         [Fact]
         public void CheckDownloadsNewerInstallerAndFindsNoneAtSameVersion()
@@ -53,6 +54,15 @@ namespace Almelio.Tests.App
             updater.Check(true);
             WaitFor(() => !Settings.Default.UpgradeRequired);
             Assert.False(File.Exists(installer));
+
+            Settings.Default.UpgradeRequired = true;
+            _server.SetVersion("99.0.0.0", "");
+            updater.Check(true);
+            WaitFor(() => File.Exists(installer) && !updater.IsChecking);
+
+            _server.SetVersion("not a version", "");
+            updater.Check(true);
+            WaitFor(() => !updater.IsChecking);
         }
 
         /// <summary>
