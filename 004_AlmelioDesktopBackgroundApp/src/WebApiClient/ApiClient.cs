@@ -238,7 +238,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         private void handleHttpError(string HttpErrorMessage, string email)
         {
             string empty = string.Empty;
-            if (Regex.Match(HttpErrorMessage, "[0-9]{3}").Success)
+            if (Regex.Match(HttpErrorMessage ?? string.Empty, "[0-9]{3}").Success)
             {
                 string str = Regex.Match(HttpErrorMessage, "[0-9]{3}").Groups[0].Value;
                 this._log.Info("autorize error code {0}", (object)str);
@@ -422,7 +422,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             RestRequest request = new RestRequest("api/device/connect", HttpMethod.Post);
             request.AddParameter("device_code", (object)deviceCode);
             Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request).Result;
-            this._log.Info<STATUS_VALUE>("ConnectCode result: {0}", status.status);
+            this._log.Info<STATUS_VALUE>("ConnectCode result: {0}", status != null ? status.status : STATUS_VALUE.FAIL);
         }
 
         public async Task<STATUS_VALUE> RegisterDevice()
@@ -491,7 +491,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             RestRequest request = new RestRequest("api/video/mine", HttpMethod.Post);
             request.AddParameter("sz", (object)SingletonBase<DeviceInfoService>.Instance.DevId);
             DeviceCode deviceCode = await this.ExecuteAsync<DeviceCode>(request);
-            return deviceCode.device_code;
+            return deviceCode?.device_code;
         }
 
         public async Task<MyVideoResponse> GetMyMovies(MyVideosRequest req)
@@ -728,7 +728,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             this._log.Info("GetMyMovie request hash {0}", (object)hash);
             RestRequest request = new RestRequest("api/video/" + hash, HttpMethod.Get);
             MySingleMovieResponse singleMovieResponse = await this.ExecuteAsync<MySingleMovieResponse>(request);
-            if (singleMovieResponse.status == STATUS_VALUE.OK)
+            if (singleMovieResponse != null && singleMovieResponse.status == STATUS_VALUE.OK)
                 return new VideoItem()
                 {
                     vsid = singleMovieResponse.vsid,
@@ -740,7 +740,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                     url = singleMovieResponse.url,
                     date = singleMovieResponse.date
                 };
-            this._log.Error("GetMyMovie error: {0}", (object)singleMovieResponse.error);
+            this._log.Error("GetMyMovie error: {0}", (object)singleMovieResponse?.error);
             return (VideoItem)null;
         }
 
