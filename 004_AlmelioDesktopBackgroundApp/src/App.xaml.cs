@@ -74,6 +74,7 @@ namespace Almelio.Desktop.BackgroundApp
                 catch (Exception ex)
                 {
                     _log.Error("problem in App() can't open main window:", ex.Message);
+                    Environment.Exit(-2);
                 }
             }
         }
