@@ -155,7 +155,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
 
         private async Task<string> DownloadUpdate(UpdateData updateInfo)
         {
-            var file = updateInfo.installation_file.Split('/').Last();
+            var file = Path.GetFileName(updateInfo.installation_file.Split('/').Last());  // kept inside AppUpdateDirectory
             _log.Debug("Downloading application update {0}", updateInfo.installation_file);
             _updaterPath = Path.Combine(AppUpdateDirectory, file);
             using (var httpClient = new HttpClient())
