@@ -100,10 +100,12 @@ namespace Almelio.Desktop.BackgroundApp.Model
             {
                 _log.Debug("Waiting for ExtractionCompleted completion...");
 
-                // The handler stays subscribed, so every later ExtractionCompleted calls callback
-                // again with the same task, since TrySetResult keeps only the first result.
-                _eventMng.ExtractionCompleted += (object obj, IList<Event> e) =>
+                // The handler unsubscribes itself, so only the first ExtractionCompleted after this
+                // call answers it.
+                ExtactionCompletedEventHandler handler = null;
+                handler = (object obj, IList<Event> e) =>
                 {
+                    _eventMng.ExtractionCompleted -= handler;
                     _log.Debug("ExtractionCompleted finished...");
 
                     // ToList copies the new events before SetOldEvents runs, so the result does
@@ -113,6 +115,7 @@ namespace Almelio.Desktop.BackgroundApp.Model
                     
 					_eventMng.SetOldEvents();
                 };
+                _eventMng.ExtractionCompleted += handler;
             }
             else
             {

@@ -77,6 +77,35 @@ namespace Almelio.Tests.App
             }
         }
 
+        /// <summary>
+        /// A processor whose extraction can be completed again, as its waiting timer and the scan's
+        /// end both complete it when they meet.
+        /// </summary>
+        private class RepeatingProcessor : EventProcessor
+        {
+            public RepeatingProcessor(FolderWatchdog folderWatchdog, ConfigurationHost config) : base(folderWatchdog, config) { }
+            public void Complete() { OnExtractionCompleted(this, EventsStore); }
+        }
+
+        [Fact]
+        public void AnEarlyRequestIsAnsweredOnceThoughExtractionCompletesTwice()
+        {
+            SimpleIoc.Default.Reset();
+            SimpleIoc.Default.Register<IApiClient>(() => null);
+            var config = new ConfigurationHost();
+            var folderWatchdog = new FolderWatchdog(config);
+            using (var processor = new RepeatingProcessor(folderWatchdog, config))
+            {
+                var model = new EventModel(new DriveWatchdog(config), folderWatchdog, processor);
+                int calls = 0;
+                model.BeginGetEventsAsync(null, r => calls++, null);
+                processor.Complete();
+                processor.Complete();
+                Assert.Equal(1, calls);
+            }
+            SimpleIoc.Default.Reset();
+        }
+
         [Fact]
         public void ScanFoldersChangedInSettingsAreScannedAgain()
         {
