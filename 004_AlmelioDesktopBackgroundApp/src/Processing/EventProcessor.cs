@@ -500,11 +500,11 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
       if (list.Count < maxVideos)
       {
-        if (list.Sum(x => x.Duration) < maxDuration)
+        if (list.Sum(x => x.Duration) < currentDuration)
         {
-          // From here the running total counts only the chosen videos and is compared with the
-          // whole maxDuration.
-          currentDuration = list.Sum(x => x.Duration);
+          // From here the running total counts the photos (maxDuration less the video budget)
+          // and the chosen videos, and is compared with the whole maxDuration.
+          currentDuration = maxDuration - currentDuration + list.Sum(x => x.Duration);
           var secondHighQualityVideoItems = allVideos.Where(x => x.FrameHeight < _config.highQualityVideoSize && x.FrameWidth < _config.highQualityVideoSize);
           var additionalVideoItems = secondHighQualityVideoItems.OrderBy(y => y.Duration).ToList();
 

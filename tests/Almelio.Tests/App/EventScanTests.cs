@@ -139,6 +139,25 @@ namespace Almelio.Tests.App
             }
         }
 
+        [Fact]
+        public void BestFootageWithLowResolutionClipsStaysWithinTheEventsLength()
+        {
+            using (var tree = new MediaTree())
+            {
+                var config = new ConfigurationHost();
+                var processor = NewProcessor(new FolderWatchdog(config), config);
+                var dir = tree.Dir("Lake");
+                var day = new DateTime(2021, 9, 5, 12, 0, 0);
+                var photos = Enumerable.Range(0, 20).Select(i => MediaObjectFactory.CreateNew(tree.Photo(dir, i + ".jpg", 400, 300, day)));
+                var clips = Enumerable.Range(0, 2).Select(i => MediaObjectFactory.CreateNew(tree.Clip(dir, i + ".mp4", day, 65)));
+
+                // A free event holds 180 s: 20 photos at 3 s leave room for one 65 s clip, not two.
+                var best = processor.SelectBestFootage(photos.Concat(clips).ToList());
+                Assert.Equal(20, best.OfType<IImageObject>().Count());
+                Assert.Single(best.OfType<IVideoObject>());
+            }
+        }
+
         /// <summary>
         /// The toast's view model as EventProcessor.ShowScanCompletedNotification makes it (the toast
         /// itself needs WPF).
