@@ -735,7 +735,14 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     #endregion
 
     #region Dispose
-    public void Dispose() { }
+    public void Dispose()
+    {
+      _waitingTimer.Dispose();
+      _folderWatchdog.ScanAborted -= _folderWatchdog_ScanAborted;
+      _folderWatchdog.ScanCompleted -= _folderWatchdog_ScanCompleted;
+      _folderWatchdog.ScanFolderFinished -= _folderWatchdog_ScanFolderFinished;
+      Messenger.Default.Unregister(this);
+    }
     #endregion
 
   }

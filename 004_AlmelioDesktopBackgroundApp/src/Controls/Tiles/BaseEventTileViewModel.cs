@@ -140,6 +140,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
             {
               var winner = RegisteredModels.ElementAt(candidates.ElementAt( new Random().Next(0,candidates.Count())));
               winner.onGalleryChange(state, new EventArgs());
+              _LastWinner = RegisteredModels.IndexOf(winner);
             }
             else
             {
