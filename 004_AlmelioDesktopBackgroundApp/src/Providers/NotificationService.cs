@@ -84,7 +84,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
 
                 // If scanning state notification already shows - remove it and display a new one
                 var scanNotifications = notifications.CustomNotificationList
-                    .Where(x => x is ScanningViewModel || x is ScanCompletedViewModel);
+                    .Where(x => x is ScanningViewModel || x is ScanCompletedViewModel).ToList();
 
                 for (int count = 0; count < scanNotifications.Count(); count++) {
                     if (scanNotifications.ElementAt(count) != null)
