@@ -38,15 +38,16 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                 // event is swapped. A new property that depends on the event must be added to this
                 // list, or the tile will keep showing values from the old event.
                 RaisePropertyChanged("EventName");
+                RaisePropertyChanged("FullEventName");
                 RaisePropertyChanged("EventDate");
                 RaisePropertyChanged("BestFootage");
                 RaisePropertyChanged("Footage");
                 RaisePropertyChanged("VideoFootage");
-                RaisePropertyChanged("ImageFootage");
+                RaisePropertyChanged("PhotoFootage");
                 RaisePropertyChanged("FootageAmount");
                 RaisePropertyChanged("SelectedFootage");
                 RaisePropertyChanged("BestVideoFootage");
-                RaisePropertyChanged("BestImageFootage");
+                RaisePropertyChanged("BestPhotoFootage");
                 RaisePropertyChanged("BestFootageAmount");
                 RaisePropertyChanged("IsNew");
                 RaisePropertyChanged("FootageInfo");

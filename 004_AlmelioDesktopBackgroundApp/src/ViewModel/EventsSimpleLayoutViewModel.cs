@@ -38,7 +38,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 try
                 {
                     _log.Debug("Movie notification received vsid={0}", newmovie.vsid);
-                    var list = EventList.ControlList.Cast<NormalEventTileViewModel>().Select(x => x.CurrentTileVM).OfType<InProgressEventTileViewModel>();
+                    var list = EventList.ControlList.OfType<NormalEventTileViewModel>().Select(x => x.CurrentTileVM).OfType<InProgressEventTileViewModel>();
                     if (list.Any())
                     {
                         // The tile id is compared as text because vsid is a string. Only the first
@@ -180,9 +180,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                     if (EventList != null && EventList.ControlList.Count() >= 1)
                     {
                         var firstEmpty = EventList.ControlList.OfType<MakeFirstMovieViewModel>().FirstOrDefault();
-                        // The placeholder is removed only when real tiles exist beside it, so the
-                        // screen is never left empty.
-                        if (firstEmpty != null && EventList.ControlList.Count > 1)
+                        // The placeholder is removed only when new tiles come in to replace it, so
+                        // the screen is never left empty.
+                        if (firstEmpty != null && events.Count > 0)
                         {
                             DispatcherHelper.RunAsync(() => EventList.ControlList.Remove(firstEmpty));
                         }

@@ -207,6 +207,11 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                     return;
                 }
 
+                // Swapping the tile before the worker starts turns CreateSessionCmd off: its
+                // CanExecute allows a start only while CurrentTileVM is a NormalEventTileViewModel,
+                // so a second click cannot start a second session for the same event.
+                CurrentTileVM = new SessionStartedPreparationEventTileViewModel(this);
+
                 // From here the work runs off the UI thread. Every dialog and window is therefore
                 // sent through the dispatcher.
                 Task.Factory.StartNew(async () =>
@@ -254,6 +259,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                         // invalid and no session is created.
                         if (footageDuration <= settings.general.session_limit.min_total_src)
                         {
+                            CurrentTileVM = this;
                             Application.Current.Dispatcher.Invoke(() =>
                             {
                                 ShowWarningPopUp("ERROR", "Event not valid. Some items are not available. Please recreate the event.", "BACK");
@@ -267,12 +273,6 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                         // add-footage prompt.
                         if (IsWithinSessionLimits(settings, content, footageDuration))
                         {
-                            // Swapping the tile before the session is created turns
-                            // CreateSessionCmd off: its CanExecute allows a start only while
-                            // CurrentTileVM is a NormalEventTileViewModel, so a second click
-                            // cannot start a second session for the same event.
-                            CurrentTileVM = new SessionStartedPreparationEventTileViewModel(this);
-
                             var session = SessionPipeline.CreateSession(content);
                             session.ReportProgress += (object sender, SessionProgressEventArgs status) =>
                             {
@@ -357,6 +357,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                         }
                         else
                         {
+                            CurrentTileVM = this;
                             if (settings.active_package == null)
                             {
                                 // Dispatcher.Invoke is synchronous and the window is shown with
