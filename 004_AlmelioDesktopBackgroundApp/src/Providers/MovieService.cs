@@ -51,9 +51,10 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         private long _currentTimeInterval;
         /// <summary>
         /// Created with due time -1, so it never fires before start(). Callbacks run on thread-pool
-        /// threads, and a slow tick can overlap the next one.
+        /// threads; a tick that starts while another is running waits for it on tickLock.
         /// </summary>
         private readonly System.Threading.Timer requestToServerTimer;
+        private readonly SemaphoreSlim tickLock = new SemaphoreSlim(1, 1);
 
         #endregion
 
@@ -174,18 +175,20 @@ namespace Almelio.Desktop.BackgroundApp.Providers
 
         private void start()
         {
-            //start polling
-            ChangePollingInterval(POLL_INTERVAL);
+            //start polling; movies still processing since before stop() keep the short interval
+            ChangePollingInterval(prcsMovies.Count > 0 ? SHORT_POLL_INTERVAL : POLL_INTERVAL);
         }
         
         public void stop()
         {
-            //stop polling
+            //stop polling; the next start() then sets an interval again
             requestToServerTimer.Change(-1, -1);
+            _currentTimeInterval = 0;
         }
 
         async private void requestToServertimer_Tick(object state)
         {
+            await tickLock.WaitAsync();
             try
             {
                 _log.Debug("Movie polling tick");
@@ -311,6 +314,10 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 // Any failure ends this tick only. The timer retries on its next period. Without
                 // this catch, an exception in this async void method would go unhandled.
                 _log.Error("MovieService polling exception:", ex);
+            }
+            finally
+            {
+                tickLock.Release();
             }
         }
 

@@ -6,12 +6,14 @@ using System.Net;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Almelio.Desktop.BackgroundApp.Controls.Tiles;
 using Almelio.Desktop.BackgroundApp.Helpers;
 using Almelio.Desktop.BackgroundApp.Model;
 using Almelio.Desktop.BackgroundApp.Properties;
 using Almelio.Desktop.BackgroundApp.Providers;
 using Almelio.Desktop.BackgroundApp.ViewModel;
+using Almelio.Desktop.BackgroundApp.WebApi;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.BackgroundApp.WebApiClient;
 using Almelio.Tests.App;
@@ -119,6 +121,16 @@ namespace Almelio.Tests.Movies
             return _api.GetMyMovies(new MyVideosRequest { page = "1", sz = 100, sts = sts, with_drafts = "1" }).Result.items;
         }
 
+        /// <summary>
+        /// What the movie service hears of Settings' Sign out and of the next sign-in (the client keeps
+        /// its session, so the test goes on with it).
+        /// </summary>
+        private static void SignOutAndIn()
+        {
+            Messenger.Default.Send<NotificationMessage, MovieService>(Message.SIGNOUT);
+            Messenger.Default.Send<PropertyChangedMessage<bool>, MovieService>(new PropertyChangedMessage<bool>(false, true, "IsAuthorized"));
+        }
+
         private static void Until(Func<bool> condition)
         {
             Assert.True(SpinWait.SpinUntil(condition, Timeout), "timed out");
@@ -165,6 +177,74 @@ namespace Almelio.Tests.Movies
             {
                 if (service != null)
                     service.stop();
+            }
+        }
+
+        [Fact]
+        public void MovieServicePollsAgainWhenTheUserSignsInAfterSigningOut()
+        {
+            var inProcess = 0;
+            var created = 0;
+            Messenger.Default.Register<VideoItem>(this, NotificationType.MovieInProcess, item => Interlocked.Increment(ref inProcess));
+            Messenger.Default.Register<VideoItem>(this, NotificationType.MovieCreated, item => Interlocked.Increment(ref created));
+            MovieService service = null;
+            try
+            {
+                SignUp(api => service = new MovieService(api));
+                // The movie starts after the sign-in's poll; the next one is 10 minutes away.
+                Thread.Sleep(1000);
+                var movie = StartMovie();
+                SignOutAndIn();
+                Until(() => inProcess == 1);
+
+                // Signed out while the movie is processing: the sign-in polls at once again.
+                Thread.Sleep(1000);
+                SendFootage(movie);
+                Until(() => _api.CheckVideoStatus(movie.Item1).Result.session_status == VIDEO_STATUS.DRFT);
+                SignOutAndIn();
+                Until(() => created == 1);
+            }
+            finally
+            {
+                if (service != null)
+                    service.stop();
+            }
+        }
+
+        [Fact]
+        public void MovieServiceRunsOneTickAtATime()
+        {
+            // A new processing movie polls again at once, while this tick waits for its status.
+            var listed = VIDEO_STATUS.PRCS;
+            var status = new TaskCompletionSource<VideoStatus>();
+            var checks = 0;
+            var errors = 0;
+            var api = new StubbedApiClient(null)
+            {
+                Mine = req => Task.FromResult(new MyVideoResponse { items = new[] { new VideoItem { vsid = "7", title = "Trip", status = listed } } }),
+                Status = vsid => { Interlocked.Increment(ref checks); return status.Task; }
+            };
+            Messenger.Default.Register<VideoItem>(this, NotificationType.MovieError, item => Interlocked.Increment(ref errors));
+            // Mono fails the first method it compiles that needs NotificationService (its WPF field);
+            // failed once here, the polling tick then compiles.
+            Record.Exception(() => NotificationService.Close());
+            var service = new MovieService(api);
+            try
+            {
+                service.ChangePollingInterval();
+                Until(() => checks == 1);
+                Thread.Sleep(1000);
+                Assert.Equal(1, checks);
+
+                listed = VIDEO_STATUS.ERR;
+                status.SetResult(new VideoStatus { session_status = VIDEO_STATUS.ERR });
+                Until(() => api.Pages.Count == 2);
+                Thread.Sleep(500);
+                Assert.Equal(1, errors);
+            }
+            finally
+            {
+                service.stop();
             }
         }
 
