@@ -126,6 +126,8 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 // repeat call before the response is skipped.
                 if (num <= NumPages && num != nextPageFilter)
                 {
+                    // Set before the request, so a repeat call while it is awaited is skipped.
+                    nextPageFilter = num;
                     MyVideoResponse movies = await _movieModel.GetMyMovies(num);
                     CurrentPage = movies.curr_page;
                     NumPages = movies.num_pages;
@@ -137,13 +139,12 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         }
                     });
                 }
-                // Set even when the request was skipped. It is not reached if the fetch throws, so
-                // a failed page can be asked for again.
-                nextPageFilter = num;
             }
             catch (Exception ex)
             {
                 _log.Error("Failed to retrieve user movies", ex);
+                // Cleared when the fetch throws, so a failed page can be asked for again.
+                nextPageFilter = 0;
             }
         }
 
@@ -239,9 +240,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                                   await LoadMovies();
                                   IsLoading = false;
                                   _log.Debug("Finish movie loading");
-                                  // Moves the filter off the last requested page, so that page can
-                                  // be fetched again after a reload.
-                                  nextPageFilter--;
+                                  // Clears the filter, so that every page after the reloaded first
+                                  // one can be fetched again.
+                                  nextPageFilter = 0;
                               }
                               else
                               {

@@ -269,6 +269,17 @@ namespace Almelio.Tests.Movies
             Assert.False(myMovies.IsLoading);
             Assert.Equal(2, myMovies.NumPages);
             Assert.Equal(10, myMovies.MovieList.ControlList.OfType<MovieInProgressTileViewModel>().Count());
+
+            // Scrolled to the bottom twice before the second page arrives: it is asked for once.
+            var api = new StubbedApiClient(_api);
+            SimpleIoc.Default.Unregister<IApiClient>();
+            SimpleIoc.Default.Register<IApiClient>(() => api);
+            myMovies = new MyMoviesViewModel();
+            myMovies.LoadMovies().Wait();
+            myMovies.PageEnded = true;
+            myMovies.PageEnded = true;
+            Until(() => myMovies.CurrentPage == 2);
+            Assert.Equal(new[] { "1", "2" }, api.Pages);
         }
 
         [Fact]
