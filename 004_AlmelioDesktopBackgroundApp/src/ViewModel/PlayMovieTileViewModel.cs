@@ -195,15 +195,19 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         // so the command cannot be started twice from the button.
                         SaveButtonVisibility = false;
                         SaveMovieStateLoaderVisibility = true;
+                        // Download shows once the video is in the album; a failed add shows Save again.
+                        var saved = false;
                         var task = Task.Factory.StartNew(() =>
                         {
-                            AddVideoToAlbum(_movie.hash);
                             var hasPurchased = _movie.status == VIDEO_STATUS.DRFT;
-                            Reporter.Instance.SaveMovieReport(_movie.vsid, hasPurchased, true, null, "PC");
+                            saved = AddVideoToAlbum(_movie.hash).Result;
+                            if (saved)
+                                Reporter.Instance.SaveMovieReport(_movie.vsid, hasPurchased, true, null, "PC");
                         }).ContinueWith(t =>
                         {
                             SaveMovieStateLoaderVisibility = false;
-                            DownloadButtonVisibility = true;
+                            DownloadButtonVisibility = saved;
+                            SaveButtonVisibility = !saved;
                         });
 
                         await task;
@@ -286,7 +290,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             get
             {
                 if (deleteMovie == null)
-                    deleteMovie = new RelayCommand(() =>
+                    deleteMovie = new RelayCommand(async () =>
                     {
                         MessageBoxResult res = MessageBoxResult.Cancel;
                         // The confirmation is shown on the UI thread with the main window as
@@ -294,13 +298,16 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         res = MessageBox.Show(Application.Current.MainWindow, "Are you sure?", "Delete movie", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
                         try
                         {
-                            Task.Run(() =>
+                            // Awaited, so the catch below gets what fails inside the task.
+                            await Task.Run(() =>
                             {
                                 if (res == MessageBoxResult.OK)
                                 {
                                     // Order: server delete, then removal from the My Movies list
-                                    // and the local cache, then navigation back to that list.
-                                    _ApiClient.DeleteMovie(_movie.hash);
+                                    // and the local cache, then navigation back to that list. A
+                                    // failed server delete leaves the list and the cache alone.
+                                    if (_ApiClient.DeleteMovie(_movie.hash).Result == STATUS_VALUE.FAIL)
+                                        throw new InvalidOperationException("The server did not delete the movie");
                                     ViewModelLocator.MyMovies.DeleteMovieFromList(_movie.hash);
                                     DataFromCache.DeleteMovieFromCache(_movie.url);
                                     ViewModelLocator.Main.ExecuteMyMoviesCommand();
@@ -392,10 +399,10 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         /// <summary>
         /// Finds the album titled exactly "PC" (case-sensitive). If none exists it creates it once
         /// and lists the albums again. It then adds the video. On success the local status becomes
-        /// DONE and the item is broadcast with the MovieDone token. Every exception is logged at
-        /// Info level and swallowed.
+        /// DONE, the item is broadcast with the MovieDone token and true is returned. Every
+        /// exception is logged at Info level and swallowed, and gives false.
         /// </summary>
-        private async void AddVideoToAlbum(string videoHash)
+        private async Task<bool> AddVideoToAlbum(string videoHash)
         {
             try
             {
@@ -422,6 +429,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
                     //send updated video tile to ViewModelMyMovies to change status flag
                     Messenger.Default.Send(Movie, NotificationType.MovieDone);
+                    return true;
                 }
                     
             }
@@ -429,6 +437,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             {
                 _log.Info("AddVideoToAlbum exception {0}", ex.Message);
             }
+            return false;
         }
     }
 }

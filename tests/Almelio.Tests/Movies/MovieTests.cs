@@ -305,6 +305,15 @@ namespace Almelio.Tests.Movies
             Assert.Equal("PC", _api.GetVideoAlbums().Result.Single().title);
             Assert.Equal(draft.vsid, Mine(VIDEO_STATUS.DONE).Single().vsid);
             Assert.Empty(Mine(VIDEO_STATUS.DRFT));
+
+            // Deleted on the server meanwhile: the add fails, so Save shows again, not Download.
+            Assert.Equal(STATUS_VALUE.OK, _api.DeleteMovie(draft.hash).Result);
+            page = (PlayMovieTileViewModel)FormatterServices.GetUninitializedObject(typeof(PlayMovieTileViewModel));
+            page.Movie = draft;
+            page.SaveMovie.Execute(null);
+            Until(() => !page.SaveMovieStateLoaderVisibility);
+            Assert.False(page.DownloadButtonVisibility);
+            Assert.True(page.SaveButtonVisibility);
         }
 
         [Fact]
