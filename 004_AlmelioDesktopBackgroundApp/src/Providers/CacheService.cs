@@ -346,16 +346,16 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             // deletes the least recently accessed movies first, until the estimate is 100 MB or
             // less.
             int delete_index = sortedFoldersListByDateDescending.Count() - 1;
-            int folder_size = GetFolderSize(MovieCacheDirectory);
-            int file_size = 0;
+            double folder_size = GetFolderSize(MovieCacheDirectory);
+            double file_size = 0;
 
             do
             {
                 var item = sortedFoldersListByDateDescending.ElementAt(delete_index);
                 var file = new FileInfo(item.Value);
-                // Sizes are whole megabytes rounded down: a 1.5 MB file counts as 1 and a 500 KB
-                // file as 0.
-                file_size = (int)file.Length / TO_MEGABYTES;
+                // Sizes are fractional megabytes: a 1.5 MB file counts as 1.5 and a 500 KB file as
+                // about 0.49.
+                file_size = (double)file.Length / TO_MEGABYTES;
                 folder_size -= file_size;
                 File.Delete(sortedFoldersListByDateDescending.ElementAt(delete_index).Value);
                 delete_index--;
@@ -377,7 +377,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 folderSize += (UInt64)new FileInfo(name).Length;
             }
 
-            return (Int32)folderSize / TO_MEGABYTES;
+            return (Int32)(folderSize / (UInt64)TO_MEGABYTES);
         }
 
         /// <summary>
@@ -385,14 +385,14 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         /// </summary>
         private IEnumerable<KeyValuePair<DateTime, string>> SortListOfMoviesFilesByDate(IList<string> CachedMovies)
         {
-            var sortedDictionary = new Dictionary<DateTime, string>();
+            var sortedDictionary = new List<KeyValuePair<DateTime, string>>();
             foreach (string cachedMovie in CachedMovies)
             {
                 // Age is the last access time, so a movie that was recently played counts as new
                 // however long ago it was stored.
                 DateTime accessTime = File.GetLastAccessTime(cachedMovie);
 
-                sortedDictionary.Add(accessTime, cachedMovie);
+                sortedDictionary.Add(new KeyValuePair<DateTime, string>(accessTime, cachedMovie));
             }
             return from entry in sortedDictionary orderby entry.Key descending select entry;
         }

@@ -26,7 +26,8 @@ namespace Almelio.Tests.Movies
 {
     /// <summary>
     /// Made movies against the server stand-in: polling, the My Movies pages, save, delete and the
-    /// download check. Each test signs up a new account through the app's ApiClient.
+    /// download check. Each test signs up a new account through the app's ApiClient; the cache's size
+    /// trim needs no server.
     /// </summary>
     [Collection(ServerCollection.Name)]
     public class MovieTests : IDisposable
@@ -352,6 +353,34 @@ namespace Almelio.Tests.Movies
             Assert.Null(_api.GetUserSettings().Result.active_package);
             _server.SetUserPaid(_email);
             Assert.NotNull(_api.GetUserSettings().Result.active_package);
+        }
+
+        [Fact]
+        public void CacheTrimDeletesTheOldestMoviesOfAFolderOverTwoGigabytes()
+        {
+            var folder = Path.Combine(TestHome.AppData, "Almelio", "Cache", "Temp");
+            var old = Path.Combine(folder, "old.mp4");
+            var recent = Path.Combine(folder, "recent.mp4");
+            Directory.CreateDirectory(folder);
+            try
+            {
+                // Sparse files: their lengths count, and they take no disk.
+                using (var file = File.Create(old))
+                    file.SetLength(3L << 30);
+                using (var file = File.Create(recent))
+                    file.SetLength(50L << 20);
+                File.SetLastAccessTime(old, DateTime.Now.AddDays(-2));
+                File.SetLastAccessTime(recent, DateTime.Now.AddDays(-1));
+
+                new CacheService().CleanTempDictionaryInCache().Wait();
+                Assert.False(File.Exists(old));
+                Assert.True(File.Exists(recent));
+            }
+            finally
+            {
+                File.Delete(old);
+                File.Delete(recent);
+            }
         }
     }
 }
