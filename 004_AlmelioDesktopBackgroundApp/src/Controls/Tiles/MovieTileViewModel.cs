@@ -28,7 +28,10 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                 _movie = value;
                 // The derived display properties read _movie, so each is re-notified when Movie
                 // changes.
+                RaisePropertyChanged("Movie");
                 RaisePropertyChanged("MovieName");
+                RaisePropertyChanged("FullMovieName");
+                RaisePropertyChanged("MovieUrl");
                 RaisePropertyChanged("MovieThumb");
                 RaisePropertyChanged("MovieDate");
                 RaisePropertyChanged("MovieStatus");
