@@ -54,6 +54,7 @@ namespace Almelio.Desktop.BackgroundApp.View
                 this.InitializeComponent();
 
                 Loaded += PlayMovie_Loaded;
+                Unloaded += PlayMovie_Unloaded;
 
                 // The delete click pauses playback. Cancelling the delete resumes it on the UI
                 // thread.
@@ -105,6 +106,25 @@ namespace Almelio.Desktop.BackgroundApp.View
             }
         }
 
+        /// <summary>
+        /// Removes the handlers PlayMovie_Loaded adds, so a reload adds them once and a view that
+        /// was left is no longer held by the window or the network service.
+        /// </summary>
+        private void PlayMovie_Unloaded(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Player.MediaOpened -= Player_MediaOpened;
+                timer.Elapsed -= timer_Tick;
+                NetworkStatusServiceUpdated.Instance.NetworkStatusChanged -= Instance_NetworkStatusChanged;
+                window.SizeChanged -= MainWindow_SizeChanged;
+            }
+            catch (Exception ex)
+            {
+                _log.Error("Error in PlayMovieUnloaded event: {0}", ex.Message);
+            }
+        }
+
         private void Instance_NetworkStatusChanged(object sender, NetworkStatusChangedArgs e)
         {
             // Invoke runs the body on the UI thread, since every step touches controls.
@@ -112,9 +132,14 @@ namespace Almelio.Desktop.BackgroundApp.View
                 {
                     if (e.isConnection)
                     {
+                        // Only a player paused by a disconnect is replaced; it leaves the container,
+                        // which closes it.
+                        if (previousMediaElement != Player)
+                            return;
+                        VideoContainer.Children.Remove(Player);
                         // Replaces the Player field, so every handler and action that uses Player
                         // afterwards targets the new element. The settings and handlers mirror the
-                        // XAML declaration.
+                        // XAML declaration and PlayMovie_Loaded.
                         Player = new MediaElement();
                         VideoContainer.Children.Add(Player);
                         Grid.SetRow(Player, 0);
@@ -126,6 +151,7 @@ namespace Almelio.Desktop.BackgroundApp.View
                         Player.MouseDown += Player_MouseDown;
                         Player.MediaEnded += Player_MediaEnded;
                         Player.MouseLeftButtonDown += Player_MouseLeftButtonDown;
+                        Player.MediaOpened += Player_MediaOpened;
 
                         Player.LoadedBehavior = MediaState.Manual;
                         Player.ScrubbingEnabled = true;
@@ -136,6 +162,8 @@ namespace Almelio.Desktop.BackgroundApp.View
                         Player.Cursor = Cursors.Hand;
                         VolumeControl.Value = previousVolumeState;
                         Player.Volume = previousVolumeState;
+                        // Player_MediaOpened applies playerVolume again once the media opens.
+                        playerVolume = previousVolumeState;
                         Player.Play();
                         timer.Start();
                     }
@@ -268,8 +296,10 @@ namespace Almelio.Desktop.BackgroundApp.View
                 int iPreviewSecTime = Convert.ToInt32(ProgressAction.Value);
 
                 Player.Position = new TimeSpan(0, 0, 0, 0, iPreviewSecTime);
-                if (previousMediaState.Equals("Play"))
+                // Null when the press was not on the slider: nothing to resume then.
+                if (previousMediaState == "Play")
                     PlayMovieAction();
+                previousMediaState = null;
 
                 ProgressAction.IsMoveToPointEnabled = false;
             }
