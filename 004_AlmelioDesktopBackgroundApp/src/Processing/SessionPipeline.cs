@@ -45,6 +45,9 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         private static BufferBlock<IImageObject> _resizeQueue = new BufferBlock<IImageObject>(new DataflowBlockOptions() { MaxMessagesPerTask = 1 /*strict single processing*/});
         private static BufferBlock<IVideoObject> _transcodeQueue = new BufferBlock<IVideoObject>(new DataflowBlockOptions() { MaxMessagesPerTask = 1 /*strict single processing*/});
 
+        /// <summary>
+        /// Written by the session starts and the loops on other threads, so each use locks it.
+        /// </summary>
         public static ObservableCollection<MediaSession> ActiveSessions = new ObservableCollection<MediaSession>();
         /// <summary>
         /// Filled in StartSession with the hash the server returns for each source object. The
@@ -218,15 +221,18 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                     }
                                 });
 
-                            SessionPipeline.ActiveSessions.Remove(session);
-
-                            // Invalid sessions are purged only here, when some session completes.
-                            // ToList takes a copy so removing from ActiveSessions does not disturb
-                            // the enumeration.
-                            var inValidSessions = SessionPipeline.ActiveSessions.Where(x => x.IsSessionValid == false).ToList();
-                            for (var i = 0; i < inValidSessions.Count(); i++)
+                            lock (ActiveSessions)
                             {
-                                SessionPipeline.ActiveSessions.Remove(inValidSessions.ElementAt(i));
+                                SessionPipeline.ActiveSessions.Remove(session);
+
+                                // Invalid sessions are purged only here, when some session completes.
+                                // ToList takes a copy so removing from ActiveSessions does not disturb
+                                // the enumeration.
+                                var inValidSessions = SessionPipeline.ActiveSessions.Where(x => x.IsSessionValid == false).ToList();
+                                for (var i = 0; i < inValidSessions.Count(); i++)
+                                {
+                                    SessionPipeline.ActiveSessions.Remove(inValidSessions.ElementAt(i));
+                                }
                             }
                         }
                     }
@@ -243,7 +249,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         _log.Error("Upload critical exception:", exc);
                         // The session may already have left ActiveSessions through a purge or a
                         // StartSession failure. In that case the failure is only logged.
-                        if (SessionPipeline.ActiveSessions.Contains(session))
+                        bool isActive;
+                        lock (ActiveSessions)
+                            isActive = SessionPipeline.ActiveSessions.Contains(session);
+                        if (isActive)
                         {
                             session.OnReportError(uploadItem, new SessionErrorEventArgs(SessionErrorEventArgs.ERROR_LEVEL.FATAL, exc.Message));
                             session.IsSessionValid = false;
@@ -606,7 +615,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
             if (vsid != 0)
             {
                 MediaSession newSession = new MediaSession(vsid, sessionData);
-                SessionPipeline.ActiveSessions.Add(newSession);
+                lock (ActiveSessions)
+                    SessionPipeline.ActiveSessions.Add(newSession);
                 return newSession;
             }
 
@@ -743,7 +753,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 session.OnReportError(session, new SessionErrorEventArgs(SessionErrorEventArgs.ERROR_LEVEL.FATAL, ex.Message));
                 session.IsSessionValid = false;
                 _apiClient.CancelVideoSession(session.VsId);
-                SessionPipeline.ActiveSessions.Remove(session);
+                lock (ActiveSessions)
+                    SessionPipeline.ActiveSessions.Remove(session);
                 throw new IOException("file doesn't exist");
             }
             catch (Exception e)
@@ -752,7 +763,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 session.OnReportError(session, new SessionErrorEventArgs(SessionErrorEventArgs.ERROR_LEVEL.FATAL, e.Message));
                 session.IsSessionValid = false;
                 _apiClient.CancelVideoSession(session.VsId);
-                SessionPipeline.ActiveSessions.Remove(session);
+                lock (ActiveSessions)
+                    SessionPipeline.ActiveSessions.Remove(session);
             }
 
         }
@@ -764,7 +776,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         /// </summary>
         public static void CancelActiveSessions()
         {
-            foreach (var session in ActiveSessions)
+            List<MediaSession> sessions;
+            lock (ActiveSessions)
+                sessions = ActiveSessions.ToList();
+            foreach (var session in sessions)
             {
                 try
                 {
@@ -785,7 +800,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         /// </summary>
         private static bool TryGetSessionForObject(IMediaObjectBase obj, out MediaSession session)
         {
-            session = ActiveSessions.FirstOrDefault(x => x.ProgressAggregator.Keys.Contains(obj) && x.IsSessionValid);
+            lock (ActiveSessions)
+                session = ActiveSessions.FirstOrDefault(x => x.ProgressAggregator.Keys.Contains(obj) && x.IsSessionValid);
 
             if(session == null)
             {

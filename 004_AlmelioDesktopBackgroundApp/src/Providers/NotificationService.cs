@@ -192,7 +192,8 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             // The session check runs off the UI thread, while the dialog is marshalled back onto
             // the dispatcher.
             await Task.Run(async () => {
-                _isActiveSessions = SessionPipeline.ActiveSessions.Any(x => x.IsSessionValid);
+                lock (SessionPipeline.ActiveSessions)
+                    _isActiveSessions = SessionPipeline.ActiveSessions.Any(x => x.IsSessionValid);
                 await DispatcherHelper.RunAsync(() => {
                     if (_isActiveSessions) {
                         NotificationAboutActiveSessions notification = new NotificationAboutActiveSessions();
