@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -9,6 +10,8 @@ namespace Almelio.Tests.Create
     /// <summary>
     /// Hands every call to the real ApiClient and counts the bytes of the chunks sent per upload hash;
     /// with WrongHash set, chunks name an upload the server does not know, so the server refuses them.
+    /// GetMyMovies and CheckVideoStatus answer through Mine and Status when they are given; the page of
+    /// each GetMyMovies request is kept, in order.
     /// </summary>
     internal class RecordingApiClient : IApiClient
     {
@@ -16,6 +19,9 @@ namespace Almelio.Tests.Create
         public readonly ConcurrentDictionary<string, long> ChunkBytes = new ConcurrentDictionary<string, long>();
         public readonly ConcurrentDictionary<string, long> DeclaredSize = new ConcurrentDictionary<string, long>();
         public volatile bool WrongHash;
+        public readonly ConcurrentQueue<string> Pages = new ConcurrentQueue<string>();
+        public Func<MyVideosRequest, Task<MyVideoResponse>> Mine;
+        public Func<long, Task<VideoStatus>> Status;
 
         public RecordingApiClient(IApiClient inner) { _inner = inner; }
 
@@ -36,8 +42,13 @@ namespace Almelio.Tests.Create
         public Task<UserSettings> GetUserSettings() { return _inner.GetUserSettings(); }
         public Task<List<Theme>> GetMovieTheme() { return _inner.GetMovieTheme(); }
         public Task<List<Track>> GetTrackByTheme(string themeId) { return _inner.GetTrackByTheme(themeId); }
-        public Task<MyVideoResponse> GetMyMovies(MyVideosRequest req) { return _inner.GetMyMovies(req); }
-        public Task<VideoStatus> CheckVideoStatus(long vsid) { return _inner.CheckVideoStatus(vsid); }
+        public Task<MyVideoResponse> GetMyMovies(MyVideosRequest req)
+        {
+            Pages.Enqueue(req.page);
+            return Mine != null ? Mine(req) : _inner.GetMyMovies(req);
+        }
+
+        public Task<VideoStatus> CheckVideoStatus(long vsid) { return Status != null ? Status(vsid) : _inner.CheckVideoStatus(vsid); }
         public Task<VideoItem> GetMovie(string hash) { return _inner.GetMovie(hash); }
         public Task<STATUS_VALUE> DeleteMovie(string hash) { return _inner.DeleteMovie(hash); }
         public Task<IList<Album>> GetVideoAlbums() { return _inner.GetVideoAlbums(); }

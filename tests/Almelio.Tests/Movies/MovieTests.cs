@@ -17,6 +17,7 @@ using Almelio.Desktop.BackgroundApp.WebApi;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.BackgroundApp.WebApiClient;
 using Almelio.Tests.App;
+using Almelio.Tests.Create;
 using Almelio.Tests.Server;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
@@ -220,7 +221,7 @@ namespace Almelio.Tests.Movies
             var status = new TaskCompletionSource<VideoStatus>();
             var checks = 0;
             var errors = 0;
-            var api = new StubbedApiClient(null)
+            var api = new RecordingApiClient(null)
             {
                 Mine = req => Task.FromResult(new MyVideoResponse { items = new[] { new VideoItem { vsid = "7", title = "Trip", status = listed } } }),
                 Status = vsid => { Interlocked.Increment(ref checks); return status.Task; }
@@ -272,7 +273,7 @@ namespace Almelio.Tests.Movies
             Assert.Equal(10, myMovies.MovieList.ControlList.OfType<MovieInProgressTileViewModel>().Count());
 
             // Scrolled to the bottom twice before the second page arrives: it is asked for once.
-            var api = new StubbedApiClient(_api);
+            var api = new RecordingApiClient(_api);
             SimpleIoc.Default.Unregister<IApiClient>();
             SimpleIoc.Default.Register<IApiClient>(() => api);
             myMovies = new MyMoviesViewModel();
