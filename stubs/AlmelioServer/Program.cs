@@ -1,4 +1,4 @@
-// Movie server stand-in. It replaces the movie service that 004's WebApiClient/ApiClient.cs calls:
+// Movie server stand-in. It replaces the movie service that the app's WebApiClient/ApiClient.cs calls:
 // accounts with cookie sessions (sessionid, csrftoken), devices, footage uploads in chunks, movie
 // making, albums, the music library (themes and tracks from data.json beside it) and the app version
 // check (api/windows/ver). Everything is kept in memory (uploaded files in a temp folder).

@@ -1,5 +1,5 @@
 // Stand-in for Hardcodet.NotifyIcon.Wpf's TaskbarIcon, which the build's package feed does not serve. Written from
-// 004's only use (Providers/NotificationService.cs): an App.xaml resource "NotifyIcon" of this type, fetched with
+// the app's only use (Providers/NotificationService.cs): an App.xaml resource "NotifyIcon" of this type, fetched with
 // FindResource and disposed at shutdown; App.xaml sets its Icon and handles TrayMouseDoubleClick. While it lives
 // it shows the program's own icon (or the Icon set) in the notification area (through WinForms' NotifyIcon);
 // Dispose removes it.

@@ -1,4 +1,4 @@
-// Stand-in for the Palmer retry library, which cannot be had here; written from 004's ApiClient, the only caller:
+// Stand-in for the Palmer retry library, which cannot be had here; written from the app's ApiClient, the only caller:
 // Retry.On<TException>().For(n).AndOn<TOther>().For(m)...With(context => ...).Value
 // With runs the action at once; each listed exception type (or a subclass) has its own number of retries. Any other
 // exception, or one whose retries are spent, reaches the caller.

@@ -1,5 +1,5 @@
 // Stand-in for the RestSharp.Portable REST client library, which cannot be had here. It holds only the members that
-// 004's ApiClient and 006's AloomaReporter and IronSource call, written from those callers, and hands every request on
+// the app's ApiClient and the reporting library's AloomaReporter and IronSource call, written from those callers, and hands every request on
 // to System.Net.Http.HttpClient. GetOrPost parameters go in the query on GET, in a form body otherwise, or in a
 // multipart body when files are added; a RequestBody is sent as JSON (Newtonsoft) and JSON replies fill Data. A status
 // outside 2xx throws an HttpRequestException whose message holds the 3-digit code (ApiClient reads it).
