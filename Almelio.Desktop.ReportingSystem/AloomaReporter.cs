@@ -73,8 +73,7 @@ namespace Almelio.Desktop.ReportingSystem
         /// </summary>
         public async Task<bool> SendInstallReport(InstallState operation)
         {
-           var report = new InstalltReport(operation);
-           return await SendReport(report);
+           return await SendReport(new InstalltReport(operation));
         }
 
         /// <summary>
@@ -82,87 +81,73 @@ namespace Almelio.Desktop.ReportingSystem
         /// </summary>
         public async void SendShowOnboardingReport(OnboardingType type)
         {
-            var s = new ShowFootageScreenReport(type);
-            await this.SendReport(s);
+            await this.SendReport(new ShowFootageScreenReport(type));
         }
 
         public async void SendUserParameterModifiedReport(string user_parameter, string old_value, string new_value)
         {
-            var s = new UserParameterModifiedReport(user_parameter, old_value, new_value);
-            await this.SendReport(s);
+            await this.SendReport(new UserParameterModifiedReport(user_parameter, old_value, new_value));
         }
 
         public async void SendShowFootageScreenReport(OnboardingType type)
         {
-            var s = new ShowFootageScreenReport(type);
-            await this.SendReport(s);
+            await this.SendReport(new ShowFootageScreenReport(type));
 
         }
 
         public async void SendShowScreenReport(ScreenName screen)
         {
-            var s = new ShowScreenReport(screen);
-            await this.SendReport(s);
+            await this.SendReport(new ShowScreenReport(screen));
         }
 
         public async void SendShowSignUpReport(ScreenName screen)
         {
-            var s = new ShowSignUpReport(screen);
-            await this.SendReport(s);
+            await this.SendReport(new ShowSignUpReport(screen));
         }
 
         public async void SendShowLoginReport(ScreenName screen)
         {
-            var s = new ShowLoginReport(screen);
-            await this.SendReport(s);
+            await this.SendReport(new ShowLoginReport(screen));
         }
 
         public async void SendScanCompletedReport(ScanningType type, string screen, int num_events)
         {
-            var s = new ScanCompletedReport(type, screen, num_events);
-            await this.SendReport(s);
+            await this.SendReport(new ScanCompletedReport(type, screen, num_events));
         }
 
         public async void SendEventsScreenReport(EventsScreenEvent @event, int num_events)
         {
-            var s = new EventsScreenReport(@event, num_events);
-            await this.SendReport(s);
+            await this.SendReport(new EventsScreenReport(@event, num_events));
         }
 
         public async void SendShowFootageReport(SessionFlow flow)
         {
-            var s = new ShowFootageReport(flow);
-            await this.SendReport(s);
+            await this.SendReport(new ShowFootageReport(flow));
         }
         
         public async void SendShowThemesMusicReport(ShowThemesMusicEvent @event, SessionFlow flow, ScreenName screen, string session_id)
         {
-            var s = new ShowThemesMusicReport(@event, flow, screen, session_id);
-            await this.SendReport(s);
+            await this.SendReport(new ShowThemesMusicReport(@event, flow, screen, session_id));
         }
 
         public async void SendSelectOrPreviewThemeReport(ThemeMusicSummaryEvents @event, SessionFlow flow, string theme, string session_id)
         {
-            var s = new SelectOrPreviewThemeReport(@event, flow, theme, session_id);
-            await this.SendReport(s);
+            await this.SendReport(new SelectOrPreviewThemeReport(@event, flow, theme, session_id));
         }
 
         public async void SendSelectOrPreviewMusicReport(ThemeMusicSummaryEvents @event, SessionFlow flow, string theme, string theme_id, string track_id, string session_id)
         {
-            var s = new SelectOrPreviewMusicReport(@event, flow, theme, theme_id, track_id, session_id);
-            await this.SendReport(s);
+            await this.SendReport(new SelectOrPreviewMusicReport(@event, flow, theme, theme_id, track_id, session_id));
         }
 
         public async void SendShowSummaryOrEnterTitleReport(ThemeMusicSummaryEvents @event, SessionFlow flow, string theme, string theme_id, string track_id, string session_id)
         {
-            var s = new ShowSummaryOrEnterTitleReport(@event, flow, theme, theme_id, track_id, session_id);
-            await this.SendReport(s);
+            await this.SendReport(new ShowSummaryOrEnterTitleReport(@event, flow, theme, theme_id, track_id, session_id));
         }
 
         public async void SendShowPlayMovieScreenReport(string vsid)
         {
-            var s = new ShowPlayMovieScreenReport(vsid);
-            await this.SendReport(s);
+            await this.SendReport(new ShowPlayMovieScreenReport(vsid));
         }
 
         /// <summary>
@@ -170,19 +155,16 @@ namespace Almelio.Desktop.ReportingSystem
         /// </summary>
         public async void SendPlayMovieReport(PlayType type, int time_viewed_sec, string vsid)
         {
-            var s = new PlayMovieReport(type, time_viewed_sec, vsid);
-            await this.SendReport(s);
+            await this.SendReport(new PlayMovieReport(type, time_viewed_sec, vsid));
         }
         public async void SendPressDownloadReport(string vsid)
         {
-            var s = new PressDownloadReport(vsid);
-            await this.SendReport(s);
+            await this.SendReport(new PressDownloadReport(vsid));
         }
 
         public async void SendShowPremiumAlertReport(string type, PremiumEvent @event)
         {
-            var s = new ShowPremiumAlertReport(type, @event);
-            await this.SendReport(s);
+            await this.SendReport(new ShowPremiumAlertReport(type, @event));
         }
 
         /// <summary>
@@ -194,8 +176,7 @@ namespace Almelio.Desktop.ReportingSystem
             var result = new TaskCompletionSource<bool>();
             await Task.Factory.StartNew(async () =>
             {
-                var s = new ExitReport();
-                var successfullyShareReport = await this.SendReportOnExit(s);
+                var successfullyShareReport = await this.SendReportOnExit(new ExitReport());
                 if (successfullyShareReport)
                     result.TrySetResult(true);
                 else
@@ -209,52 +190,44 @@ namespace Almelio.Desktop.ReportingSystem
         
         public async void SendErrorReport(string type, string details)
         {
-            var s = new ErrorReport(type, details);
-            await this.SendReport(s);
+            await this.SendReport(new ErrorReport(type, details));
         }
 
         public async void SendUninstallStartReport()
         {
-            var s = new UninstallStartReport();
-            await this.SendReport(s);
+            await this.SendReport(new UninstallStartReport());
         }
 
         public async void SendUninstallCompleteReport()
         {
-            var s = new UninstallCompleteReport();
-            await this.SendReport(s);
+            await this.SendReport(new UninstallCompleteReport());
         }
 
         public async void SendShowDeviceDetectedAlertReport(DeviceDetectedFlow flow)
         {
-            var s = new ShowDeviceDetectedAlertReport(flow);
-            await this.SendReport(s);
+            await this.SendReport(new ShowDeviceDetectedAlertReport(flow));
         }
 
         public async void SendPressAlertReport(PressAlertElement element)
         {
-            var s = new PressAlertReport(element);
-            await this.SendReport(s);
+            await this.SendReport(new PressAlertReport(element));
         }
 
         public async void SendImportMediaStartReport(ImportFlow flow)
         {
-            var s = new ImportMediaStartReport(flow);
-            await this.SendReport(s);
+            await this.SendReport(new ImportMediaStartReport(flow));
         }
 
         public async void SendImportMediaDoneReport(ImportFlow flow, int num_photos, int num_videos)
         {
             // Counts are passed as given, with no range check, so zero or negative values go out
             // unchanged.
-            var s = new ImportMediaDoneReport(flow, num_photos, num_videos);
-            await this.SendReport(s);
+            await this.SendReport(new ImportMediaDoneReport(flow, num_photos, num_videos));
         }
 
         public async void SendForegroundReport(ForegroundEventType type, ScreenName screen)
         {
-            var s = new ForegroundReport(type, screen);
-            await this.SendReport(s);
+            await this.SendReport(new ForegroundReport(type, screen));
         }
     }
 }
