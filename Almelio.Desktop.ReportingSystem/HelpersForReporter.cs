@@ -49,9 +49,8 @@ namespace Almelio.Desktop.ReportingSystem
             // MD5 gives 16 bytes, i.e. 32 hex characters, so Substring(0, 16) is always in range
             // and keeps the first 8 bytes.
             var hashString = CalculateMD5HashFromString(physical_address).ToLower();
-            var deviceId = hashString.Substring(0, 16);
 
-            return deviceId;
+            return hashString.Substring(0, 16);
         }
 
         /// <summary>
