@@ -38,7 +38,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
                 // TotalFreeSpace is in bytes, so ReservedSpace is read as bytes. For example,
                 // "52428800" requires 50 MiB free. Text that is not numeric throws
                 // FormatException.
-                if (driveInfo.TotalFreeSpace < Convert.ToUInt32(Convert.ToUInt32((DataContext as MainWindowViewModel).Bootstrapper.Engine.StringVariables["ReservedSpace"])))
+                if (driveInfo.TotalFreeSpace < Convert.ToUInt32((DataContext as MainWindowViewModel).Bootstrapper.Engine.StringVariables["ReservedSpace"]))
                 {
                     if (MessageBoxResult.OK == MessageBox.Show("Sorry, there is not enough free disk space to install Almelio. Please free up 50 MB and try again.", "Install error", MessageBoxButton.OK))
                         this.Close();

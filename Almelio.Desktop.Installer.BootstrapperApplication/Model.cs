@@ -281,7 +281,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
                 _authomaticSessionPeriod = value;
                 if (this.Engine.StringVariables.Contains("AuthomaticSessionPeriod"))
                 {
-                    Engine.StringVariables["AuthomaticSessionPeriod"] = Convert.ToUInt32(_authomaticSessionPeriod).ToString();
+                    Engine.StringVariables["AuthomaticSessionPeriod"] = _authomaticSessionPeriod.ToString();
                 }
             }
         }
@@ -296,7 +296,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
             {
                 if (this.Engine.StringVariables.Contains("ReservedSpace"))
                 {
-                    _reservedSpace = Convert.ToUInt32(Convert.ToUInt32(this.Engine.StringVariables["ReservedSpace"]));
+                    _reservedSpace = Convert.ToUInt32(this.Engine.StringVariables["ReservedSpace"]);
                 }
                 else
                 {
