@@ -48,7 +48,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication
             Loaded += (sender, e) => viewModel.Model.Engine.CloseSplashScreen();
             // Ends the bootstrapper's dispatcher loop so the process can exit after the window
             // closes.
-            Closed += (param0, param1) => viewModel.Model.Bootstrapper.Dispatcher.InvokeShutdown();
+            Closed += (sender, e) => viewModel.Model.Bootstrapper.Dispatcher.InvokeShutdown();
             MouseDown += MainWindow_MouseDown;
             // Handlers are attached before InitializeComponent because Initialized is raised while
             // it runs.

@@ -5,11 +5,11 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Views
 {
   public partial class InstallationTypeView : UserControl
   {
-    public InstallationTypeView(InstallationTypeViewModel installtypeViewModel)
+    public InstallationTypeView(InstallationTypeViewModel installationTypeViewModel)
     {
       // DataContext is set first so bindings created by InitializeComponent find the view model at
       // once.
-      this.DataContext = installtypeViewModel;
+      this.DataContext = installationTypeViewModel;
       InitializeComponent();
     }
   }

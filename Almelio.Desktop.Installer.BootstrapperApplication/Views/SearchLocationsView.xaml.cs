@@ -8,9 +8,9 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Views
         /// The view model is set before InitializeComponent, so the NextStage and BackStage
         /// bindings have a source.
         /// </summary>
-        public SearchLocationsView(SearchLocationsViewModel progressViewModel)
+        public SearchLocationsView(SearchLocationsViewModel searchLocationsViewModel)
         {
-            DataContext = progressViewModel;
+            DataContext = searchLocationsViewModel;
             InitializeComponent();
         }
     }

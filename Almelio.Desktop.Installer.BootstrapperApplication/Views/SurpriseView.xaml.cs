@@ -9,9 +9,9 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Views
         /// DataContext is set before InitializeComponent, so the page's bindings resolve when it is
         /// built.
         /// </summary>
-        public SurpriseView(SurpriseViewModel surpiseVm)
+        public SurpriseView(SurpriseViewModel surpriseViewModel)
         {
-            DataContext = surpiseVm;
+            DataContext = surpriseViewModel;
             InitializeComponent();
         }
     }
