@@ -9,7 +9,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.Utilities
         /// "&lt;Pictures&gt;#&lt;Videos&gt;#&lt;Desktop&gt;". A folder the system does not define
         /// gives an empty segment.
         /// </summary>
-        public static string GetDafaultSearchLocations()
+        public static string GetDefaultSearchLocations()
         {
             return String.Format("{0}#{1}#{2}",
                                  Environment.GetFolderPath(Environment.SpecialFolder.MyPictures),

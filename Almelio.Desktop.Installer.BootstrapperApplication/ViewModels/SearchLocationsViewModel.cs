@@ -104,7 +104,7 @@ namespace Almelio.Desktop.Installer.BootstrapperApplication.ViewModels
       // "A" leave the list empty, and anything else is split on '#'.
       if (this.MainWindowViewModel.Model.SearchLocations == @"C:\Users")
       {
-        FillSearchLocations(FilesystemHelpers.GetDafaultSearchLocations().Split(new[] { '#' }));
+        FillSearchLocations(FilesystemHelpers.GetDefaultSearchLocations().Split(new[] { '#' }));
       }
       else
       {
