@@ -255,7 +255,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                        {
                            // This catch only sees errors thrown while starting the request. Errors
                            // while reading the result are logged in FillEventList.
-                           _eventModel.BeginGetEventsAsync(null, new AsyncCallback(OnGetEventsEnded), null);
+                           _eventModel.BeginGetEventsAsync(null, OnGetEventsEnded, null);
                        }
                        catch (Exception ex)
                        {

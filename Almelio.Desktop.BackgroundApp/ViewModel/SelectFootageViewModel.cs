@@ -23,7 +23,6 @@ using Almelio.Desktop.BackgroundApp.WebApi;
 using Almelio.Desktop.BackgroundApp.WebApi.Objects;
 using Almelio.Desktop.Media.Database;
 using NLog;
-using System.Collections.Generic;
 using Almelio.Desktop.ReportingSystem;
 
 namespace Almelio.Desktop.BackgroundApp.ViewModel

@@ -325,7 +325,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                                     // Sent with the MovieInProcess token, so only recipients
                                     // registered for that token receive the new item.
                                     Messenger.Default.Send(new VideoItem() { status = VIDEO_STATUS.PRCS, vsid = session.VsId.ToString(), title = SessionContent.Name, date = DateTime.Now.ToString() },
-                                        (object)NotificationType.MovieInProcess);
+                                        NotificationType.MovieInProcess);
                                     // The continuation runs however the session ends, so
                                     // _creationRunning is reset on success, fault or cancel.
                                     // Awaiting the continuation does not rethrow the session's
