@@ -375,9 +375,8 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         {
             // The create page hides the action menu and leaves ViewSelectedIndex unchanged.
             IsActionMenuVisible = false;
-            var model = new SelectFootageViewModel();
 
-            CurrentPageVM = model;
+            CurrentPageVM = new SelectFootageViewModel();
         }
 
         public void ExecuteMyMoviesCommand()
@@ -436,9 +435,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
             // The configured resource is a format string: {0} takes the session id, {1} the user
             // agent.
-            string url = String.Format(resource, sessionId, userAgent);
-
-            return url;
+            return String.Format(resource, sessionId, userAgent);
         }
 
         public override void Cleanup()

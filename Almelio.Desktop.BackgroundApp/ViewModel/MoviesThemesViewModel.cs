@@ -111,8 +111,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel {
                 });
 
                 BackToFootage = new RelayCommand(() => {
-                    var vm = CustomNavigation.Instance.RedirectToBack(SessionContent);
-                    ViewModelLocator.Main.CurrentPageVM = vm;
+                    ViewModelLocator.Main.CurrentPageVM = CustomNavigation.Instance.RedirectToBack(SessionContent);
                 });
 
                 Reporter.Instance.SelectFootageOrThemesScreenEnterReport(Screen.Themes, this.createFlow);
@@ -158,13 +157,11 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel {
 
             CustomNavigation.Instance.ThemesJournal.Add(new ThemePage(Convert.ToInt32(e.themeId), e.themeName, e.themeThumbnail));
             //navigate to music
-            var vm = new TracksViewModel(TrackFilter.theme, SessionContent, createFlow);
-            ViewModelLocator.Main.CurrentPageVM = vm;
+            ViewModelLocator.Main.CurrentPageVM = new TracksViewModel(TrackFilter.theme, SessionContent, createFlow);
         }
 
         private void GoBack() {
-            var vm = CustomNavigation.Instance.RedirectToBack(SessionContent);
-            ViewModelLocator.Main.CurrentPageVM = vm;
+            ViewModelLocator.Main.CurrentPageVM = CustomNavigation.Instance.RedirectToBack(SessionContent);
         }
 
     }

@@ -105,8 +105,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 {
                     // One item per string, in array order; duplicate strings become separate
                     // items.
-                    var viewModel = new UpdateItemViewModel(item);
-                    _selectedItems.Add(viewModel);
+                    _selectedItems.Add(new UpdateItemViewModel(item));
                 }
             }
         }

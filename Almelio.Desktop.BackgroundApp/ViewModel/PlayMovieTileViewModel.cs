@@ -136,8 +136,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             // Parsed and formatted with the current culture, e.g. "2015-03-07" becomes "MARCH 07
             // 2015" in English. A null string gives DateTime.MinValue, and an unparseable one
             // throws FormatException.
-            date = Convert.ToDateTime(date).ToString("MMMM dd yyyy").ToUpper();
-            return date;
+            return Convert.ToDateTime(date).ToString("MMMM dd yyyy").ToUpper();
         }
 
         private bool saveMovieStateLoaderVisibility;
@@ -197,7 +196,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         SaveMovieStateLoaderVisibility = true;
                         // Download shows once the video is in the album; a failed add shows Save again.
                         var saved = false;
-                        var task = Task.Factory.StartNew(() =>
+                        await Task.Factory.StartNew(() =>
                         {
                             var hasPurchased = _movie.status == VIDEO_STATUS.DRFT;
                             saved = AddVideoToAlbum(_movie.hash).Result;
@@ -209,8 +208,6 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                             DownloadButtonVisibility = saved;
                             SaveButtonVisibility = !saved;
                         });
-
-                        await task;
                     });
                 return saveMovie;
             }
@@ -413,7 +410,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
                 if (pcAlbum == null)//ok, lets create
                 {
-                    STATUS_VALUE countCreatedAlbums = await _ApiClient.CreateVideoAlbumForPC();
+                    await _ApiClient.CreateVideoAlbumForPC();
 
                     //after albums was created get new albums list
                     allAlbums = await _ApiClient.GetVideoAlbums();

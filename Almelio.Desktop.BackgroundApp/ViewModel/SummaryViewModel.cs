@@ -229,8 +229,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                     // Records Summary in the navigation list before switching pages, the same as
                     // GoToFootage and the shortcut path of BackToTracksMethod.
                     CustomNavigation.Instance.UpdateNavList(PageName.Summary);
-                    var themesVM = new MoviesThemesViewModel(this.sessionContent);
-                    ViewModelLocator.Main.CurrentPageVM = themesVM;
+                    ViewModelLocator.Main.CurrentPageVM = new MoviesThemesViewModel(this.sessionContent);
                 }             
                  );
 
@@ -397,15 +396,13 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             if (IsFromShortcut)
             {
                 CustomNavigation.Instance.UpdateNavList(PageName.Summary);
-                var tracksVM = new TracksViewModel(TrackFilter.theme, sessionContent);
-                ViewModelLocator.Main.CurrentPageVM = tracksVM;
+                ViewModelLocator.Main.CurrentPageVM = new TracksViewModel(TrackFilter.theme, sessionContent);
             }
             else
             {
                 UpdateSessionContentTrackData();
 
-                ViewModelBase vmTracks = CustomNavigation.Instance.RedirectToBack(sessionContent);
-                ViewModelLocator.Main.CurrentPageVM = vmTracks;
+                ViewModelLocator.Main.CurrentPageVM = CustomNavigation.Instance.RedirectToBack(sessionContent);
             }
         }
 
