@@ -624,14 +624,14 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 long footageDuration = Utils.GetFootageDuration(sessionContent.photoSrcPath, sessionContent.videoSrcPath);
                 int totalSize = Convert.ToInt32(GetTotalSize(sessionContent.photoSrcPath, sessionContent.videoSrcPath));
                 #region check client plan
-                bool isUpgradeOpened = userSettings.active_package != null ? true : false;
+                bool isUpgradeOpened = userSettings.active_package != null;
                 // isOverLimit and isUnderLimit are exact complements. Either count above its
                 // maximum is enough to be over.
                 bool isOverLimit = sessionContent.photoSrcPath.Count > userSettings.general.session_limit.max_images ||
-                     sessionContent.videoSrcPath.Count > userSettings.general.session_limit.max_clips ? true : false;
+                     sessionContent.videoSrcPath.Count > userSettings.general.session_limit.max_clips;
 
                 bool isUnderLimit = (sessionContent.photoSrcPath.Count <= userSettings.general.session_limit.max_images &&
-                     sessionContent.videoSrcPath.Count <= userSettings.general.session_limit.max_clips) ? true : false;
+                     sessionContent.videoSrcPath.Count <= userSettings.general.session_limit.max_clips);
                 bool isDurationOverLimit = userSettings.general.session_limit.max_duration < footageDuration;
 
                 // Despite the name, this is true when the footage reaches the required minimum.
