@@ -171,7 +171,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         {
             BackgroundWorker bw = new BackgroundWorker();
             
-            bw.DoWork += (param0, param1) =>
+            bw.DoWork += (sender, e) =>
             {
                 try
                 {

@@ -170,8 +170,8 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         {
             get
             {
-                Version APP_VERSION = Utils.GetApplicationVersion();
-                return String.Format("{0}.{1}.{2}", APP_VERSION.Major, APP_VERSION.Minor, APP_VERSION.Build);
+                Version version = Utils.GetApplicationVersion();
+                return String.Format("{0}.{1}.{2}", version.Major, version.Minor, version.Build);
             }
         }
 

@@ -119,16 +119,16 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         {
             try
             {
-                int num = CurrentPage + 1;
+                int nextPage = CurrentPage + 1;
                 // nextPageFilter is static and shared by every instance. It stops the same page
                 // being requested twice while CurrentPage has not yet caught up: with CurrentPage
                 // 2 and NumPages 5, the first call asks for page 3 and sets the filter to 3, so a
                 // repeat call before the response is skipped.
-                if (num <= NumPages && num != nextPageFilter)
+                if (nextPage <= NumPages && nextPage != nextPageFilter)
                 {
                     // Set before the request, so a repeat call while it is awaited is skipped.
-                    nextPageFilter = num;
-                    MyVideoResponse movies = await _movieModel.GetMyMovies(num);
+                    nextPageFilter = nextPage;
+                    MyVideoResponse movies = await _movieModel.GetMyMovies(nextPage);
                     CurrentPage = movies.curr_page;
                     NumPages = movies.num_pages;
                     DispatcherHelper.CheckBeginInvokeOnUI(() =>

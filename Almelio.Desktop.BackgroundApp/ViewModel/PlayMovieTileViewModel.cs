@@ -35,7 +35,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         /// Resolved from SimpleIoc on every access, so each call uses whatever instance is
         /// registered at that moment.
         /// </summary>
-        private IApiClient _ApiClient
+        private IApiClient ApiClient
         {
             get
             {
@@ -226,7 +226,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         {
                             // The plan is fetched fresh on every click instead of reading the
                             // UserSettings property, which this call also overwrites.
-                            _userSettings = await _ApiClient.GetUserSettings();
+                            _userSettings = await ApiClient.GetUserSettings();
 
                             // Any non-null active_package counts as a paid plan. A null one shows
                             // the upgrade prompt instead of the save dialog.
@@ -303,7 +303,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                                     // Order: server delete, then removal from the My Movies list
                                     // and the local cache, then navigation back to that list. A
                                     // failed server delete leaves the list and the cache alone.
-                                    if (_ApiClient.DeleteMovie(_movie.hash).Result == STATUS_VALUE.FAIL)
+                                    if (ApiClient.DeleteMovie(_movie.hash).Result == STATUS_VALUE.FAIL)
                                         throw new InvalidOperationException("The server did not delete the movie");
                                     ViewModelLocator.MyMovies.DeleteMovieFromList(_movie.hash);
                                     DataFromCache.DeleteMovieFromCache(_movie.url);
@@ -404,22 +404,22 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             try
             {
                 //first lets look if album already exists
-                var allAlbums = await _ApiClient.GetVideoAlbums();
+                var allAlbums = await ApiClient.GetVideoAlbums();
                 List<Album> albumsList = allAlbums as List<Album>;
                 Album pcAlbum = albumsList.Where(a => a.title.Equals("PC")).FirstOrDefault(); //WARNING, hard-coded on server side either
 
                 if (pcAlbum == null)//ok, lets create
                 {
-                    await _ApiClient.CreateVideoAlbumForPC();
+                    await ApiClient.CreateVideoAlbumForPC();
 
                     //after albums was created get new albums list
-                    allAlbums = await _ApiClient.GetVideoAlbums();
+                    allAlbums = await ApiClient.GetVideoAlbums();
                     albumsList = allAlbums as List<Album>;
                     pcAlbum = albumsList.Where(a => a.title.Equals("PC")).FirstOrDefault(); //WARNING, hard-coded on server side either
                 }
                
                 // anyway, we have pcAlbum here, so add video to Album and change status from draft to done
-                if (_ApiClient.AddMovieToAlbum(pcAlbum.hash, videoHash) == STATUS_VALUE.SUCCESS)
+                if (ApiClient.AddMovieToAlbum(pcAlbum.hash, videoHash) == STATUS_VALUE.SUCCESS)
                 {
                     //we have to change movie local status to show status flag on, if movie is draft
                     Movie.status = VIDEO_STATUS.DONE;

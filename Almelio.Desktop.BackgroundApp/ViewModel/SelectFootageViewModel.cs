@@ -41,7 +41,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         private const int CONVERT_TO_SECONDS_VALUE = 10000000;
         private const int MAX_NAME_LENGHT = 25;
         private SessionContent oldSessionContent;
-        private int PHOTO_DURATION;
+        private int photoDuration;
 
         public RelayCommand BackCmd { get; set; }
         public RelayCommand ViewAllCmd { get; set; }
@@ -208,18 +208,18 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             createFlow = CreateFlow.NewEvent;
 
             AttachedEvent = null;
-            var d = DateTime.UtcNow;
+            var now = DateTime.UtcNow;
             // The month abbreviation is upper-cased and its text depends on the current culture.
             // The date comes from UtcNow, so near midnight it can differ from the local date.
-            EventDate = string.Format("{0} {1} {2}", d.ToString("MMM").ToUpper(), d.ToString("dd"), d.ToString("yyyy"));
-            EventName = Utils.FormatDateForEventName(d);
+            EventDate = string.Format("{0} {1} {2}", now.ToString("MMM").ToUpper(), now.ToString("dd"), now.ToString("yyyy"));
+            EventName = Utils.FormatDateForEventName(now);
 
             FootageList = new ResizableListViewModel(new List<IMediaObjectBase>());
 
             ConstructorAction();
         }
 
-        public SelectFootageViewModel(SessionContent SessionContent)
+        public SelectFootageViewModel(SessionContent content)
         {
             Task.Factory.StartNew(() =>
             {
@@ -229,9 +229,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             isNextEnabled = true;
             // The clone is taken before UpdateSessionContent rewrites the lists. BackCmd restores
             // it if the user leaves with nothing selected.
-            oldSessionContent = SessionContent.Clone() as SessionContent;
+            oldSessionContent = content.Clone() as SessionContent;
 
-            sessionContent = SessionContent;
+            sessionContent = content;
             // When coming back from Summary, the passed content is kept as is. Otherwise the lists
             // are rebuilt from the latest navigation snapshot.
             if (CustomNavigation.Instance.GetLastPage() != PageName.Summary)
@@ -239,24 +239,24 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 UpdateSessionContent();
             }
 
-            List<IMediaObjectBase> listObimectsFromSession = new List<IMediaObjectBase>();
-            listObimectsFromSession.AddRange(sessionContent.photoSrcPath);
-            listObimectsFromSession.AddRange(sessionContent.videoSrcPath);
+            List<IMediaObjectBase> mediaFromSession = new List<IMediaObjectBase>();
+            mediaFromSession.AddRange(sessionContent.photoSrcPath);
+            mediaFromSession.AddRange(sessionContent.videoSrcPath);
 
             AttachedEvent = null;
-            var d = DateTime.UtcNow;
-            EventDate = string.Format("{0} {1} {2}", d.ToString("MMM").ToUpper(), d.ToString("dd"), d.ToString("yyyy"));
-            if (!String.IsNullOrEmpty(SessionContent.Name))
+            var now = DateTime.UtcNow;
+            EventDate = string.Format("{0} {1} {2}", now.ToString("MMM").ToUpper(), now.ToString("dd"), now.ToString("yyyy"));
+            if (!String.IsNullOrEmpty(content.Name))
             {
-                EventName = SessionContent.Name;
+                EventName = content.Name;
             }
             else
             {
-                EventName = Utils.FormatDateForEventName(d);
+                EventName = Utils.FormatDateForEventName(now);
             }
-            FootageList = new ResizableListViewModel(listObimectsFromSession);
+            FootageList = new ResizableListViewModel(mediaFromSession);
             // Unselected items are added after the list is built, as tiles with IsSelected false.
-            AddToListUnselectedItems(SessionContent.unselectedSrcPath);
+            AddToListUnselectedItems(content.unselectedSrcPath);
             ConstructorAction();
         }
 
@@ -601,7 +601,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 sessionContent.photoSrcPath = new List<IImageObject>();
                 sessionContent.videoSrcPath = new List<IVideoObject>();
                 sessionContent.unselectedSrcPath = new List<IMediaObjectBase>();
-                PHOTO_DURATION = userSettings.general.session_limit.image_pt;
+                photoDuration = userSettings.general.session_limit.image_pt;
                 // This walks ControlList, not the view, so unselected tiles reach unselectedSrcPath
                 // even with the selected-only filter on. The Contains checks drop a media object
                 // that appears in more than one tile.
@@ -624,7 +624,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 long footageDuration = Utils.GetFootageDuration(sessionContent.photoSrcPath, sessionContent.videoSrcPath);
                 int totalSize = Convert.ToInt32(GetTotalSize(sessionContent.photoSrcPath, sessionContent.videoSrcPath));
                 #region check client plan
-                bool isUpgradeOpened = userSettings.active_package != null;
+                bool hasActivePackage = userSettings.active_package != null;
                 // isOverLimit and isUnderLimit are exact complements. Either count above its
                 // maximum is enough to be over.
                 bool isOverLimit = sessionContent.photoSrcPath.Count > userSettings.general.session_limit.max_images ||
@@ -634,8 +634,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                      sessionContent.videoSrcPath.Count <= userSettings.general.session_limit.max_clips);
                 bool isDurationOverLimit = userSettings.general.session_limit.max_duration < footageDuration;
 
-                // Despite the name, this is true when the footage reaches the required minimum.
-                bool isFootageDurationOverLimit = footageDuration >= userSettings.general.session_limit.min_total_src;
+                bool isFootageDurationEnough = footageDuration >= userSettings.general.session_limit.min_total_src;
                 #endregion
 
                 // Success needs three things: enough footage, duration within the maximum, and
@@ -643,7 +642,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 // order. Count limits are checked before duration. Users without an active package
                 // get an upgrade offer, and users with one get an add-footage popup. The final
                 // else is reached only when the footage is under the minimum.
-                if (isFootageDurationOverLimit && !isDurationOverLimit && isUnderLimit)
+                if (isFootageDurationEnough && !isDurationOverLimit && isUnderLimit)
                 {
                     _log.Debug("Conditions OK. Opening Movie themes");
                     Task.Factory.StartNew(() =>
@@ -663,7 +662,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         IsDoneEnabled = false;
                     }
                 }
-                else if (!isUpgradeOpened && isOverLimit)
+                else if (!hasActivePackage && isOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -683,7 +682,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         null, Resources.UpgradeAccountHeader, purchaseFlow);
                     });
                 }
-                else if (!isUpgradeOpened && isDurationOverLimit)
+                else if (!hasActivePackage && isDurationOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -703,7 +702,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         null, Resources.UpgradeAccountHeader, purchaseFlow);
                     });
                 }
-                else if (isUpgradeOpened && isOverLimit)
+                else if (hasActivePackage && isOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -711,7 +710,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                Resources.AddMoreFootageHeader);
                     });
                 }
-                else if (isUpgradeOpened && isDurationOverLimit)
+                else if (hasActivePackage && isDurationOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {

@@ -197,19 +197,19 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         UpdateSessionContentThemeData();
 
                     Random r = new Random();
-                    List<IMediaObjectBase> _p = new List<IMediaObjectBase>();
-                    _p.AddRange(SessionContent.photoSrcPath);
-                    _p.AddRange(SessionContent.videoSrcPath);
-                    List<BitmapImage> b = GetImage(_p);
+                    List<IMediaObjectBase> media = new List<IMediaObjectBase>();
+                    media.AddRange(SessionContent.photoSrcPath);
+                    media.AddRange(SessionContent.videoSrcPath);
+                    List<BitmapImage> thumbnails = GetImage(media);
 
                     // Picks are independent and may repeat the same thumbnail. GetImage leaves out
                     // files whose thumbnail failed, and with none left the images stay unset.
-                    if (b.Count > 0)
+                    if (thumbnails.Count > 0)
                     {
-                        EventImageFirst = b[r.Next(0, b.Count)];
-                        EventImageSecond = b[r.Next(0, b.Count)];
-                        EventImageThird = b[r.Next(0, b.Count)];
-                        EventImageForth = b[r.Next(0, b.Count)];
+                        EventImageFirst = thumbnails[r.Next(0, thumbnails.Count)];
+                        EventImageSecond = thumbnails[r.Next(0, thumbnails.Count)];
+                        EventImageThird = thumbnails[r.Next(0, thumbnails.Count)];
+                        EventImageForth = thumbnails[r.Next(0, thumbnails.Count)];
                     }
 
                     if (SessionContent.photoSrcPath.Count > 0)
@@ -294,9 +294,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
                                 #region Combining all medias
 
-                                List<IMediaObjectBase> _p = new List<IMediaObjectBase>();
-                                _p.AddRange(SessionContent.photoSrcPath);
-                                _p.AddRange(SessionContent.videoSrcPath);
+                                List<IMediaObjectBase> media = new List<IMediaObjectBase>();
+                                media.AddRange(SessionContent.photoSrcPath);
+                                media.AddRange(SessionContent.videoSrcPath);
 
                                 #endregion
 
@@ -389,11 +389,11 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         /// A true value from the shortcut records Summary and opens a fresh tracks page. Otherwise
         /// the track journal is popped and navigation goes back to the previous page.
         /// </summary>
-        private void BackToTracksMethod(bool IsFromShortcut)
+        private void BackToTracksMethod(bool isFromShortcut)
         {
             ClearErrorMessage();
 
-            if (IsFromShortcut)
+            if (isFromShortcut)
             {
                 CustomNavigation.Instance.UpdateNavList(PageName.Summary);
                 ViewModelLocator.Main.CurrentPageVM = new TracksViewModel(TrackFilter.theme, sessionContent);
