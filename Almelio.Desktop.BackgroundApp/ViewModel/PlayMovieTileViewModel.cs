@@ -35,7 +35,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         /// Resolved from SimpleIoc on every access, so each call uses whatever instance is
         /// registered at that moment.
         /// </summary>
-        private IApiClient _ApiClient
+        private IApiClient ApiClient
         {
             get
             {
@@ -136,8 +136,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             // Parsed and formatted with the current culture, e.g. "2015-03-07" becomes "MARCH 07
             // 2015" in English. A null string gives DateTime.MinValue, and an unparseable one
             // throws FormatException.
-            date = Convert.ToDateTime(date).ToString("MMMM dd yyyy").ToUpper();
-            return date;
+            return Convert.ToDateTime(date).ToString("MMMM dd yyyy").ToUpper();
         }
 
         private bool saveMovieStateLoaderVisibility;
@@ -197,7 +196,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         SaveMovieStateLoaderVisibility = true;
                         // Download shows once the video is in the album; a failed add shows Save again.
                         var saved = false;
-                        var task = Task.Factory.StartNew(() =>
+                        await Task.Factory.StartNew(() =>
                         {
                             var hasPurchased = _movie.status == VIDEO_STATUS.DRFT;
                             saved = AddVideoToAlbum(_movie.hash).Result;
@@ -209,8 +208,6 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                             DownloadButtonVisibility = saved;
                             SaveButtonVisibility = !saved;
                         });
-
-                        await task;
                     });
                 return saveMovie;
             }
@@ -229,7 +226,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         {
                             // The plan is fetched fresh on every click instead of reading the
                             // UserSettings property, which this call also overwrites.
-                            _userSettings = await _ApiClient.GetUserSettings();
+                            _userSettings = await ApiClient.GetUserSettings();
 
                             // Any non-null active_package counts as a paid plan. A null one shows
                             // the upgrade prompt instead of the save dialog.
@@ -306,7 +303,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                                     // Order: server delete, then removal from the My Movies list
                                     // and the local cache, then navigation back to that list. A
                                     // failed server delete leaves the list and the cache alone.
-                                    if (_ApiClient.DeleteMovie(_movie.hash).Result == STATUS_VALUE.FAIL)
+                                    if (ApiClient.DeleteMovie(_movie.hash).Result == STATUS_VALUE.FAIL)
                                         throw new InvalidOperationException("The server did not delete the movie");
                                     ViewModelLocator.MyMovies.DeleteMovieFromList(_movie.hash);
                                     DataFromCache.DeleteMovieFromCache(_movie.url);
@@ -407,22 +404,22 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
             try
             {
                 //first lets look if album already exists
-                var allAlbums = await _ApiClient.GetVideoAlbums();
+                var allAlbums = await ApiClient.GetVideoAlbums();
                 List<Album> albumsList = allAlbums as List<Album>;
                 Album pcAlbum = albumsList.Where(a => a.title.Equals("PC")).FirstOrDefault(); //WARNING, hard-coded on server side either
 
                 if (pcAlbum == null)//ok, lets create
                 {
-                    STATUS_VALUE countCreatedAlbums = await _ApiClient.CreateVideoAlbumForPC();
+                    await ApiClient.CreateVideoAlbumForPC();
 
                     //after albums was created get new albums list
-                    allAlbums = await _ApiClient.GetVideoAlbums();
+                    allAlbums = await ApiClient.GetVideoAlbums();
                     albumsList = allAlbums as List<Album>;
                     pcAlbum = albumsList.Where(a => a.title.Equals("PC")).FirstOrDefault(); //WARNING, hard-coded on server side either
                 }
                
                 // anyway, we have pcAlbum here, so add video to Album and change status from draft to done
-                if (_ApiClient.AddMovieToAlbum(pcAlbum.hash, videoHash) == STATUS_VALUE.SUCCESS)
+                if (ApiClient.AddMovieToAlbum(pcAlbum.hash, videoHash) == STATUS_VALUE.SUCCESS)
                 {
                     //we have to change movie local status to show status flag on, if movie is draft
                     Movie.status = VIDEO_STATUS.DONE;

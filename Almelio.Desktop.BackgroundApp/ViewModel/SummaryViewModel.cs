@@ -197,19 +197,19 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         UpdateSessionContentThemeData();
 
                     Random r = new Random();
-                    List<IMediaObjectBase> _p = new List<IMediaObjectBase>();
-                    _p.AddRange(SessionContent.photoSrcPath);
-                    _p.AddRange(SessionContent.videoSrcPath);
-                    List<BitmapImage> b = GetImage(_p);
+                    List<IMediaObjectBase> media = new List<IMediaObjectBase>();
+                    media.AddRange(SessionContent.photoSrcPath);
+                    media.AddRange(SessionContent.videoSrcPath);
+                    List<BitmapImage> thumbnails = GetImage(media);
 
                     // Picks are independent and may repeat the same thumbnail. GetImage leaves out
                     // files whose thumbnail failed, and with none left the images stay unset.
-                    if (b.Count > 0)
+                    if (thumbnails.Count > 0)
                     {
-                        EventImageFirst = b[r.Next(0, b.Count)];
-                        EventImageSecond = b[r.Next(0, b.Count)];
-                        EventImageThird = b[r.Next(0, b.Count)];
-                        EventImageForth = b[r.Next(0, b.Count)];
+                        EventImageFirst = thumbnails[r.Next(0, thumbnails.Count)];
+                        EventImageSecond = thumbnails[r.Next(0, thumbnails.Count)];
+                        EventImageThird = thumbnails[r.Next(0, thumbnails.Count)];
+                        EventImageForth = thumbnails[r.Next(0, thumbnails.Count)];
                     }
 
                     if (SessionContent.photoSrcPath.Count > 0)
@@ -229,8 +229,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                     // Records Summary in the navigation list before switching pages, the same as
                     // GoToFootage and the shortcut path of BackToTracksMethod.
                     CustomNavigation.Instance.UpdateNavList(PageName.Summary);
-                    var themesVM = new MoviesThemesViewModel(this.sessionContent);
-                    ViewModelLocator.Main.CurrentPageVM = themesVM;
+                    ViewModelLocator.Main.CurrentPageVM = new MoviesThemesViewModel(this.sessionContent);
                 }             
                  );
 
@@ -295,9 +294,9 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
 
                                 #region Combining all medias
 
-                                List<IMediaObjectBase> _p = new List<IMediaObjectBase>();
-                                _p.AddRange(SessionContent.photoSrcPath);
-                                _p.AddRange(SessionContent.videoSrcPath);
+                                List<IMediaObjectBase> media = new List<IMediaObjectBase>();
+                                media.AddRange(SessionContent.photoSrcPath);
+                                media.AddRange(SessionContent.videoSrcPath);
 
                                 #endregion
 
@@ -325,7 +324,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                                     // Sent with the MovieInProcess token, so only recipients
                                     // registered for that token receive the new item.
                                     Messenger.Default.Send(new VideoItem() { status = VIDEO_STATUS.PRCS, vsid = session.VsId.ToString(), title = SessionContent.Name, date = DateTime.Now.ToString() },
-                                        (object)NotificationType.MovieInProcess);
+                                        NotificationType.MovieInProcess);
                                     // The continuation runs however the session ends, so
                                     // _creationRunning is reset on success, fault or cancel.
                                     // Awaiting the continuation does not rethrow the session's
@@ -390,22 +389,20 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
         /// A true value from the shortcut records Summary and opens a fresh tracks page. Otherwise
         /// the track journal is popped and navigation goes back to the previous page.
         /// </summary>
-        private void BackToTracksMethod(bool IsFromShortcut)
+        private void BackToTracksMethod(bool isFromShortcut)
         {
             ClearErrorMessage();
 
-            if (IsFromShortcut)
+            if (isFromShortcut)
             {
                 CustomNavigation.Instance.UpdateNavList(PageName.Summary);
-                var tracksVM = new TracksViewModel(TrackFilter.theme, sessionContent);
-                ViewModelLocator.Main.CurrentPageVM = tracksVM;
+                ViewModelLocator.Main.CurrentPageVM = new TracksViewModel(TrackFilter.theme, sessionContent);
             }
             else
             {
                 UpdateSessionContentTrackData();
 
-                ViewModelBase vmTracks = CustomNavigation.Instance.RedirectToBack(sessionContent);
-                ViewModelLocator.Main.CurrentPageVM = vmTracks;
+                ViewModelLocator.Main.CurrentPageVM = CustomNavigation.Instance.RedirectToBack(sessionContent);
             }
         }
 
