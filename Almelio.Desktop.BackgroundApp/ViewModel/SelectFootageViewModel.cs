@@ -624,17 +624,18 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 long footageDuration = Utils.GetFootageDuration(sessionContent.photoSrcPath, sessionContent.videoSrcPath);
                 int totalSize = Convert.ToInt32(GetTotalSize(sessionContent.photoSrcPath, sessionContent.videoSrcPath));
                 #region check client plan
-                bool hasActivePackage = userSettings.active_package != null;
+                bool isUpgradeOpened = userSettings.active_package != null ? true : false;
                 // isOverLimit and isUnderLimit are exact complements. Either count above its
                 // maximum is enough to be over.
                 bool isOverLimit = sessionContent.photoSrcPath.Count > userSettings.general.session_limit.max_images ||
-                     sessionContent.videoSrcPath.Count > userSettings.general.session_limit.max_clips;
+                     sessionContent.videoSrcPath.Count > userSettings.general.session_limit.max_clips ? true : false;
 
                 bool isUnderLimit = (sessionContent.photoSrcPath.Count <= userSettings.general.session_limit.max_images &&
-                     sessionContent.videoSrcPath.Count <= userSettings.general.session_limit.max_clips);
+                     sessionContent.videoSrcPath.Count <= userSettings.general.session_limit.max_clips) ? true : false;
                 bool isDurationOverLimit = userSettings.general.session_limit.max_duration < footageDuration;
 
-                bool isFootageDurationEnough = footageDuration >= userSettings.general.session_limit.min_total_src;
+                // Despite the name, this is true when the footage reaches the required minimum.
+                bool isFootageDurationOverLimit = footageDuration >= userSettings.general.session_limit.min_total_src;
                 #endregion
 
                 // Success needs three things: enough footage, duration within the maximum, and
@@ -642,7 +643,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                 // order. Count limits are checked before duration. Users without an active package
                 // get an upgrade offer, and users with one get an add-footage popup. The final
                 // else is reached only when the footage is under the minimum.
-                if (isFootageDurationEnough && !isDurationOverLimit && isUnderLimit)
+                if (isFootageDurationOverLimit && !isDurationOverLimit && isUnderLimit)
                 {
                     _log.Debug("Conditions OK. Opening Movie themes");
                     Task.Factory.StartNew(() =>
@@ -662,7 +663,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         IsDoneEnabled = false;
                     }
                 }
-                else if (!hasActivePackage && isOverLimit)
+                else if (!isUpgradeOpened && isOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -682,7 +683,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         null, Resources.UpgradeAccountHeader, purchaseFlow);
                     });
                 }
-                else if (!hasActivePackage && isDurationOverLimit)
+                else if (!isUpgradeOpened && isDurationOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -702,7 +703,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                         null, Resources.UpgradeAccountHeader, purchaseFlow);
                     });
                 }
-                else if (hasActivePackage && isOverLimit)
+                else if (isUpgradeOpened && isOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
@@ -710,7 +711,7 @@ namespace Almelio.Desktop.BackgroundApp.ViewModel
                Resources.AddMoreFootageHeader);
                     });
                 }
-                else if (hasActivePackage && isDurationOverLimit)
+                else if (isUpgradeOpened && isDurationOverLimit)
                 {
                     System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
                     {
