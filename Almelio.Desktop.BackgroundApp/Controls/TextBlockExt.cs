@@ -73,7 +73,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                 textEffect.PositionCount = textBlock.Text.Length - i;
                 textEffect.PositionStart = i;
                 //Rearrange the text by applying the designated transforms
-                textEffect.Transform = translateFromLeft as Transform;
+                textEffect.Transform = translateFromLeft;
 
                 //Add to the displayed TextEffects
                 textBlock.TextEffects.Add(textEffect);

@@ -354,13 +354,13 @@ namespace Almelio.Desktop.BackgroundApp.View
                 Properties.Settings.Default.PlayerMuted = true;
                 Properties.Settings.Default.Save();
 
-                Player.Volume = (double)VolumeControl.Value;
+                Player.Volume = VolumeControl.Value;
             }
             else
             {
                 Mute.Opacity = 1;
-                Player.Volume = (double)VolumeControl.Value;
-                Properties.Settings.Default.PlayerVolume = (double)VolumeControl.Value;
+                Player.Volume = VolumeControl.Value;
+                Properties.Settings.Default.PlayerVolume = VolumeControl.Value;
                 Properties.Settings.Default.PlayerMuted = false;
                 Properties.Settings.Default.Save();
             }
