@@ -63,8 +63,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                 // is. The event and its name must not be null.
                 if (_attachedEvent.EventName.Length > NAME_MAX_LENGHT)
                 {
-                    var shortName = _attachedEvent.EventName.Substring(0, NAME_MAX_LENGHT) + "...";
-                    return shortName;
+                    return _attachedEvent.EventName.Substring(0, NAME_MAX_LENGHT) + "...";
                 }
 
                 return _attachedEvent.EventName;

@@ -167,8 +167,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls
         {
             // Parsing uses the current culture, and "MMMM" writes the month name in that culture
             // with a two-digit day.
-            date = Convert.ToDateTime(date).ToString("MMMM dd, yyyy");
-            return date;
+            return Convert.ToDateTime(date).ToString("MMMM dd, yyyy");
         }
     }
 }

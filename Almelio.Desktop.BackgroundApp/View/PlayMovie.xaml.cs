@@ -259,10 +259,7 @@ namespace Almelio.Desktop.BackgroundApp.View
             var helperObject = hlp.GetValue(myMedia);
             FieldInfo stateField = helperObject.GetType().GetField("_currentState",
                                                                    BindingFlags.NonPublic | BindingFlags.Instance);
-            var state = (MediaState)stateField.GetValue(helperObject);
-
-
-            return state;
+            return (MediaState)stateField.GetValue(helperObject);
         }
         private void Progress_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {

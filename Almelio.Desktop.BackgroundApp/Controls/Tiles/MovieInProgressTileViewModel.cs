@@ -69,8 +69,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
         /// </summary>
         private string ParseDate(string date)
         {
-            date = System.Convert.ToDateTime(date).ToString("MMM d yyyy").ToUpper();
-            return date;
+            return System.Convert.ToDateTime(date).ToString("MMM d yyyy").ToUpper();
         }
         
     }
