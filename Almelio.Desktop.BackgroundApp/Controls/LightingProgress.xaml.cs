@@ -11,9 +11,9 @@ namespace Almelio.Desktop.BackgroundApp.Controls {
     /// </summary>
     public partial class AlmelioProgress : UserControl {
         private readonly DispatcherTimer animationTimer;
-        Rectangle[] rctngls;
+        Rectangle[] rectangles;
         int counter = 0;
-        private BrushConverter color = new BrushConverter();
+        private BrushConverter brushConverter = new BrushConverter();
         bool isTransparentState = false;
 
         public AlmelioProgress() {
@@ -26,19 +26,19 @@ namespace Almelio.Desktop.BackgroundApp.Controls {
         }
 
         private void Grid_Loaded(object sender, RoutedEventArgs e) {
-            var rctngls_count = VisualTreeHelper.GetChildrenCount(Container);
+            var rectangleCount = VisualTreeHelper.GetChildrenCount(Container);
             // Needs at least four children, all Rectangles; any other child becomes null here and
             // fails on the first tick.
-            rctngls = new Rectangle[rctngls_count];
+            rectangles = new Rectangle[rectangleCount];
 
-            for (int i = 0; i < rctngls_count; i++) {
-                rctngls[i] = VisualTreeHelper.GetChild(Container, i) as Rectangle;
+            for (int i = 0; i < rectangleCount; i++) {
+                rectangles[i] = VisualTreeHelper.GetChild(Container, i) as Rectangle;
             }
 
             //   try to hack our rectangle order
-            var rect = rctngls[2];
-            rctngls[2] = rctngls[3];
-            rctngls[3] = rect;
+            var rect = rectangles[2];
+            rectangles[2] = rectangles[3];
+            rectangles[3] = rect;
         }
 
         private void Start() {
@@ -63,24 +63,24 @@ namespace Almelio.Desktop.BackgroundApp.Controls {
 
             if (counter == 4) {
                 if (isTransparentState) {
-                    rctngls[counter - 1].Fill = Brushes.Transparent;
+                    rectangles[counter - 1].Fill = Brushes.Transparent;
                 isTransparentState = false;
                 }
                 else {
-                    rctngls[counter - 1].Fill =(SolidColorBrush) color.ConvertFrom("#999999");
+                    rectangles[counter - 1].Fill =(SolidColorBrush) brushConverter.ConvertFrom("#999999");
                     isTransparentState = true;
                 }
             counter = 0;
             }
 
-            rctngls[(counter)].Fill = (SolidColorBrush)color.ConvertFrom("#37BFCD");
+            rectangles[(counter)].Fill = (SolidColorBrush)brushConverter.ConvertFrom("#37BFCD");
 
             if (counter >= 1) {
                 if (isTransparentState) {
-                    rctngls[counter - 1].Fill =Brushes.Transparent;
+                    rectangles[counter - 1].Fill =Brushes.Transparent;
                 }
                 else {
-                    rctngls[counter - 1].Fill =(SolidColorBrush) color.ConvertFrom("#999999");
+                    rectangles[counter - 1].Fill =(SolidColorBrush) brushConverter.ConvertFrom("#999999");
                 }
             }
         }
@@ -91,9 +91,9 @@ namespace Almelio.Desktop.BackgroundApp.Controls {
         /// Counter and trail state are not reset, so the animation resumes where it stopped.
         /// </summary>
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e) {
-            var newValue = (bool)e.NewValue;
+            var isVisible = (bool)e.NewValue;
 
-            if (newValue) {
+            if (isVisible) {
                 Start();
             }
             else {

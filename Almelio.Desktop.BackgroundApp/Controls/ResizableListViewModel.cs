@@ -53,10 +53,10 @@ namespace Almelio.Desktop.BackgroundApp.Controls
 
             // The add-footage tile is always added first, so footage tiles start at index 1. Files
             // picked through this tile reach the list via its SelectedItems.
-            var otherTile = new AddFootageTileViewModel();
-            otherTile.SelectedItems.CollectionChanged += SelectedItems_CollectionChanged;
+            var addFootageTile = new AddFootageTileViewModel();
+            addFootageTile.SelectedItems.CollectionChanged += SelectedItems_CollectionChanged;
 
-            _controlList.Add(otherTile);
+            _controlList.Add(addFootageTile);
 
             FootageTileViewModel tile;
             foreach (var mediaItem in footage)
@@ -79,19 +79,19 @@ namespace Almelio.Desktop.BackgroundApp.Controls
         }
 
         //* Received from EditEventViewModel
-        public ResizableListViewModel(Event footage)
+        public ResizableListViewModel(Event selectedEvent)
         {
             _controlList = new ObservableCollection<ViewModelBase>();
             
-            var otherTile = new AddFootageTileViewModel();
-            otherTile.SelectedItems.CollectionChanged += SelectedItems_CollectionChanged;
+            var addFootageTile = new AddFootageTileViewModel();
+            addFootageTile.SelectedItems.CollectionChanged += SelectedItems_CollectionChanged;
 
-            _controlList.Add(otherTile);
+            _controlList.Add(addFootageTile);
 
             var eventProc = SimpleIoc.Default.GetInstance<IEventProcessor>();
             // Best footage is chosen once, before any tile exists, from a copy of the event's
             // footage list.
-            var bestFootage = eventProc.SelectBestFootage(footage.Footage.ToList());
+            var bestFootage = eventProc.SelectBestFootage(selectedEvent.Footage.ToList());
 
             // Tiles are added later on the UI dispatcher, so when the constructor returns the list
             // may hold only the add-footage tile.
@@ -99,7 +99,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                                           {
                                               
                                               FootageTileViewModel tile;
-                                              foreach (var mediaItem in footage.Footage)
+                                              foreach (var mediaItem in selectedEvent.Footage)
                                               {
 
                                                   tile = new FootageTileViewModel(mediaItem);
@@ -182,8 +182,8 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                 {
                     // The duplicate notice is shown only when no AddFootagePopUp is already open,
                     // so repeated duplicates don't stack popups.
-                    var popup = Utils.IsWindowOpened<AddFootagePopUp>("");
-                    if (popup == false)
+                    var isPopupOpen = Utils.IsWindowOpened<AddFootagePopUp>("");
+                    if (isPopupOpen == false)
                     {
                         ShowNotification(string.Format("File already selected: {0}", Path.GetFileName(tile.MediaObject.SrcPath)));
                     }
@@ -238,10 +238,10 @@ namespace Almelio.Desktop.BackgroundApp.Controls
         {
             _controlList = new ObservableCollection<ViewModelBase>();
 
-            foreach (Event footage in eventsDb)
+            foreach (Event eventItem in eventsDb)
             {
-                _log.Debug("Adding list item of type {0}, eventName: {1}", footage.GetType().Name, footage.EventName);
-                _controlList.Add(new NormalEventTileViewModel(footage));
+                _log.Debug("Adding list item of type {0}, eventName: {1}", eventItem.GetType().Name, eventItem.EventName);
+                _controlList.Add(new NormalEventTileViewModel(eventItem));
             }
         }
 
@@ -249,17 +249,17 @@ namespace Almelio.Desktop.BackgroundApp.Controls
         public ResizableListViewModel(List<VideoItem> movieDb)
         {
             _controlList = new ObservableCollection<ViewModelBase>();
-            foreach (var footage in movieDb)
+            foreach (var movie in movieDb)
             {
                 // Movies still processing (PRCS) get an in-progress tile, and every other status
                 // gets a normal movie tile.
-                if (footage.status == VIDEO_STATUS.PRCS)
+                if (movie.status == VIDEO_STATUS.PRCS)
                 {
-                    _controlList.Add(new MovieInProgressTileViewModel(footage));
+                    _controlList.Add(new MovieInProgressTileViewModel(movie));
                 }
                 else
                 {
-                    _controlList.Add(new MovieTileViewModel(footage));
+                    _controlList.Add(new MovieTileViewModel(movie));
                 }
             }
         }

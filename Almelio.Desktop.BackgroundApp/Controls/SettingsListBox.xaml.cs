@@ -36,11 +36,11 @@ namespace Almelio.Desktop.BackgroundApp.Controls
                     var track = Utils.GetVisualChild<Track>(scrollbar);
 
                     var height = track.ActualHeight;
-                    var height2 = scrollViewer.ScrollableHeight / height;
+                    var offsetPerPixel = scrollViewer.ScrollableHeight / height;
 
                     var position = e.GetPosition(track);
 
-                    scrollViewer.ScrollToVerticalOffset(position.Y * height2);
+                    scrollViewer.ScrollToVerticalOffset(position.Y * offsetPerPixel);
 
                     // Stops the scrollbar from also applying its own step.
                     e.Handled = true;

@@ -13,7 +13,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Loader
     public partial class EventLoader
     {
         private readonly DispatcherTimer animationTimer;
-        System.Windows.Shapes.Rectangle[] rctngls;
+        System.Windows.Shapes.Rectangle[] rectangles;
         private BrushConverter color = new BrushConverter();
 
         public EventLoader()
@@ -30,21 +30,21 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Loader
 
         private void Grid_Loaded(object sender, RoutedEventArgs e)
         {
-            var n = VisualTreeHelper.GetChildrenCount(this.Container);
-            this.rctngls = new System.Windows.Shapes.Rectangle[n];
+            var count = VisualTreeHelper.GetChildrenCount(this.Container);
+            this.rectangles = new System.Windows.Shapes.Rectangle[count];
 
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < count; i++)
             {
-                this.rctngls[i] = VisualTreeHelper.GetChild(this.Container, i)
+                this.rectangles[i] = VisualTreeHelper.GetChild(this.Container, i)
                                   as System.Windows.Shapes.Rectangle;
             }
 
             // Children arrive in XAML order TL, TR, BL, BR. Swapping 2 and 3 gives the clockwise
             // order TL, TR, BR, BL that the tick relies on, so at least four Rectangle children
             // are required.
-            var c = rctngls[2];
-            rctngls[2] = rctngls[3];
-            rctngls[3] = c;
+            var rectangle = rectangles[2];
+            rectangles[2] = rectangles[3];
+            rectangles[3] = rectangle;
         }
 
         private void Start()
@@ -65,12 +65,12 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Loader
         /// </summary>
         private void HandleAnimationTick(object sender, EventArgs e)
         {
-            Brush c = rctngls[1].Fill;
+            Brush fill = rectangles[1].Fill;
 
-            this.rctngls[1].Fill = this.rctngls[0].Fill;
-            this.rctngls[0].Fill = this.rctngls[3].Fill;
-            this.rctngls[3].Fill = this.rctngls[2].Fill;
-            this.rctngls[2].Fill = c;
+            this.rectangles[1].Fill = this.rectangles[0].Fill;
+            this.rectangles[0].Fill = this.rectangles[3].Fill;
+            this.rectangles[3].Fill = this.rectangles[2].Fill;
+            this.rectangles[2].Fill = fill;
         }
 
         private void UserControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

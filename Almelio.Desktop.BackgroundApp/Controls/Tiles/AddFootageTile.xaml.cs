@@ -61,30 +61,30 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
 
             this.AddNewItemDlgOpen = new RelayCommand(() =>
                 {
-                    OpenFileDialog n = new OpenFileDialog();
-                    n.CheckPathExists = true;
-                    n.Multiselect = true;
-                    n.Title = "Select new footage";
-                    n.ValidateNames = true;
+                    OpenFileDialog dialog = new OpenFileDialog();
+                    dialog.CheckPathExists = true;
+                    dialog.Multiselect = true;
+                    dialog.Title = "Select new footage";
+                    dialog.ValidateNames = true;
                     // Three description|pattern pairs. The first, all media, is the default.
-                    n.Filter = "Media files (*.jpg;*.jpeg;*.mpg;*.avi;*.mov;*.mp4;*3gp;*3gpp)|*.jpg;*.jpeg;*.mpg;*.avi;*.mp4;*.mov;*3gp;*3gpp|Image files (*.jpg;*.jpeg)|*.jpg;*.jpeg|Video files (*.mpg;*.avi;*.mov;*.mp4;*3gp;*3gpp)|*.mpg;*.avi;*.mp4;*.mov;*3gp;*3gpp";
+                    dialog.Filter = "Media files (*.jpg;*.jpeg;*.mpg;*.avi;*.mov;*.mp4;*3gp;*3gpp)|*.jpg;*.jpeg;*.mpg;*.avi;*.mp4;*.mov;*3gp;*3gpp|Image files (*.jpg;*.jpeg)|*.jpg;*.jpeg|Video files (*.mpg;*.avi;*.mov;*.mp4;*3gp;*3gpp)|*.mpg;*.avi;*.mp4;*.mov;*3gp;*3gpp";
 
                     // On Cancel the collection is left unchanged.
-                    if (n.ShowDialog() == DialogResult.OK)
+                    if (dialog.ShowDialog() == DialogResult.OK)
                     {
                         // Each file is checked on its own, so one rejected file never drops the
                         // others.
-                        foreach (var name in n.FileNames)
+                        foreach (var name in dialog.FileNames)
                         {
-                            var obj = Media.Database.MediaObjectFactory.CreateNew(name);
+                            var mediaObject = Media.Database.MediaObjectFactory.CreateNew(name);
 
                             // A null media object and an invalid tile both lead to the same
                             // warning. Only paths that pass both checks are added.
-                            if (obj != null)
+                            if (mediaObject != null)
                             {
-                                var t = new FootageTileViewModel(obj);
+                                var tile = new FootageTileViewModel(mediaObject);
 
-                                if (t.IsValid)
+                                if (tile.IsValid)
                                 {
                                     SelectedItems.Add(name);
                                 }

@@ -29,7 +29,7 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
     /// Order in which this tile's slots are replaced, one slot each time this tile is picked.
     /// </summary>
     List<int> _shuffleSequence = new List<int>() { 0, 3, 2, 1 };
-    private int _dictShuffleSequenceCurrent = 0;
+    private int _shuffleSequenceIndex = 0;
     public int CURRENT_GALLERY_IMAGE_AMOUNT;
 
     static BaseEventTileViewModel()
@@ -164,16 +164,16 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
       {
         var shuffle = Enumerable.Range(0, CurrentEventModel.SelectedFootage.Count);
         // Wrap to the start of the sequence after the last slot.
-        if (_dictShuffleSequenceCurrent == _shuffleSequence.Count) _dictShuffleSequenceCurrent = 0;
-        winner = _shuffleSequence[_dictShuffleSequenceCurrent];
+        if (_shuffleSequenceIndex == _shuffleSequence.Count) _shuffleSequenceIndex = 0;
+        winner = _shuffleSequence[_shuffleSequenceIndex];
 
-        _dictShuffleSequenceCurrent++;
+        _shuffleSequenceIndex++;
 
         // Ten is 0+1+2+3+4, so subtracting the four shown indices leaves the spare one. E.g. shown
         // {0,1,2,3} gives 4; after slot 0 takes it, shown {4,1,2,3} gives 0.
-        int t = allThumbs - currentTiles[0] - currentTiles[1] - currentTiles[2] - currentTiles[3];
+        int spareIndex = allThumbs - currentTiles[0] - currentTiles[1] - currentTiles[2] - currentTiles[3];
 
-        currentTiles[winner] = t;
+        currentTiles[winner] = spareIndex;
         // "Thumb" plus the slot number must match the Thumb0..Thumb3 property names.
         if (winner < 4)
           RaisePropertyChanged(_propertyName + winner);

@@ -246,10 +246,10 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
 
                         var processor = SimpleIoc.Default.GetInstance<IEventProcessor>();
 
-                        var src = processor.SelectBestFootage(CurrentEventModel.Footage.ToList());
+                        var bestFootage = processor.SelectBestFootage(CurrentEventModel.Footage.ToList());
 
-                        content.photoSrcPath = new List<IImageObject>(src.OfType<IImageObject>());
-                        content.videoSrcPath = new List<IVideoObject>(src.OfType<IVideoObject>());
+                        content.photoSrcPath = new List<IImageObject>(bestFootage.OfType<IImageObject>());
+                        content.videoSrcPath = new List<IVideoObject>(bestFootage.OfType<IVideoObject>());
 
                         var footageDuration = Utils.GetFootageDuration(content.photoSrcPath, content.videoSrcPath);
 
