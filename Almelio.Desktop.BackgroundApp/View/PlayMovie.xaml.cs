@@ -254,9 +254,9 @@ namespace Almelio.Desktop.BackgroundApp.View
         private MediaState GetMediaState(MediaElement myMedia)
         {
             //using reflection to get the media state (which is internal) from the mediaelement
-            FieldInfo hlp =
+            FieldInfo helperField =
                 typeof(MediaElement).GetField("_helper", BindingFlags.NonPublic | BindingFlags.Instance);
-            var helperObject = hlp.GetValue(myMedia);
+            var helperObject = helperField.GetValue(myMedia);
             FieldInfo stateField = helperObject.GetType().GetField("_currentState",
                                                                    BindingFlags.NonPublic | BindingFlags.Instance);
             return (MediaState)stateField.GetValue(helperObject);
@@ -280,8 +280,8 @@ namespace Almelio.Desktop.BackgroundApp.View
             ProgressAction.Value = (p.X * Player.NaturalDuration.TimeSpan.TotalMilliseconds) / ProgressAction.Width;
 
             //update media player position
-            int iPreviewSecTime = Convert.ToInt32(ProgressAction.Value);
-            Player.Position = new TimeSpan(0, 0, 0, 0, iPreviewSecTime);
+            int positionMilliseconds = Convert.ToInt32(ProgressAction.Value);
+            Player.Position = new TimeSpan(0, 0, 0, 0, positionMilliseconds);
 
         }
 
@@ -290,9 +290,9 @@ namespace Almelio.Desktop.BackgroundApp.View
             try
             {
                 // Re-applies the final slider value, which may have moved during the drag.
-                int iPreviewSecTime = Convert.ToInt32(ProgressAction.Value);
+                int positionMilliseconds = Convert.ToInt32(ProgressAction.Value);
 
-                Player.Position = new TimeSpan(0, 0, 0, 0, iPreviewSecTime);
+                Player.Position = new TimeSpan(0, 0, 0, 0, positionMilliseconds);
                 // Null when the press was not on the slider: nothing to resume then.
                 if (previousMediaState == "Play")
                     PlayMovieAction();

@@ -31,8 +31,8 @@ namespace Almelio.Desktop.BackgroundApp.View
         {
             // Loaded can fire again each time the control re-enters the tree, so the saved
             // position is reapplied on every return.
-            var s = this.FindChild<ScrollViewer>();
-            s.ScrollToVerticalOffset(_lastScrollPos);
+            var scrollViewer = this.FindChild<ScrollViewer>();
+            scrollViewer.ScrollToVerticalOffset(_lastScrollPos);
             // Each load starts with the all-clips choice highlighted, whatever was chosen last
             // time.
             ViewAll.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#FF5E5A73");
@@ -50,8 +50,8 @@ namespace Almelio.Desktop.BackgroundApp.View
             if (!(bool)e.NewValue)
                 if (!_isFromEventScreen)
                 {
-                    var virt = this.FindChild<VirtualizingTilePanel>("VirtHost");
-                    _lastScrollPos = virt.VerticalOffset;
+                    var tilePanel = this.FindChild<VirtualizingTilePanel>("VirtHost");
+                    _lastScrollPos = tilePanel.VerticalOffset;
                 }
         }
         private void ResizeList_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -109,9 +109,9 @@ namespace Almelio.Desktop.BackgroundApp.View
         private void SetMarginForTitle(int marginSize)
         {
             // Thickness is a struct, so it is copied, changed and assigned back.
-            Thickness thikness = WelcomeTitle.Margin;
-            thikness.Top = marginSize;
-            WelcomeTitle.Margin = thikness;
+            Thickness margin = WelcomeTitle.Margin;
+            margin.Top = marginSize;
+            WelcomeTitle.Margin = margin;
         }
     }
 }
