@@ -522,7 +522,7 @@ namespace Almelio.Desktop.BackgroundApp.View
         {
             // These values mirror the sizes declared in the XAML.
             VideoContainer.Width = playerWidth;
-            ContentPanel.Width = 828;
+            ContentPanel.Width = playerWidth;
             ContentPanel.Height = 610;
             VideoContainer.RowDefinitions[0].Height = new GridLength(playerHeight, GridUnitType.Pixel);
             VideoContainer.RowDefinitions[1].Height = new GridLength(40, GridUnitType.Pixel);
