@@ -254,15 +254,12 @@ namespace Almelio.Desktop.BackgroundApp.View
         private MediaState GetMediaState(MediaElement myMedia)
         {
             //using reflection to get the media state (which is internal) from the mediaelement
-            FieldInfo hlp =
+            FieldInfo helperField =
                 typeof(MediaElement).GetField("_helper", BindingFlags.NonPublic | BindingFlags.Instance);
-            var helperObject = hlp.GetValue(myMedia);
+            var helperObject = helperField.GetValue(myMedia);
             FieldInfo stateField = helperObject.GetType().GetField("_currentState",
                                                                    BindingFlags.NonPublic | BindingFlags.Instance);
-            var state = (MediaState)stateField.GetValue(helperObject);
-
-
-            return state;
+            return (MediaState)stateField.GetValue(helperObject);
         }
         private void Progress_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -283,8 +280,8 @@ namespace Almelio.Desktop.BackgroundApp.View
             ProgressAction.Value = (p.X * Player.NaturalDuration.TimeSpan.TotalMilliseconds) / ProgressAction.Width;
 
             //update media player position
-            int iPreviewSecTime = Convert.ToInt32(ProgressAction.Value);
-            Player.Position = new TimeSpan(0, 0, 0, 0, iPreviewSecTime);
+            int positionMilliseconds = Convert.ToInt32(ProgressAction.Value);
+            Player.Position = new TimeSpan(0, 0, 0, 0, positionMilliseconds);
 
         }
 
@@ -293,9 +290,9 @@ namespace Almelio.Desktop.BackgroundApp.View
             try
             {
                 // Re-applies the final slider value, which may have moved during the drag.
-                int iPreviewSecTime = Convert.ToInt32(ProgressAction.Value);
+                int positionMilliseconds = Convert.ToInt32(ProgressAction.Value);
 
-                Player.Position = new TimeSpan(0, 0, 0, 0, iPreviewSecTime);
+                Player.Position = new TimeSpan(0, 0, 0, 0, positionMilliseconds);
                 // Null when the press was not on the slider: nothing to resume then.
                 if (previousMediaState == "Play")
                     PlayMovieAction();
@@ -354,13 +351,13 @@ namespace Almelio.Desktop.BackgroundApp.View
                 Properties.Settings.Default.PlayerMuted = true;
                 Properties.Settings.Default.Save();
 
-                Player.Volume = (double)VolumeControl.Value;
+                Player.Volume = VolumeControl.Value;
             }
             else
             {
                 Mute.Opacity = 1;
-                Player.Volume = (double)VolumeControl.Value;
-                Properties.Settings.Default.PlayerVolume = (double)VolumeControl.Value;
+                Player.Volume = VolumeControl.Value;
+                Properties.Settings.Default.PlayerVolume = VolumeControl.Value;
                 Properties.Settings.Default.PlayerMuted = false;
                 Properties.Settings.Default.Save();
             }
@@ -525,7 +522,7 @@ namespace Almelio.Desktop.BackgroundApp.View
         {
             // These values mirror the sizes declared in the XAML.
             VideoContainer.Width = playerWidth;
-            ContentPanel.Width = 828;
+            ContentPanel.Width = playerWidth;
             ContentPanel.Height = 610;
             VideoContainer.RowDefinitions[0].Height = new GridLength(playerHeight, GridUnitType.Pixel);
             VideoContainer.RowDefinitions[1].Height = new GridLength(40, GridUnitType.Pixel);

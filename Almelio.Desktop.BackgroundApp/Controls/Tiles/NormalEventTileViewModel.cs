@@ -239,8 +239,6 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                             SingletonBase<UserInfoService>.Instance.UserSettings = settings;
                         }
 
-                        var tasl_id = settings.active_package == null ? (int?)null : settings.active_package.id;
-
                         var content = new SessionContent();
 
                         content.Name = CurrentEventModel.AttachedEvent.EventName;
@@ -248,10 +246,10 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
 
                         var processor = SimpleIoc.Default.GetInstance<IEventProcessor>();
 
-                        var src = processor.SelectBestFootage(CurrentEventModel.Footage.ToList());
+                        var bestFootage = processor.SelectBestFootage(CurrentEventModel.Footage.ToList());
 
-                        content.photoSrcPath = new List<IImageObject>(src.OfType<IImageObject>());
-                        content.videoSrcPath = new List<IVideoObject>(src.OfType<IVideoObject>());
+                        content.photoSrcPath = new List<IImageObject>(bestFootage.OfType<IImageObject>());
+                        content.videoSrcPath = new List<IVideoObject>(bestFootage.OfType<IVideoObject>());
 
                         var footageDuration = Utils.GetFootageDuration(content.photoSrcPath, content.videoSrcPath);
 
