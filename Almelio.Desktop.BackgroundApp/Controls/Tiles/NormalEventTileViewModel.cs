@@ -239,6 +239,8 @@ namespace Almelio.Desktop.BackgroundApp.Controls.Tiles
                             SingletonBase<UserInfoService>.Instance.UserSettings = settings;
                         }
 
+                        var tasl_id = settings.active_package == null ? (int?)null : settings.active_package.id;
+
                         var content = new SessionContent();
 
                         content.Name = CurrentEventModel.AttachedEvent.EventName;
