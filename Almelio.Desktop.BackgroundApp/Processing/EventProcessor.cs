@@ -458,7 +458,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       IEnumerable<IVideoObject> videoObjects = preEventList.OfType<IVideoObject>();
       if (videoObjects.Count() > 0)
       {
-        var addedVideos = GetVideosForBestFootage(videoObjects, maxVideos, (int)maxApproximatedDuration, footageDuration);
+        var addedVideos = GetVideosForBestFootage(videoObjects, maxVideos, maxApproximatedDuration, footageDuration);
         bestFootage.AddRange(addedVideos);
       }
 
@@ -697,7 +697,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
       for (int idx = 0; idx < collectionOfMedia.Count(); idx++)
       {
-        collectionOfFootage.Add((IMediaObjectBase)collectionOfMedia.ElementAt(idx));
+        collectionOfFootage.Add(collectionOfMedia.ElementAt(idx));
       }
       if (collectionOfFootage.Count() < 5 && videoCollection.Any())
       {
