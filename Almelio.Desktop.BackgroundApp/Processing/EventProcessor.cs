@@ -170,8 +170,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     {
       Action action = () =>
       {
-        ScanCompletedViewModel scvm = new ScanCompletedViewModel(_isNewEventsFounded);
-        NotificationService.ShowScanningCompleteToast(scvm);
+        NotificationService.ShowScanningCompleteToast(new ScanCompletedViewModel(_isNewEventsFounded));
       };
       // Runs on the WPF dispatcher because the toast and its view model are UI objects.
       // DispatcherHelper must have been initialized on the UI thread.
@@ -458,8 +457,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       IEnumerable<IVideoObject> videoObjects = preEventList.OfType<IVideoObject>();
       if (videoObjects.Count() > 0)
       {
-        var addedVideos = GetVideosForBestFootage(videoObjects, maxVideos, maxApproximatedDuration, footageDuration);
-        bestFootage.AddRange(addedVideos);
+        bestFootage.AddRange(GetVideosForBestFootage(videoObjects, maxVideos, maxApproximatedDuration, footageDuration));
       }
 
       imageObjects = null;

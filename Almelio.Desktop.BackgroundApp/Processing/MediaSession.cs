@@ -68,8 +68,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         {
             get
             {
-                double el = this.ProgressAggregator.Values.Select(x => x.PreparationProgress).DefaultIfEmpty().Average();
-                return el == 100;
+                return this.ProgressAggregator.Values.Select(x => x.PreparationProgress).DefaultIfEmpty().Average() == 100;
             }
         }
 
@@ -77,8 +76,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         {
             get
             {
-                double item = ProgressAggregator.Values.Select(x => x.UploadProgress).DefaultIfEmpty().Average();
-                return item == 100;
+                return ProgressAggregator.Values.Select(x => x.UploadProgress).DefaultIfEmpty().Average() == 100;
             }
         }
 

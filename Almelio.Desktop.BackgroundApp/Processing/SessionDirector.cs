@@ -326,8 +326,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 STATUS_VALUE result = _apiClient.MakeVideoSession(this.VsId);
                 if (result == STATUS_VALUE.OK)
                 {
-                    var ids = SimpleIoc.Default.GetInstance<IMovieService>();
-                    ids.ChangePollingInterval(INPROGRESS_POLLING_INTERVAL);
+                    SimpleIoc.Default.GetInstance<IMovieService>().ChangePollingInterval(INPROGRESS_POLLING_INTERVAL);
                 }
                 else
                 {

@@ -379,8 +379,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         // The upload length is taken from the written file, since re-saving
                         // changes its size.
-                        var fileLenght = new FileInfo(uploadItem.TempFileName).Length;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(uploadItem.TempFileName).Length;
 
                         await _uploadQueue.SendAsync<UploadItem>(uploadItem);
 
@@ -399,9 +398,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         // the original file unchanged.
                         _log.Error("Image processing critical exception: ", exc);
 
-                        var fileLenght = new FileInfo(srcImage.SrcPath).Length;
                         uploadItem.TempFileName = srcImage.SrcPath;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(srcImage.SrcPath).Length;
 
                         SessionPipeline._uploadQueue.Post<UploadItem>(uploadItem);
 
@@ -545,8 +543,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         // This is the length of whichever file will be uploaded, the transcoded
                         // output or the source.
-                        var fileLenght = new FileInfo(uploadItem.TempFileName).Length;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(uploadItem.TempFileName).Length;
 
                         await _uploadQueue.SendAsync<UploadItem>(uploadItem);
 
@@ -574,8 +571,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         session.ProgressAggregator[videoSrc].SetPreparationCompleted();
 
-                        var fileLenght = new FileInfo(videoSrc.SrcPath).Length;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(videoSrc.SrcPath).Length;
 
                         SessionPipeline._uploadQueue.Post<UploadItem>(uploadItem);
 
@@ -655,7 +651,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 chunk_size = fileLength
                             });
 
-                            var audioUploaded = _apiClient.UploadChunk(new Chunk
+                            _apiClient.UploadChunk(new Chunk
                             {
                                 Vsid = session.VsId,
                                 FILE = System.IO.File.ReadAllBytes(session.SessionData.AudioTrackSource),
