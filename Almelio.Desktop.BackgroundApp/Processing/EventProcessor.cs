@@ -697,13 +697,13 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       {
         collectionOfFootage.Add(collectionOfMedia.ElementAt(idx));
       }
-      if (collectionOfFootage.Count() < 5 && videoCollection.Any())
+      if (collectionOfFootage.Count() < minimalAmountOfThumbnails && videoCollection.Any())
       {
         int count = collectionOfFootage.Count();
         int iter = 0;
         // Cycles through the videos from the start to pad the tiles to five. With no videos the
         // collection keeps fewer than five, and with no media at all it is empty.
-        while (count < 5)
+        while (count < minimalAmountOfThumbnails)
         {
           if (iter < videoCollection.Count())
           {
