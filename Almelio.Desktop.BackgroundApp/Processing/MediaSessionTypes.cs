@@ -225,7 +225,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
             set;
         }
 
-        public IMediaObjectBase SrcFileName
+        public IMediaObjectBase Source
         {
             get;
             set;

@@ -98,7 +98,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 VideoEncoder videoEncoder = new VideoEncoder();
 
                                 string tmpFilename = Path.GetTempFileName();
-                                UploadItem uploadItem = new UploadItem { SrcFileName = videoSrc, IsPhoto = false };
+                                UploadItem uploadItem = new UploadItem { Source = videoSrc, IsPhoto = false };
 
                                 videoEncoder.EncodeCompleted += delegate(string resName)
                                 {
@@ -186,7 +186,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                     photo.Save(resPath, photoFormat);
                                 }
 
-                                await this._uploadQueue.SendAsync(new UploadItem { SrcFileName = imgSrc, TempFileName = resPath, IsPhoto = true });
+                                await this._uploadQueue.SendAsync(new UploadItem { Source = imgSrc, TempFileName = resPath, IsPhoto = true });
                                 _progressAggregator[imgSrc].SetPreparationCompleted();
                             }
                         }
@@ -235,10 +235,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                 while (await this._uploadQueue.OutputAvailableAsync())
                 {
                     var item = await _uploadQueue.ReceiveAsync();
-                    _log.Info("{0} uploading stared", item.SrcFileName);
+                    _log.Info("{0} uploading stared", item.Source);
 
                     long bytesUploaded = 0, bytesTotal = (new FileInfo(item.TempFileName)).Length;
-                    _log.Debug("{0} footage: Total bytes to upload: {1}", item.SrcFileName, bytesTotal);
+                    _log.Debug("{0} footage: Total bytes to upload: {1}", item.Source, bytesTotal);
 
                     if (!item.IsPhoto)
                     {
@@ -247,10 +247,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             Vsid = this.VsId,
                             order = "0",
                             device_id = DeviceInfoService.Instance.DevId,
-                            file_name = Path.GetFileName(item.SrcFileName.SrcPath),
+                            file_name = Path.GetFileName(item.Source.SrcPath),
                             file_size = (new FileInfo(item.TempFileName)).Length,
                             chunk_size = 1024 * 1024, width = transcodingSettings.width, height = transcodingSettings.height,
-                            fps = (float)(item.SrcFileName as IVideoObject).FrameRate, duration = (int)(item.SrcFileName as IVideoObject).Duration
+                            fps = (float)(item.Source as IVideoObject).FrameRate, duration = (int)(item.Source as IVideoObject).Duration
                         };
 
                         UploadSourceResponse videoUploadResult = _apiClient.UploadSourceVideo(sourceData);
@@ -280,7 +280,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             currChunk++;
 
                             Interlocked.Add(ref bytesUploaded, chunk.LongLength);
-                            _progressAggregator[item.SrcFileName].UploadProgress = ((double)bytesUploaded) / ((double)bytesTotal) * 100.0f;
+                            _progressAggregator[item.Source].UploadProgress = ((double)bytesUploaded) / ((double)bytesTotal) * 100.0f;
                         }
                     }
                     else // Untill SessionProxy communication stage Photo processed as a video
@@ -291,7 +291,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         {
                             Vsid = this.VsId,
                             order = "0",
-                            file_name = Path.GetFileName(item.SrcFileName.SrcPath),
+                            file_name = Path.GetFileName(item.Source.SrcPath),
                             file_size = (new FileInfo(item.TempFileName)).Length,
                             date = DateTime.UtcNow.Ticks
                         };
@@ -310,10 +310,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         });
 
                         Interlocked.Add(ref bytesUploaded, (new FileInfo(item.TempFileName)).Length);
-                        _progressAggregator[item.SrcFileName].UploadProgress = ((double)bytesUploaded) / ((double)bytesTotal) * 100.0f;
+                        _progressAggregator[item.Source].UploadProgress = ((double)bytesUploaded) / ((double)bytesTotal) * 100.0f;
                     }
 
-                    if (item.TempFileName != item.SrcFileName.SrcPath) File.Delete(item.TempFileName);
+                    if (item.TempFileName != item.Source.SrcPath) File.Delete(item.TempFileName);
                 }
 
                 if (!this._sessionData.IsAuthomatic)

@@ -109,23 +109,23 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                 UploadItem uploadItem = await _uploadQueue.ReceiveAsync();
 
-                if (SessionPipeline.TryGetSessionForObject(uploadItem.SrcFileName, out session))
+                if (SessionPipeline.TryGetSessionForObject(uploadItem.Source, out session))
                 {
                     try
                     {
 
                         // The existence check applies only when the original file is uploaded. A
                         // resized or transcoded temp copy is read as is.
-                        if (!File.Exists(uploadItem.SrcFileName.SrcPath) && uploadItem.TempFileName == uploadItem.SrcFileName.SrcPath)
+                        if (!File.Exists(uploadItem.Source.SrcPath) && uploadItem.TempFileName == uploadItem.Source.SrcPath)
                         {
-                            throw new IOException(string.Format("file {0} doesn't exist", uploadItem.SrcFileName.SrcPath));
+                            throw new IOException(string.Format("file {0} doesn't exist", uploadItem.Source.SrcPath));
                         }
 
-                        _log.Info("{0} uploading stared", uploadItem.SrcFileName.SrcPath);
+                        _log.Info("{0} uploading stared", uploadItem.Source.SrcPath);
 
                         var progressed = 0L;
 
-                        _log.Debug("{0} footage: Total bytes to upload: {1}", uploadItem.SrcFileName.SrcPath, uploadItem.Length);
+                        _log.Debug("{0} footage: Total bytes to upload: {1}", uploadItem.Source.SrcPath, uploadItem.Length);
 
                         // With MinChunkSize 1,048,576 and MaxChunksNum 10, a 26,214,400-byte file
                         // gets 2,621,440-byte chunks (10 chunks). A 3,000,000-byte file keeps
@@ -152,7 +152,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 {
                                     Vsid = session.VsId,
                                     FILE = item,
-                                    hash = SessionPipeline._sourceHashMap[uploadItem.SrcFileName],
+                                    hash = SessionPipeline._sourceHashMap[uploadItem.Source],
                                     chunk_index = chunk_index,
                                     chunk_size = dynChunkSize,
                                     file_size = uploadItem.Length,
@@ -173,7 +173,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 {
                                     Vsid = session.VsId,
                                     FILE = item,
-                                    hash = SessionPipeline._sourceHashMap[uploadItem.SrcFileName],
+                                    hash = SessionPipeline._sourceHashMap[uploadItem.Source],
                                     chunk_index = chunk_index,
                                     file_size = item.LongLength,
                                     chunks_num = chunks_num,
@@ -190,11 +190,11 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                             Interlocked.Add(ref progressed, item.LongLength);
 
-                            session.ProgressAggregator[uploadItem.SrcFileName].UploadProgress = ((double)progressed / (double)uploadItem.Length) * 100;
+                            session.ProgressAggregator[uploadItem.Source].UploadProgress = ((double)progressed / (double)uploadItem.Length) * 100;
 
                         }
 
-                        session.ProgressAggregator[uploadItem.SrcFileName].SetUploadCompleted();
+                        session.ProgressAggregator[uploadItem.Source].SetUploadCompleted();
 
                         // Only the upload that brings SessionProgress to 100 finishes the session:
                         // it schedules the status check, removes the session and purges invalid
@@ -266,7 +266,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                     {
                         // Temporary copies are deleted whatever the outcome. The source file is
                         // never deleted here, since its path equals SrcPath.
-                        if (uploadItem.TempFileName != uploadItem.SrcFileName.SrcPath)
+                        if (uploadItem.TempFileName != uploadItem.Source.SrcPath)
                         {
                             File.Delete(uploadItem.TempFileName);
                         }
@@ -298,7 +298,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                     UploadItem uploadItem = new UploadItem()
                     {
-                        SrcFileName = srcImage,
+                        Source = srcImage,
                         IsPhoto = true,
                         TempFileName = srcImage.SrcPath
                     };
@@ -440,7 +440,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                     var uploadItem = new UploadItem
                     {
-                        SrcFileName = videoSrc,
+                        Source = videoSrc,
                         IsPhoto = false,
                         TempFileName = videoSrc.SrcPath
                     };
