@@ -51,10 +51,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       get { return _eventsDb.EventDb; }
     }
 
-    public EventProcessor(IFolderWatchdog folderMng, IConfigurationHost config)
+    public EventProcessor(IFolderWatchdog folderWatchdog, IConfigurationHost config)
     {
       _config = config.EventsParams;
-      _folderWatchdog = folderMng;
+      _folderWatchdog = folderWatchdog;
 
 
       IsInitialized = false;
@@ -503,8 +503,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
           // From here the running total counts the photos (maxDuration less the video budget)
           // and the chosen videos, and is compared with the whole maxDuration.
           currentDuration = maxDuration - currentDuration + list.Sum(x => x.Duration);
-          var secondHighQualityVideoItems = allVideos.Where(x => x.FrameHeight < _config.highQualityVideoSize && x.FrameWidth < _config.highQualityVideoSize);
-          var additionalVideoItems = secondHighQualityVideoItems.OrderBy(y => y.Duration).ToList();
+          var lowQualityVideoItems = allVideos.Where(x => x.FrameHeight < _config.highQualityVideoSize && x.FrameWidth < _config.highQualityVideoSize);
+          var additionalVideoItems = lowQualityVideoItems.OrderBy(y => y.Duration).ToList();
 
           if (additionalVideoItems != null)
           {
@@ -628,11 +628,11 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       List<IVideoObject> videos = new List<IVideoObject>(Footage.OfType<IVideoObject>());
 
 
-      int twentyFivePercent = (images.Count() / 4);
+      int thumbnailStep = (images.Count() / 4);
       // With four or more images, five tiles are spread across the images in date order.
-      if ((twentyFivePercent > 0) || (images.Count() > minimalAmountOfThumbnails))
+      if ((thumbnailStep > 0) || (images.Count() > minimalAmountOfThumbnails))
       {
-        collectionOfFootage = FillCollectionWithSelectedThumbnails(twentyFivePercent, images.Cast<IMediaObjectBase>());
+        collectionOfFootage = FillCollectionWithSelectedThumbnails(thumbnailStep, images.Cast<IMediaObjectBase>());
       }
       else
       {
@@ -641,10 +641,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         {
           // With no images, videos are sampled only when there are at least five. Fewer videos are
           // all shown and repeated to reach five.
-          twentyFivePercent = (videos.Count() / minimalAmountOfThumbnails);
-          if (twentyFivePercent > 0)
+          thumbnailStep = (videos.Count() / minimalAmountOfThumbnails);
+          if (thumbnailStep > 0)
           {
-            collectionOfFootage = FillCollectionWithSelectedThumbnails(twentyFivePercent, videos.Cast<IMediaObjectBase>()).ToList();
+            collectionOfFootage = FillCollectionWithSelectedThumbnails(thumbnailStep, videos.Cast<IMediaObjectBase>()).ToList();
           }
           else
           {
@@ -667,7 +667,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       return collectionOfFootage;
     }
 
-    private List<IMediaObjectBase> FillCollectionWithSelectedThumbnails(int iterator, IEnumerable<IMediaObjectBase> footageCollection)
+    private List<IMediaObjectBase> FillCollectionWithSelectedThumbnails(int step, IEnumerable<IMediaObjectBase> footageCollection)
     {
       var collectionOfFootage = new List<IMediaObjectBase>();
 
@@ -683,7 +683,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
           collectionOfFootage.Add(footageCollection.ElementAt(footageCollection.Count() - 1));
           break;
         }
-        iter += iterator;
+        iter += step;
       }
       return collectionOfFootage;
     }
