@@ -34,17 +34,17 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 		private static int MAX_SIMULTANEOUS_SESSIONS = 1;
 		static Semaphore ProcessingSlotsSync = new Semaphore(MAX_SIMULTANEOUS_SESSIONS, MAX_SIMULTANEOUS_SESSIONS);
 
-		VideoSession _vsId;
+		VideoSession _videoSession;
 		public double SessionProgress { get { return _progressAggregator.Values.Count > 0 ? _progressAggregator.Values.Select(x => x.Overall()).Average() : 0; } }
-		public long VsId { get { return _vsId.Vsid; } }
+		public long VsId { get { return _videoSession.Vsid; } }
 
 		public SessionDirector(IApiClient apiClient, SessionContent sessionData)
 		{
 			_apiClient = apiClient;
 			_sessionData = sessionData;
 
-			_vsId = new VideoSession { Vsid = _apiClient.StartVideoSession(sessionData.IsAuthomatic), };
-			_log.Info("Media session created: {0} vsid", _vsId);
+			_videoSession = new VideoSession { Vsid = _apiClient.StartVideoSession(sessionData.IsAuthomatic), };
+			_log.Info("Media session created: {0} vsid", _videoSession);
 		}
 
 		async Task<int> Prepare()
@@ -57,7 +57,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                     while (videoSrcChecker.MoveNext())
                     {
                         IVideoObject videoSrc = videoSrcChecker.Current;
-                        EncodeProgressHandler traodingProgressFunk = null;
+                        EncodeProgressHandler transcodingProgressHandler = null;
 
                         if (File.Exists(videoSrc.SrcPath))
                         {
@@ -117,9 +117,9 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                     trancodingSync.Set();
                                 };
 
-                                if (traodingProgressFunk == null)
-                                    traodingProgressFunk = new EncodeProgressHandler(delegate(double progress) { _progressAggregator[videoSrc].PreparationProgress = progress; });
-                                videoEncoder.EncodeProgress += traodingProgressFunk;
+                                if (transcodingProgressHandler == null)
+                                    transcodingProgressHandler = new EncodeProgressHandler(delegate(double progress) { _progressAggregator[videoSrc].PreparationProgress = progress; });
+                                videoEncoder.EncodeProgress += transcodingProgressHandler;
 
                                 // Encode non-blocking!
                                 videoEncoder.Encode(videoSrc.SrcPath, tmpFilename, audioFormat, videoFormat);

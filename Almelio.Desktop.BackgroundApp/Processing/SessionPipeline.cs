@@ -142,16 +142,16 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         var first = true;
 
-                        foreach (byte[] item in Utils.SplitIntoChunks(uploadItem.TempFileName, dynChunkSize))
+                        foreach (byte[] chunk in Utils.SplitIntoChunks(uploadItem.TempFileName, dynChunkSize))
                         {
                             // The first chunk carries chunk_size and the whole file length. Later
                             // chunks omit chunk_size and send their own length as file_size.
                             if (first)
                             {
-                                var CreateResult = _apiClient.UploadChunk(new Chunk
+                                var uploadResult = _apiClient.UploadChunk(new Chunk
                                 {
                                     Vsid = session.VsId,
-                                    FILE = item,
+                                    FILE = chunk,
                                     hash = SessionPipeline._sourceHashMap[uploadItem.Source],
                                     chunk_index = chunk_index,
                                     chunk_size = dynChunkSize,
@@ -161,7 +161,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                     file_name = uploadItem.TempFileName,
                                 });
 
-                                if (CreateResult == STATUS_VALUE.FAIL)
+                                if (uploadResult == STATUS_VALUE.FAIL)
                                 {
                                     throw new Exception(string.Format("Chunk upload failed, chunkindex: {0}", chunk_index));
                                 }
@@ -169,18 +169,18 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             }
                             else
                             {
-                                var CreateResult = _apiClient.UploadChunk(new Chunk
+                                var uploadResult = _apiClient.UploadChunk(new Chunk
                                 {
                                     Vsid = session.VsId,
-                                    FILE = item,
+                                    FILE = chunk,
                                     hash = SessionPipeline._sourceHashMap[uploadItem.Source],
                                     chunk_index = chunk_index,
-                                    file_size = item.LongLength,
+                                    file_size = chunk.LongLength,
                                     chunks_num = chunks_num,
                                     v3_protocol = bool.TrueString.ToLower(),
                                     file_name = uploadItem.TempFileName,
                                 });
-                                if (CreateResult == STATUS_VALUE.FAIL)
+                                if (uploadResult == STATUS_VALUE.FAIL)
                                 {
                                     throw new Exception(string.Format("Chunk upload failed, chunkindex: {0}", chunk_index));
                                 }
@@ -188,7 +188,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                             chunk_index++;
 
-                            Interlocked.Add(ref progressed, item.LongLength);
+                            Interlocked.Add(ref progressed, chunk.LongLength);
 
                             session.ProgressAggregator[uploadItem.Source].UploadProgress = ((double)progressed / (double)uploadItem.Length) * 100;
 
@@ -489,8 +489,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         _log.Debug("Prepared video profile : {0}", videoFormatH264.ToString());
 
-                        var mp4format = new AudioFormat("00001610-0000-0010-8000-00aa00389b71");
-                        mp4format.NumOfChannels = 2;
+                        var audioFormat = new AudioFormat("00001610-0000-0010-8000-00aa00389b71");
+                        audioFormat.NumOfChannels = 2;
 
                         var encoder = new VideoEncoder();
                         string newFile = Path.GetTempFileName();
@@ -534,7 +534,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             session.ProgressAggregator[videoSrc].PreparationProgress = progress;
                         };
 
-                        encoder.Encode(videoSrc.SrcPath, newFile, mp4format, videoFormatH264, 0, 0);
+                        encoder.Encode(videoSrc.SrcPath, newFile, audioFormat, videoFormatH264, 0, 0);
 
                         // Blocks this loop until the completed or error handler fires. Videos are
                         // therefore transcoded one at a time, and the next queued video waits for
