@@ -51,10 +51,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       get { return _eventsDb.EventDb; }
     }
 
-    public EventProcessor(IFolderWatchdog folderMng, IConfigurationHost config)
+    public EventProcessor(IFolderWatchdog folderWatchdog, IConfigurationHost config)
     {
       _config = config.EventsParams;
-      _folderWatchdog = folderMng;
+      _folderWatchdog = folderWatchdog;
 
 
       IsInitialized = false;
@@ -170,8 +170,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
     {
       Action action = () =>
       {
-        ScanCompletedViewModel scvm = new ScanCompletedViewModel(_isNewEventsFounded);
-        NotificationService.ShowScanningCompleteToast(scvm);
+        NotificationService.ShowScanningCompleteToast(new ScanCompletedViewModel(_isNewEventsFounded));
       };
       // Runs on the WPF dispatcher because the toast and its view model are UI objects.
       // DispatcherHelper must have been initialized on the UI thread.
@@ -458,8 +457,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       IEnumerable<IVideoObject> videoObjects = preEventList.OfType<IVideoObject>();
       if (videoObjects.Count() > 0)
       {
-        var addedVideos = GetVideosForBestFootage(videoObjects, maxVideos, (int)maxApproximatedDuration, footageDuration);
-        bestFootage.AddRange(addedVideos);
+        bestFootage.AddRange(GetVideosForBestFootage(videoObjects, maxVideos, maxApproximatedDuration, footageDuration));
       }
 
       imageObjects = null;
@@ -505,8 +503,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
           // From here the running total counts the photos (maxDuration less the video budget)
           // and the chosen videos, and is compared with the whole maxDuration.
           currentDuration = maxDuration - currentDuration + list.Sum(x => x.Duration);
-          var secondHighQualityVideoItems = allVideos.Where(x => x.FrameHeight < _config.highQualityVideoSize && x.FrameWidth < _config.highQualityVideoSize);
-          var additionalVideoItems = secondHighQualityVideoItems.OrderBy(y => y.Duration).ToList();
+          var lowQualityVideoItems = allVideos.Where(x => x.FrameHeight < _config.highQualityVideoSize && x.FrameWidth < _config.highQualityVideoSize);
+          var additionalVideoItems = lowQualityVideoItems.OrderBy(y => y.Duration).ToList();
 
           if (additionalVideoItems != null)
           {
@@ -630,11 +628,11 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       List<IVideoObject> videos = new List<IVideoObject>(Footage.OfType<IVideoObject>());
 
 
-      int twentyFivePercent = (images.Count() / 4);
+      int thumbnailStep = (images.Count() / 4);
       // With four or more images, five tiles are spread across the images in date order.
-      if ((twentyFivePercent > 0) || (images.Count() > minimalAmountOfThumbnails))
+      if ((thumbnailStep > 0) || (images.Count() > minimalAmountOfThumbnails))
       {
-        collectionOfFootage = FillCollectionWithSelectedThumbnails(twentyFivePercent, images.Cast<IMediaObjectBase>());
+        collectionOfFootage = FillCollectionWithSelectedThumbnails(thumbnailStep, images.Cast<IMediaObjectBase>());
       }
       else
       {
@@ -643,10 +641,10 @@ namespace Almelio.Desktop.BackgroundApp.Processing
         {
           // With no images, videos are sampled only when there are at least five. Fewer videos are
           // all shown and repeated to reach five.
-          twentyFivePercent = (videos.Count() / minimalAmountOfThumbnails);
-          if (twentyFivePercent > 0)
+          thumbnailStep = (videos.Count() / minimalAmountOfThumbnails);
+          if (thumbnailStep > 0)
           {
-            collectionOfFootage = FillCollectionWithSelectedThumbnails(twentyFivePercent, videos.Cast<IMediaObjectBase>()).ToList();
+            collectionOfFootage = FillCollectionWithSelectedThumbnails(thumbnailStep, videos.Cast<IMediaObjectBase>()).ToList();
           }
           else
           {
@@ -669,7 +667,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
       return collectionOfFootage;
     }
 
-    private List<IMediaObjectBase> FillCollectionWithSelectedThumbnails(int iterator, IEnumerable<IMediaObjectBase> footageCollection)
+    private List<IMediaObjectBase> FillCollectionWithSelectedThumbnails(int step, IEnumerable<IMediaObjectBase> footageCollection)
     {
       var collectionOfFootage = new List<IMediaObjectBase>();
 
@@ -685,7 +683,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
           collectionOfFootage.Add(footageCollection.ElementAt(footageCollection.Count() - 1));
           break;
         }
-        iter += iterator;
+        iter += step;
       }
       return collectionOfFootage;
     }
@@ -697,15 +695,15 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
       for (int idx = 0; idx < collectionOfMedia.Count(); idx++)
       {
-        collectionOfFootage.Add((IMediaObjectBase)collectionOfMedia.ElementAt(idx));
+        collectionOfFootage.Add(collectionOfMedia.ElementAt(idx));
       }
-      if (collectionOfFootage.Count() < 5 && videoCollection.Any())
+      if (collectionOfFootage.Count() < minimalAmountOfThumbnails && videoCollection.Any())
       {
         int count = collectionOfFootage.Count();
         int iter = 0;
         // Cycles through the videos from the start to pad the tiles to five. With no videos the
         // collection keeps fewer than five, and with no media at all it is empty.
-        while (count < 5)
+        while (count < minimalAmountOfThumbnails)
         {
           if (iter < videoCollection.Count())
           {

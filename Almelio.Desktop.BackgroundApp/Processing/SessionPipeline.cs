@@ -109,23 +109,23 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                 UploadItem uploadItem = await _uploadQueue.ReceiveAsync();
 
-                if (SessionPipeline.TryGetSessionForObject(uploadItem.SrcFileName, out session))
+                if (SessionPipeline.TryGetSessionForObject(uploadItem.Source, out session))
                 {
                     try
                     {
 
                         // The existence check applies only when the original file is uploaded. A
                         // resized or transcoded temp copy is read as is.
-                        if (!File.Exists(uploadItem.SrcFileName.SrcPath) && uploadItem.TempFileName == uploadItem.SrcFileName.SrcPath)
+                        if (!File.Exists(uploadItem.Source.SrcPath) && uploadItem.TempFileName == uploadItem.Source.SrcPath)
                         {
-                            throw new IOException(string.Format("file {0} doesn't exist", uploadItem.SrcFileName.SrcPath));
+                            throw new IOException(string.Format("file {0} doesn't exist", uploadItem.Source.SrcPath));
                         }
 
-                        _log.Info("{0} uploading stared", uploadItem.SrcFileName.SrcPath);
+                        _log.Info("{0} uploading stared", uploadItem.Source.SrcPath);
 
                         var progressed = 0L;
 
-                        _log.Debug("{0} footage: Total bytes to upload: {1}", uploadItem.SrcFileName.SrcPath, uploadItem.Length);
+                        _log.Debug("{0} footage: Total bytes to upload: {1}", uploadItem.Source.SrcPath, uploadItem.Length);
 
                         // With MinChunkSize 1,048,576 and MaxChunksNum 10, a 26,214,400-byte file
                         // gets 2,621,440-byte chunks (10 chunks). A 3,000,000-byte file keeps
@@ -142,17 +142,17 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         var first = true;
 
-                        foreach (byte[] item in Utils.SplitIntoChunks(uploadItem.TempFileName, dynChunkSize))
+                        foreach (byte[] chunk in Utils.SplitIntoChunks(uploadItem.TempFileName, dynChunkSize))
                         {
                             // The first chunk carries chunk_size and the whole file length. Later
                             // chunks omit chunk_size and send their own length as file_size.
                             if (first)
                             {
-                                var CreateResult = _apiClient.UploadChunk(new Chunk
+                                var uploadResult = _apiClient.UploadChunk(new Chunk
                                 {
                                     Vsid = session.VsId,
-                                    FILE = item,
-                                    hash = SessionPipeline._sourceHashMap[uploadItem.SrcFileName],
+                                    FILE = chunk,
+                                    hash = SessionPipeline._sourceHashMap[uploadItem.Source],
                                     chunk_index = chunk_index,
                                     chunk_size = dynChunkSize,
                                     file_size = uploadItem.Length,
@@ -161,7 +161,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                     file_name = uploadItem.TempFileName,
                                 });
 
-                                if (CreateResult == STATUS_VALUE.FAIL)
+                                if (uploadResult == STATUS_VALUE.FAIL)
                                 {
                                     throw new Exception(string.Format("Chunk upload failed, chunkindex: {0}", chunk_index));
                                 }
@@ -169,18 +169,18 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             }
                             else
                             {
-                                var CreateResult = _apiClient.UploadChunk(new Chunk
+                                var uploadResult = _apiClient.UploadChunk(new Chunk
                                 {
                                     Vsid = session.VsId,
-                                    FILE = item,
-                                    hash = SessionPipeline._sourceHashMap[uploadItem.SrcFileName],
+                                    FILE = chunk,
+                                    hash = SessionPipeline._sourceHashMap[uploadItem.Source],
                                     chunk_index = chunk_index,
-                                    file_size = item.LongLength,
+                                    file_size = chunk.LongLength,
                                     chunks_num = chunks_num,
                                     v3_protocol = bool.TrueString.ToLower(),
                                     file_name = uploadItem.TempFileName,
                                 });
-                                if (CreateResult == STATUS_VALUE.FAIL)
+                                if (uploadResult == STATUS_VALUE.FAIL)
                                 {
                                     throw new Exception(string.Format("Chunk upload failed, chunkindex: {0}", chunk_index));
                                 }
@@ -188,13 +188,13 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                             chunk_index++;
 
-                            Interlocked.Add(ref progressed, item.LongLength);
+                            Interlocked.Add(ref progressed, chunk.LongLength);
 
-                            session.ProgressAggregator[uploadItem.SrcFileName].UploadProgress = ((double)progressed / (double)uploadItem.Length) * 100;
+                            session.ProgressAggregator[uploadItem.Source].UploadProgress = ((double)progressed / (double)uploadItem.Length) * 100;
 
                         }
 
-                        session.ProgressAggregator[uploadItem.SrcFileName].SetUploadCompleted();
+                        session.ProgressAggregator[uploadItem.Source].SetUploadCompleted();
 
                         // Only the upload that brings SessionProgress to 100 finishes the session:
                         // it schedules the status check, removes the session and purges invalid
@@ -266,7 +266,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                     {
                         // Temporary copies are deleted whatever the outcome. The source file is
                         // never deleted here, since its path equals SrcPath.
-                        if (uploadItem.TempFileName != uploadItem.SrcFileName.SrcPath)
+                        if (uploadItem.TempFileName != uploadItem.Source.SrcPath)
                         {
                             File.Delete(uploadItem.TempFileName);
                         }
@@ -298,7 +298,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                     UploadItem uploadItem = new UploadItem()
                     {
-                        SrcFileName = srcImage,
+                        Source = srcImage,
                         IsPhoto = true,
                         TempFileName = srcImage.SrcPath
                     };
@@ -379,8 +379,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         // The upload length is taken from the written file, since re-saving
                         // changes its size.
-                        var fileLenght = new FileInfo(uploadItem.TempFileName).Length;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(uploadItem.TempFileName).Length;
 
                         await _uploadQueue.SendAsync<UploadItem>(uploadItem);
 
@@ -399,9 +398,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                         // the original file unchanged.
                         _log.Error("Image processing critical exception: ", exc);
 
-                        var fileLenght = new FileInfo(srcImage.SrcPath).Length;
                         uploadItem.TempFileName = srcImage.SrcPath;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(srcImage.SrcPath).Length;
 
                         SessionPipeline._uploadQueue.Post<UploadItem>(uploadItem);
 
@@ -442,7 +440,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                     var uploadItem = new UploadItem
                     {
-                        SrcFileName = videoSrc,
+                        Source = videoSrc,
                         IsPhoto = false,
                         TempFileName = videoSrc.SrcPath
                     };
@@ -491,8 +489,8 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         _log.Debug("Prepared video profile : {0}", videoFormatH264.ToString());
 
-                        var mp4format = new AudioFormat("00001610-0000-0010-8000-00aa00389b71");
-                        mp4format.NumOfChannels = 2;
+                        var audioFormat = new AudioFormat("00001610-0000-0010-8000-00aa00389b71");
+                        audioFormat.NumOfChannels = 2;
 
                         var encoder = new VideoEncoder();
                         string newFile = Path.GetTempFileName();
@@ -536,7 +534,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                             session.ProgressAggregator[videoSrc].PreparationProgress = progress;
                         };
 
-                        encoder.Encode(videoSrc.SrcPath, newFile, mp4format, videoFormatH264, 0, 0);
+                        encoder.Encode(videoSrc.SrcPath, newFile, audioFormat, videoFormatH264, 0, 0);
 
                         // Blocks this loop until the completed or error handler fires. Videos are
                         // therefore transcoded one at a time, and the next queued video waits for
@@ -545,8 +543,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         // This is the length of whichever file will be uploaded, the transcoded
                         // output or the source.
-                        var fileLenght = new FileInfo(uploadItem.TempFileName).Length;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(uploadItem.TempFileName).Length;
 
                         await _uploadQueue.SendAsync<UploadItem>(uploadItem);
 
@@ -574,8 +571,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
 
                         session.ProgressAggregator[videoSrc].SetPreparationCompleted();
 
-                        var fileLenght = new FileInfo(videoSrc.SrcPath).Length;
-                        uploadItem.Length = fileLenght;
+                        uploadItem.Length = new FileInfo(videoSrc.SrcPath).Length;
 
                         SessionPipeline._uploadQueue.Post<UploadItem>(uploadItem);
 
@@ -655,7 +651,7 @@ namespace Almelio.Desktop.BackgroundApp.Processing
                                 chunk_size = fileLength
                             });
 
-                            var audioUploaded = _apiClient.UploadChunk(new Chunk
+                            _apiClient.UploadChunk(new Chunk
                             {
                                 Vsid = session.VsId,
                                 FILE = System.IO.File.ReadAllBytes(session.SessionData.AudioTrackSource),
