@@ -170,9 +170,9 @@ namespace Almelio.Desktop.BackgroundApp
             {
                 // Any failure here, including a missing key, is only logged so that startup still
                 // completes.
-                using (RegistryKey sk1 = Registry.CurrentUser.OpenSubKey(subKey, true))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true))
                 {
-                    sk1.SetValue(prevVerKey, Utils.GetFormattedVersion(), RegistryValueKind.String); //write to registry
+                    key.SetValue(prevVerKey, Utils.GetFormattedVersion(), RegistryValueKind.String); //write to registry
                 }
             }
             catch (Exception ex)

@@ -18,11 +18,11 @@
         {
             // Shows the busy cursor until Loaded fires.
             Cursor = Cursors.AppStarting;
-            Loaded += MainWindow_Loaded;
+            Loaded += HostWindow_Loaded;
             InitializeComponent();
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void HostWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Null clears the override, so the cursor follows the default again.
             Cursor = null;

@@ -11,8 +11,8 @@ namespace Almelio.Desktop.BackgroundApp.Helpers {
     public class NetworkStatusChangedArgs
     {
 		public bool isConnection { get; set; }
-        public NetworkStatusChangedArgs(bool IsConnection){
-            isConnection = IsConnection;
+        public NetworkStatusChangedArgs(bool isConnected){
+            isConnection = isConnected;
         }
     }
 
@@ -32,7 +32,7 @@ namespace Almelio.Desktop.BackgroundApp.Helpers {
         private NetworkStatusChangedHandler NetworkStatusChangedHandler;
         
         Timer timer;
-        static object synkObj = new object();
+        static object syncRoot = new object();
         NetworkStatusService()
         {
             // Seeded before the timer starts, so the first tick raises the event only if the state
@@ -61,7 +61,7 @@ namespace Almelio.Desktop.BackgroundApp.Helpers {
                 if (instance == null)
                 {
                     // Lock thread for interaction
-                    lock (synkObj)
+                    lock (syncRoot)
                     {
                         // If _instance does not exist, instantiate the singleton
                         if (instance == null)

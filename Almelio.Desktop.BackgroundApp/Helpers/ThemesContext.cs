@@ -12,7 +12,7 @@ namespace Almelio.Desktop.BackgroundApp.Helpers {
 		/// Volatile so the unlocked first check in Instance never sees a partly constructed object.
 		/// </summary>
 		static volatile ThemesContext instance;
-        static object synkRoot = new Object();
+        static object syncRoot = new Object();
 
         ThemesContext() {
         }
@@ -25,7 +25,7 @@ namespace Almelio.Desktop.BackgroundApp.Helpers {
                 if (instance == null)
                 {
                     // Lock thread for interaction
-                    lock (synkRoot)
+                    lock (syncRoot)
                     {
                         // If _instance does not exist, instantiate the singleton
                         if (instance == null)

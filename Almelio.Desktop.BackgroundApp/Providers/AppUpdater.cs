@@ -77,7 +77,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 {
                     _log.Debug("Update detected: new version - {0} available", updateInfo.last_ver);
                     var bw = new BackgroundWorker();
-                    bw.DoWork += async (param0, param1) =>
+                    bw.DoWork += async (sender, e) =>
                     {
                         // This runs outside Check's try: a failed download is logged here, and the
                         // next check may run.

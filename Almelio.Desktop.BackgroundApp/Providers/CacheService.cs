@@ -51,14 +51,14 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             }
         }
 
-        public CacheService(IApiClient Api)
+        public CacheService(IApiClient apiClient)
         {
             if (!Directory.Exists(AppCacheDirectory))
             {
                 Directory.CreateDirectory(AppCacheDirectory);
             }
 
-            _apiClient = Api;
+            _apiClient = apiClient;
             // The callback runs on a thread-pool thread for each tick.
             _timerCallBack = new TimerCallback(StartCleanCache);
             Messenger.Default.Register<PropertyChangedMessage<bool>>(this, (nm) =>
@@ -328,8 +328,8 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 // The limit is 100, in the whole megabytes that GetFolderSize returns.
                 if (mediaStorageSize > 100)
                 {
-                    string[] emptyCachedMovies = Directory.GetFiles(MovieCacheDirectory);
-                    DeleteOldestMovies(emptyCachedMovies.ToList(), GetFolderSize(MovieCacheDirectory));
+                    string[] cachedMovies = Directory.GetFiles(MovieCacheDirectory);
+                    DeleteOldestMovies(cachedMovies.ToList(), GetFolderSize(MovieCacheDirectory));
                 }
             }
             );
@@ -340,24 +340,24 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         /// </summary>
         private void DeleteOldestMovies(List<string> cachedMovies, int totalSize)
         {
-            var sortedFoldersListByDateDescending = SortListOfMoviesFilesByDate(cachedMovies);
+            var sortedMoviesByDateDescending = SortListOfMoviesFilesByDate(cachedMovies);
 
             // The list runs from most to least recently accessed, so counting down from the end
             // deletes the least recently accessed movies first, until the estimate is 100 MB or
             // less.
-            int delete_index = sortedFoldersListByDateDescending.Count() - 1;
+            int delete_index = sortedMoviesByDateDescending.Count() - 1;
             double folder_size = GetFolderSize(MovieCacheDirectory);
             double file_size = 0;
 
             do
             {
-                var item = sortedFoldersListByDateDescending.ElementAt(delete_index);
+                var item = sortedMoviesByDateDescending.ElementAt(delete_index);
                 var file = new FileInfo(item.Value);
                 // Sizes are fractional megabytes: a 1.5 MB file counts as 1.5 and a 500 KB file as
                 // about 0.49.
                 file_size = (double)file.Length / TO_MEGABYTES;
                 folder_size -= file_size;
-                File.Delete(sortedFoldersListByDateDescending.ElementAt(delete_index).Value);
+                File.Delete(sortedMoviesByDateDescending.ElementAt(delete_index).Value);
                 delete_index--;
 
             } while (folder_size > 100);
@@ -383,18 +383,18 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         /// <summary>
         /// Sorts the list of movies by date
         /// </summary>
-        private IEnumerable<KeyValuePair<DateTime, string>> SortListOfMoviesFilesByDate(IList<string> CachedMovies)
+        private IEnumerable<KeyValuePair<DateTime, string>> SortListOfMoviesFilesByDate(IList<string> cachedMovies)
         {
-            var sortedDictionary = new List<KeyValuePair<DateTime, string>>();
-            foreach (string cachedMovie in CachedMovies)
+            var moviesWithAccessTime = new List<KeyValuePair<DateTime, string>>();
+            foreach (string cachedMovie in cachedMovies)
             {
                 // Age is the last access time, so a movie that was recently played counts as new
                 // however long ago it was stored.
                 DateTime accessTime = File.GetLastAccessTime(cachedMovie);
 
-                sortedDictionary.Add(new KeyValuePair<DateTime, string>(accessTime, cachedMovie));
+                moviesWithAccessTime.Add(new KeyValuePair<DateTime, string>(accessTime, cachedMovie));
             }
-            return from entry in sortedDictionary orderby entry.Key descending select entry;
+            return from entry in moviesWithAccessTime orderby entry.Key descending select entry;
         }
 
         #endregion

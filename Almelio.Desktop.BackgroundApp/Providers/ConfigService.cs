@@ -56,12 +56,12 @@ namespace Almelio.Desktop.BackgroundApp.Providers
 
             // The reader is disposed before this point, which frees the file so it can be
             // truncated and rewritten.
-            using (var writer = new FileStream(CONFIG_FILE_NAME, FileMode.Truncate, FileAccess.Write))
+            using (var fileStream = new FileStream(CONFIG_FILE_NAME, FileMode.Truncate, FileAccess.Write))
             {
-                using (var stream = new StreamWriter(writer))
+                using (var writer = new StreamWriter(fileStream))
                 {
                     data = JsonConvert.SerializeObject(deserializedConfig);
-                    stream.Write(data);
+                    writer.Write(data);
                 }
             }
         }

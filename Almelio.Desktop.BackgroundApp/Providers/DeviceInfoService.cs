@@ -19,7 +19,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             DESKTOP = 4
         }
 
-        private static Func<NetworkInterface, bool> nx = x => x.NetworkInterfaceType == NetworkInterfaceType.Ethernet;
+        private static Func<NetworkInterface, bool> isEthernet = x => x.NetworkInterfaceType == NetworkInterfaceType.Ethernet;
 
         public string DevId { get; private set; }
         public string OpenUid { get; private set; }
@@ -43,7 +43,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             string sMacAddress = string.Empty;
             // The MACs of all Ethernet adapters are joined in enumeration order, so adding or
             // removing an adapter changes DevId.
-            foreach (NetworkInterface adapter in nics.Where(nx))
+            foreach (NetworkInterface adapter in nics.Where(isEthernet))
             {
                 IPInterfaceProperties properties = adapter.GetIPProperties();
                 var physicalAddress = adapter.GetPhysicalAddress(); 
@@ -51,9 +51,9 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 sMacAddress += bytes.ByteArrToString();
             }
 
-            var s = sMacAddress.CalculateMD5HashFromString().ToLower();
+            var hash = sMacAddress.CalculateMD5HashFromString().ToLower();
             // Takes the first 16 characters of the lowercased hash. OpenUid reuses the same value.
-            DevId = s.Substring(0, 16);
+            DevId = hash.Substring(0, 16);
             OpenUid = DevId;
             // Keeps only the language part, so "en-US" gives "en".
             Lang = CultureInfo.CurrentCulture.Name.Split('-').First();

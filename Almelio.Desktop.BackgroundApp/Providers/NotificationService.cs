@@ -150,25 +150,25 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         }
 
         /// <summary>
-        /// Removes only the first listed model of type T. When arg is given, the match is by
+        /// Removes only the first listed model of type T. When vsid is given, the match is by
         /// Movie.vsid, so T must then be MovieNotificationViewModel or a subclass of it.
         /// </summary>
-        public static async void CloseNotification<T>(string arg = null) where T : ViewModelBase
+        public static async void CloseNotification<T>(string vsid = null) where T : ViewModelBase
         {
 			await DispatcherHelper.RunAsync(()=> {
-				T _model;
-				if (arg == null) {
-					_model = notifications.CustomNotificationList
+				T model;
+				if (vsid == null) {
+					model = notifications.CustomNotificationList
 						.Where(x =>
 						{
 							return x is T;
 						}).FirstOrDefault() as T;
 				}
 				else {
-					_model = notifications.CustomNotificationList
-						.Where(x => x is T && (x as MovieNotificationViewModel).Movie.vsid == arg).FirstOrDefault() as T;
+					model = notifications.CustomNotificationList
+						.Where(x => x is T && (x as MovieNotificationViewModel).Movie.vsid == vsid).FirstOrDefault() as T;
 				}
-				notifications.Remove(_model);
+				notifications.Remove(model);
 			});
         }
 
@@ -188,14 +188,14 @@ namespace Almelio.Desktop.BackgroundApp.Providers
             // With no active sessions, no dialog is shown, so this stays true and
             // CancelActiveSessions still runs.
             bool result = true;
-            bool _isActiveSessions = false;
+            bool hasActiveSessions = false;
             // The session check runs off the UI thread, while the dialog is marshalled back onto
             // the dispatcher.
             await Task.Run(async () => {
                 lock (SessionPipeline.ActiveSessions)
-                    _isActiveSessions = SessionPipeline.ActiveSessions.Any(x => x.IsSessionValid);
+                    hasActiveSessions = SessionPipeline.ActiveSessions.Any(x => x.IsSessionValid);
                 await DispatcherHelper.RunAsync(() => {
-                    if (_isActiveSessions) {
+                    if (hasActiveSessions) {
                         NotificationAboutActiveSessions notification = new NotificationAboutActiveSessions();
                         notification.DataContext = new NotificationViewModel(string.Empty, Resources.Notification_About_Active_Sessions, Resources.Wait);
                         result = notification.ShowDialog().Value;

@@ -7,7 +7,7 @@ namespace Almelio.Desktop.BackgroundApp.Services.MonitoringSystems
 {
     class DeviceService : IDeviceService
     {
-        private readonly IDriveWatchdog _driweWatchDog;
+        private readonly IDriveWatchdog _driveWatchdog;
         readonly Logger _log = LogManager.GetCurrentClassLogger();
         
         /// <summary>
@@ -15,11 +15,11 @@ namespace Almelio.Desktop.BackgroundApp.Services.MonitoringSystems
         /// </summary>
         public DeviceService(IDriveWatchdog driveWatchDog)
         {
-            _driweWatchDog = driveWatchDog;
-            _driweWatchDog.DriveConnected += _driweWatchDog_DriveConnected;
+            _driveWatchdog = driveWatchDog;
+            _driveWatchdog.DriveConnected += DriveWatchdog_DriveConnected;
         }
 
-        private void _driweWatchDog_DriveConnected(object sender, DriveEventArgs e)
+        private void DriveWatchdog_DriveConnected(object sender, DriveEventArgs e)
         {
             Start(sender, e);
         }
