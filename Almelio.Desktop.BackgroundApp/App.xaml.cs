@@ -184,8 +184,7 @@ namespace Almelio.Desktop.BackgroundApp
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             _log.Error("Fatal Application Exception:", (Exception)e.ExceptionObject);
-            var excp = (Exception)e.ExceptionObject;
-            SendErrorReport(excp);
+            SendErrorReport((Exception)e.ExceptionObject);
         }
 
         private void Application_DispatcherUnhandledException(object sender,

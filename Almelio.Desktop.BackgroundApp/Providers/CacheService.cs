@@ -107,16 +107,14 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         {
             try
             {
-                List<VideoItem> tempList = null;
-
                 Task.Factory.StartNew(async () =>
                 {
                     var videoResponse = await _apiClient.GetMyMovies(GetRequest());
-                    tempList = new List<VideoItem>(videoResponse.items);
+                    var movies = new List<VideoItem>(videoResponse.items);
 
-                    foreach (var item in tempList)
+                    foreach (var item in movies)
                     {
-                        CacheFile(item.thumb_landscape, AppCacheDirectory); ;
+                        CacheFile(item.thumb_landscape, AppCacheDirectory);
                     }
                 });
             }
@@ -172,12 +170,10 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         {
             try
             {
-                List<Theme> tempList = null;
-
                 Task.Factory.StartNew(async () =>
                 {
-                    tempList = await _apiClient.GetMovieTheme();
-                    foreach (var item in tempList)
+                    var themes = await _apiClient.GetMovieTheme();
+                    foreach (var item in themes)
                     {
                         CacheFile(item.large_thumb, AppCacheDirectory);
                         // Each theme needs its own track request.
@@ -195,13 +191,12 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         private void TrackCache(string id)
         {
 
-            List<Track> temp = null;
             try
             {
                 Task.Factory.StartNew(async () =>
                 {
-                    temp = await _apiClient.GetTrackByTheme(id);
-                    foreach (var item in temp)
+                    var tracks = await _apiClient.GetTrackByTheme(id);
+                    foreach (var item in tracks)
                     {
                         CacheFile(item.thumb, AppCacheDirectory);
                     }

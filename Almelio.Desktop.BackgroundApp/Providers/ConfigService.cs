@@ -70,8 +70,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         {
             string data = System.IO.File.ReadAllText(CONFIG_FILE_NAME);
             var deserializedConfig = JsonConvert.DeserializeObject<JsonConfig>(data);
-            var list = new List<string>(deserializedConfig.searchFolders);
-            return list;
+            return new List<string>(deserializedConfig.searchFolders);
         }
     }
 }
