@@ -150,7 +150,7 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         /// The timeout must be &gt; 0 ms. An unchanged value does nothing. The default 600000
         /// equals POLL_INTERVAL.
         /// </summary>
-        public void ChangePollingInterval(long newTimeout = 600000)
+        public void ChangePollingInterval(long newTimeout = POLL_INTERVAL)
         {
             if (newTimeout <= 0)
                 throw new ArgumentOutOfRangeException("newTimeout", newTimeout, "Timeout should be greater that 0");
