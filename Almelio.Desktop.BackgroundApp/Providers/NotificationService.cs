@@ -86,9 +86,9 @@ namespace Almelio.Desktop.BackgroundApp.Providers
                 var scanNotifications = notifications.CustomNotificationList
                     .Where(x => x is ScanningViewModel || x is ScanCompletedViewModel).ToList();
 
-                for (int count = 0; count < scanNotifications.Count(); count++) {
-                    if (scanNotifications.ElementAt(count) != null)
-                        notifications.Remove(scanNotifications.ElementAt(count));
+                for (int i = 0; i < scanNotifications.Count(); i++) {
+                    if (scanNotifications.ElementAt(i) != null)
+                        notifications.Remove(scanNotifications.ElementAt(i));
                 }
 
 

@@ -13,10 +13,10 @@ namespace Almelio.Desktop.BackgroundApp.Providers
         /// Reads the text ToString writes. Each field must be non-empty with no whitespace. If the
         /// decoded text does not match, both fields become empty strings, never null.
         /// </summary>
-        public SavedUser(string connStr)
+        public SavedUser(string encodedUser)
         {
             var regex = new Regex(@"Login:(\S+);Secret:(\S+)");
-            var match = regex.Match(connStr.DecodeFrom64());
+            var match = regex.Match(encodedUser.DecodeFrom64());
             if (match.Success)
             {
                 // The greedy \S+ for Login runs to the last ";Secret:", so a login that contains
