@@ -170,9 +170,9 @@ namespace Almelio.Desktop.BackgroundApp
             {
                 // Any failure here, including a missing key, is only logged so that startup still
                 // completes.
-                using (RegistryKey sk1 = Registry.CurrentUser.OpenSubKey(subKey, true))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subKey, true))
                 {
-                    sk1.SetValue(prevVerKey, Utils.GetFormattedVersion(), RegistryValueKind.String); //write to registry
+                    key.SetValue(prevVerKey, Utils.GetFormattedVersion(), RegistryValueKind.String); //write to registry
                 }
             }
             catch (Exception ex)
@@ -184,8 +184,7 @@ namespace Almelio.Desktop.BackgroundApp
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             _log.Error("Fatal Application Exception:", (Exception)e.ExceptionObject);
-            var excp = (Exception)e.ExceptionObject;
-            SendErrorReport(excp);
+            SendErrorReport((Exception)e.ExceptionObject);
         }
 
         private void Application_DispatcherUnhandledException(object sender,
