@@ -48,7 +48,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                     {
                         bool isAuthorized = this._isAuthorized;
                         if ((this._isAuthorized = value))
-                            this._log.Debug("Client is now authorized {0}", (object)this._isAuthorized);
+                            this._log.Debug("Client is now authorized {0}", this._isAuthorized);
                         this.RaisePropertyChanged("IsAuthorized", isAuthorized, this._isAuthorized, true);
                     }
                 }
@@ -77,17 +77,17 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         public ApiClient(string serviceUrl)
         {
-            this._log.Info("Starting web api client on service url {0}", (object)serviceUrl);
+            this._log.Info("Starting web api client on service url {0}", serviceUrl);
             this._activeUser = new SavedUser(Properties.Settings.Default.User);
             this._serviceUrl = new Uri(serviceUrl);
-            this._restClient = (IRestClient)new RestClient(this._serviceUrl);
+            this._restClient = new RestClient(this._serviceUrl);
             string applicationUserAgent = Utils.GetApplicationUserAgent();
-            this._restClient.AddDefaultParameter("User-Agent", (object)applicationUserAgent, ParameterType.HttpHeader);
+            this._restClient.AddDefaultParameter("User-Agent", applicationUserAgent, ParameterType.HttpHeader);
             this._restClient.CookieContainer = this.GetCookiesFromSettings();
             this._restClient.Proxy = WebRequest.DefaultWebProxy;
             // The saved session is tried once App's services and main window listen for IsAuthorized
             // (App sends AUTHORIZE_AFTER_RECONNECT, or RELOGIN when there is none).
-            Messenger.Default.Register<NotificationMessage>((object)this, (Action<NotificationMessage>)(nm =>
+            Messenger.Default.Register<NotificationMessage>(this, nm =>
             {
                 if (nm.Notification == Almelio.Desktop.BackgroundApp.Helpers.Message.RELOGIN.Notification)
                     this.AutoAuthorize();
@@ -96,7 +96,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                 if (nm.Notification == Message.AUTHORIZE_AFTER_RECONNECT.Notification)
                     this.AuthorizeUserWithCookies();
                 
-            }));
+            });
             SimpleIoc.Default.Register(() => (IApiClient)this);
         }
 
@@ -104,12 +104,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             if (this._restClient.CookieContainer == null || this.IsAuthorized)
                 return;
-            Task.Run((Func<Task>)(async () =>
+            Task.Run(async () =>
             {
                 await this.GetAllSettingsForAuthorizedUser();
                 await this.RegisterDevice();
                 this.SetEmailForReporter();
-            }));
+            });
         }
 
         private void SetEmailForReporter(string email = null)
@@ -127,9 +127,9 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         public void SignOutUser()
         {
-            SingletonBase<UserInfoService>.Instance.UserSettings = (UserSettings) null;
+            SingletonBase<UserInfoService>.Instance.UserSettings = null;
             CustomNavigation.Instance.ClearNavList();
-            this._restClient.CookieContainer = (CookieContainer) null;
+            this._restClient.CookieContainer = null;
             Settings.Default.User = new SavedUser(string.Empty, string.Empty).ToString();
             Settings.Default.SessionId = string.Empty;
             Settings.Default.Save();
@@ -139,12 +139,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         private void AutoAuthorize()
         {
-            this._restClient.CookieContainer = (CookieContainer)null;
+            this._restClient.CookieContainer = null;
             this._restClient.CookieContainer = new CookieContainer();
             SavedUser savedUser = new SavedUser(Settings.Default.User);
             if (!string.IsNullOrEmpty(savedUser.Login) && !string.IsNullOrEmpty(savedUser.Password))
             {
-                Task.Run((Action) (() =>
+                Task.Run(() =>
                 {
                     if (this.AuthorizeUser(savedUser.Login, savedUser.Password) == STATUS_VALUE.OK)
                     {
@@ -159,7 +159,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                         // The login window must be made on the UI thread.
                         DispatcherHelper.CheckBeginInvokeOnUI(this.authorizeClient);
                     }
-                }));
+                });
             }
             else
                 this.authorizeClient();
@@ -171,11 +171,11 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 LoginView loginView = new LoginView();
                 ViewModelLocator.Login.ClearSubscribers();
-                ViewModelLocator.Login.CredentialsSubmitted += (CredentialsSubmittedEventHandler)(async (sender, e) =>
+                ViewModelLocator.Login.CredentialsSubmitted += async (sender, e) =>
                 {
-                    this._restClient.CookieContainer = (CookieContainer)null;
+                    this._restClient.CookieContainer = null;
                     this._restClient.CookieContainer = new CookieContainer();
-                    await Task.Factory.StartNew((Action<object>)(param =>
+                    await Task.Factory.StartNew(param =>
                     {
                         if (this.AuthorizeUser(e.Username, e.Password) == STATUS_VALUE.OK)
                         {
@@ -190,14 +190,14 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                             this.IsAuthorized = false;
                             this.handleHttpError(this._lastHttpErrorStatus, String.Empty);
                         }
-                    }), (object)TaskScheduler.FromCurrentSynchronizationContext());
-                });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
+                };
                 ViewModelLocator.CreateAccount.ClearSubscribers();
-                ViewModelLocator.CreateAccount.CreateAccountRequested += (CreateAccountRequestedEventHandler)(async (sender, e) =>
+                ViewModelLocator.CreateAccount.CreateAccountRequested += async (sender, e) =>
                 {
-                    await Task.Factory.StartNew<Task>((Func<object, Task>)(async param =>
+                    await Task.Factory.StartNew<Task>(async param =>
                     {
-                        this._restClient.CookieContainer = (CookieContainer)null;
+                        this._restClient.CookieContainer = null;
                         this._restClient.CookieContainer = new CookieContainer();
                         if (await this.CreateAccount(e.Username, e.Password, e.Email) == STATUS_VALUE.OK)
                         {
@@ -212,8 +212,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                             this.IsAuthorized = false;
                             this.handleHttpError(this._lastHttpErrorStatus, e.Email);
                         }
-                    }), (object)TaskScheduler.FromCurrentSynchronizationContext());
-                });
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
+                };
                 loginView.ShowDialog();
             }
             catch (Exception ex)
@@ -229,7 +229,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             Settings.Default.Save();
             this.SetEmailForReporter(Email);
             Utils.OpenMainWindow();
-            this._log.Info("Authorize number of cookies {0}", (object)this._restClient.CookieContainer.Count);
+            this._log.Info("Authorize number of cookies {0}", this._restClient.CookieContainer.Count);
             if (this._restClient.CookieContainer.Count <= 0)
                 return;
             this.SaveCookiesToSettings();
@@ -241,7 +241,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             if (Regex.Match(HttpErrorMessage ?? string.Empty, "[0-9]{3}").Success)
             {
                 string str = Regex.Match(HttpErrorMessage, "[0-9]{3}").Groups[0].Value;
-                this._log.Info("autorize error code {0}", (object)str);
+                this._log.Info("autorize error code {0}", str);
                 switch (str)
                 {
                     case "400":
@@ -275,7 +275,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 if (request == null)
                     throw new ArgumentNullException("Request");
-                IRestResponse<T> response = await this._restClient.Execute<T>((IRestRequest)request);
+                IRestResponse<T> response = await this._restClient.Execute<T>(request);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
                     this._log.Error("Web api client request failed: {0}, status code: {1}", new object[] { response.StatusDescription, response.StatusCode.ToString() });
@@ -299,7 +299,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 if (request == null)
                     throw new ArgumentNullException("Request");
-                IRestResponse<T> restResponse = this._restClient.Execute<T>((IRestRequest)request).Result;
+                IRestResponse<T> restResponse = this._restClient.Execute<T>(request).Result;
 
                 this._log.Info("Response from server {0}", restResponse.StatusCode + " " + restResponse.ResponseUri);
                 if (restResponse.StatusCode != HttpStatusCode.OK)
@@ -330,17 +330,17 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             try
             {
-                this._log.Info("AuthorizeUser login: {0}", (object)login);
+                this._log.Info("AuthorizeUser login: {0}", login);
                 RestRequest request = new RestRequest("api/auth", HttpMethod.Post);
-                request.AddParameter("username", (object)login);
-                request.AddParameter("password", (object)password);
+                request.AddParameter("username", login);
+                request.AddParameter("password", password);
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
                 if (status.status == STATUS_VALUE.OK)
                 {
-                    Task.Run((Func<Task>)(async () =>
+                    Task.Run(async () =>
                     {
                         await this.GetAllSettingsForAuthorizedUser();
-                    }));
+                    });
                 }
                 return status.status;
             }
@@ -375,7 +375,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             try
             {
                 this._log.Info("CreateAccount login: {0}, username: {1}", email, login);
-                List<string> stringList = new List<string>((IEnumerable<string>)login.Split(' '));
+                List<string> stringList = new List<string>(login.Split(' '));
                 string str1 = "";
                 string str2 = "";
                 if (stringList.Count == 1)
@@ -384,17 +384,17 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                 {
                     str1 = stringList[0];
                     stringList.RemoveAt(0);
-                    str2 = string.Join(" ", (IEnumerable<string>)stringList);
+                    str2 = string.Join(" ", stringList);
                 }
                 RestRequest request = new RestRequest("api/account/create", HttpMethod.Post);
-                request.AddParameter("email", (object)email);
-                request.AddParameter("password1", (object)password);
-                request.AddParameter("first_name", (object)str1);
-                request.AddParameter("last_name", (object)str2);
-                request.AddParameter("referrer", (object)login);
-                request.AddParameter("lang", (object)CultureInfo.CurrentCulture.Name);
+                request.AddParameter("email", email);
+                request.AddParameter("password1", password);
+                request.AddParameter("first_name", str1);
+                request.AddParameter("last_name", str2);
+                request.AddParameter("referrer", login);
+                request.AddParameter("lang", CultureInfo.CurrentCulture.Name);
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
-                this._log.Info("CreateAccount result: {0}", (object)status.status);
+                this._log.Info("CreateAccount result: {0}", status.status);
                 if (status.status == STATUS_VALUE.OK)
                     await this.GetAllSettingsForAuthorizedUser();
                 return status.status;
@@ -413,14 +413,14 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             this._log.Info("GetGenres request for lang: {0} ", SingletonBase<DeviceInfoService>.Instance.Lang);
             RestRequest request = new RestRequest("api/musiclib/genres", HttpMethod.Get);
             request.AddParameter("lang", SingletonBase<DeviceInfoService>.Instance.Lang);
-            return (IEnumerable<Genre>)this.Execute<Genres>(request).genres;
+            return this.Execute<Genres>(request).genres;
         }
 
         public void ConnectCode(string deviceCode)
         {
             this._log.Info("ConnectCode request code: {0} ", deviceCode);
             RestRequest request = new RestRequest("api/device/connect", HttpMethod.Post);
-            request.AddParameter("device_code", (object)deviceCode);
+            request.AddParameter("device_code", deviceCode);
             Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request).Result;
             this._log.Info<STATUS_VALUE>("ConnectCode result: {0}", status != null ? status.status : STATUS_VALUE.FAIL);
         }
@@ -431,12 +431,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("RegisterDevice request dev id: {0} ", SingletonBase<DeviceInfoService>.Instance.DevId);
                 RestRequest request = new RestRequest("api/register_device", HttpMethod.Post);
-                request.AddParameter("device_id", (object)SingletonBase<DeviceInfoService>.Instance.DevId);
-                request.AddParameter("open_uid", (object)SingletonBase<DeviceInfoService>.Instance.OpenUid);
-                request.AddParameter("timezone", (object)SingletonBase<DeviceInfoService>.Instance.Timezone);
-                request.AddParameter("token", (object)SingletonBase<DeviceInfoService>.Instance.Token);
-                request.AddParameter("type", (object)SingletonBase<DeviceInfoService>.Instance.Type);
-                request.AddParameter("lang", (object)SingletonBase<DeviceInfoService>.Instance.Lang);
+                request.AddParameter("device_id", SingletonBase<DeviceInfoService>.Instance.DevId);
+                request.AddParameter("open_uid", SingletonBase<DeviceInfoService>.Instance.OpenUid);
+                request.AddParameter("timezone", SingletonBase<DeviceInfoService>.Instance.Timezone);
+                request.AddParameter("token", SingletonBase<DeviceInfoService>.Instance.Token);
+                request.AddParameter("type", SingletonBase<DeviceInfoService>.Instance.Type);
+                request.AddParameter("lang", SingletonBase<DeviceInfoService>.Instance.Lang);
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = await this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
                 
                 this._log.Info<STATUS_VALUE>("RegisterDevice result: {0}", status.status);
@@ -455,7 +455,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("Logout request dev id: {0} ", SingletonBase<DeviceInfoService>.Instance.DevId);
                 RestRequest request = new RestRequest("/api/logout", HttpMethod.Get);
-                this._restClient.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>((IRestRequest)request);
+                this._restClient.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
                 return STATUS_VALUE.OK;
             }
             catch (Exception ex)
@@ -472,12 +472,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("UnRegisterDevice request dev id: {0} ", SingletonBase<DeviceInfoService>.Instance.DevId);
                 RestRequest request = new RestRequest("api/unregister_device", HttpMethod.Post);
-                request.AddParameter("device_id", (object)SingletonBase<DeviceInfoService>.Instance.DevId);
-                request.AddParameter("open_uid", (object)SingletonBase<DeviceInfoService>.Instance.OpenUid);
-                request.AddParameter("timezone", (object)SingletonBase<DeviceInfoService>.Instance.Timezone);
-                request.AddParameter("token", (object)SingletonBase<DeviceInfoService>.Instance.Token);
-                request.AddParameter("logout", (object)Convert.ToInt16(needLogout));
-                this._restClient.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>((IRestRequest)request);
+                request.AddParameter("device_id", SingletonBase<DeviceInfoService>.Instance.DevId);
+                request.AddParameter("open_uid", SingletonBase<DeviceInfoService>.Instance.OpenUid);
+                request.AddParameter("timezone", SingletonBase<DeviceInfoService>.Instance.Timezone);
+                request.AddParameter("token", SingletonBase<DeviceInfoService>.Instance.Token);
+                request.AddParameter("logout", Convert.ToInt16(needLogout));
+                this._restClient.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
             }
             catch (Exception ex)
             {
@@ -489,7 +489,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             this._log.Info("GetDeviceCode request");
             RestRequest request = new RestRequest("api/video/mine", HttpMethod.Post);
-            request.AddParameter("sz", (object)SingletonBase<DeviceInfoService>.Instance.DevId);
+            request.AddParameter("sz", SingletonBase<DeviceInfoService>.Instance.DevId);
             DeviceCode deviceCode = await this.ExecuteAsync<DeviceCode>(request);
             return deviceCode?.device_code;
         }
@@ -501,11 +501,11 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("GetMyMovies request device code {0}", req.device_code);
                 RestRequest request = new RestRequest("api/video/mine", HttpMethod.Get);
-                request.AddParameter("sz", (object)req.sz);
-                request.AddParameter("p", (object)req.page);
-                request.AddParameter("sts", (object)string.Join(",", ((IEnumerable<VIDEO_STATUS>)req.sts).Select<VIDEO_STATUS, string>((Func<VIDEO_STATUS, string>)(x => x.ToString()))));
-                request.AddParameter("device_code", (object)req.device_code);
-                request.AddParameter("with_drafts", (object)req.with_drafts);
+                request.AddParameter("sz", req.sz);
+                request.AddParameter("p", req.page);
+                request.AddParameter("sts", string.Join(",", req.sts.Select(x => x.ToString())));
+                request.AddParameter("device_code", req.device_code);
+                request.AddParameter("with_drafts", req.with_drafts);
                 MyVideoResponse myVideoResponse = await this.ExecuteAsync<MyVideoResponse>(request);
                 videoResponse = myVideoResponse.status == STATUS_VALUE.FAIL ? (MyVideoResponse)null : myVideoResponse;
             }
@@ -533,12 +533,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             this._log.Info("StartVideoSession request");
             RestRequest request = new RestRequest("api/video/upload/start", HttpMethod.Post);
-            request.AddParameter("with_drafts", (object)1);
+            request.AddParameter("with_drafts", 1);
             if (isAuthomatic)
             {
-                request.AddParameter("automatic", (object)1);
-                request.AddParameter("device_id", (object)SingletonBase<DeviceInfoService>.Instance.DevId);
-                request.AddParameter("tz", (object)TimeZone.CurrentTimeZone.DaylightName);
+                request.AddParameter("automatic", 1);
+                request.AddParameter("device_id", SingletonBase<DeviceInfoService>.Instance.DevId);
+                request.AddParameter("tz", TimeZone.CurrentTimeZone.DaylightName);
             }
             Almelio.Desktop.BackgroundApp.WebApi.Objects.VideoSession videoSession = this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.VideoSession>(request);
             if (videoSession.status != STATUS_VALUE.OK)
@@ -553,7 +553,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("MakeVideoSession request");
                 RestRequest request = new RestRequest("api/video/upload/make", HttpMethod.Post);
-                request.AddParameter("vsid", (object)vsid);
+                request.AddParameter("vsid", vsid);
                 return this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request).status;
             }
             catch (Exception ex)
@@ -569,8 +569,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("CancelVideoSession request");
                 RestRequest request = new RestRequest("api/video/upload/cancel", HttpMethod.Post);
-                request.AddParameter("force", (object)1, ParameterType.GetOrPost);
-                request.AddParameter("vsid", (object)vsid);
+                request.AddParameter("force", 1, ParameterType.GetOrPost);
+                request.AddParameter("vsid", vsid);
                 return this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request).status;
             }
             catch (Exception ex)
@@ -584,16 +584,16 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             this._log.Info("UploadSourceVideo session request");
             RestRequest request = new RestRequest("api/video/upload/video", HttpMethod.Post);
-            request.AddParameter("vsid", (object)src.Vsid);
-            request.AddParameter("order", (object)src.order);
-            request.AddParameter("file_name", (object)src.file_name);
-            request.AddParameter("file_size", (object)src.file_size);
-            request.AddParameter("chunk_size", (object)src.chunk_size);
-            request.AddParameter("duration", (object)src.duration);
-            request.AddParameter("fps", (object)src.fps);
-            request.AddParameter("width", (object)src.width);
-            request.AddParameter("height", (object)src.height);
-            request.AddParameter("no_video_info", (object)src.no_video_info);
+            request.AddParameter("vsid", src.Vsid);
+            request.AddParameter("order", src.order);
+            request.AddParameter("file_name", src.file_name);
+            request.AddParameter("file_size", src.file_size);
+            request.AddParameter("chunk_size", src.chunk_size);
+            request.AddParameter("duration", src.duration);
+            request.AddParameter("fps", src.fps);
+            request.AddParameter("width", src.width);
+            request.AddParameter("height", src.height);
+            request.AddParameter("no_video_info", src.no_video_info);
             var retryTimeout = 0;
             return Retry.On<WebException>().For(UPLOAD_RETRY_COUNT).AndOn<HttpRequestException>().For(UPLOAD_RETRY_COUNT).AndOn<TaskCanceledException>().For(UPLOAD_RETRY_COUNT).With(context =>
             {
@@ -608,7 +608,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             this._log.Info("UploadSourceVideo session request");
             RestRequest request = new RestRequest("api/video/upload/soundtrack", HttpMethod.Post);
             request.AddParameter("vsid", src.Vsid);
-            request.AddParameter("order", (object)src.order);
+            request.AddParameter("order", src.order);
             request.AddParameter("device_id", src.device_id);
             request.AddParameter("file_name", src.file_name);
             request.AddParameter("file_size", src.file_size);
@@ -618,12 +618,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             request.AddParameter("width", src.width);
             request.AddParameter("height", src.height);
             var retryTimeout = 0;
-            return Retry.On<WebException>().For(UPLOAD_RETRY_COUNT).AndOn<HttpRequestException>().For(UPLOAD_RETRY_COUNT).AndOn<TaskCanceledException>().For(UPLOAD_RETRY_COUNT).With<UploadSourceResponse>((Func<RetryContext, UploadSourceResponse>)(context =>
+            return Retry.On<WebException>().For(UPLOAD_RETRY_COUNT).AndOn<HttpRequestException>().For(UPLOAD_RETRY_COUNT).AndOn<TaskCanceledException>().For(UPLOAD_RETRY_COUNT).With(context =>
             {
                 Thread.Sleep(retryTimeout);
                 retryTimeout += UPLOAD_RETRY_TIMEOUT;
                 return Execute<UploadSourceResponse>(request);
-            })).Value;
+            }).Value;
         }
 
         public string DeleteSourceVideo(string tailHash)
@@ -639,16 +639,16 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                     throw new ArgumentNullException("chunk");
                 this._log.Info("UploadChunk request");
                 var retryTimeout = 0;
-                return Retry.On<WebException>().For(UPLOAD_RETRY_COUNT).AndOn<HttpRequestException>().For(UPLOAD_RETRY_COUNT).AndOn<TaskCanceledException>().For(UPLOAD_RETRY_COUNT).With<STATUS_VALUE>((Func<RetryContext, STATUS_VALUE>)(context =>
+                return Retry.On<WebException>().For(UPLOAD_RETRY_COUNT).AndOn<HttpRequestException>().For(UPLOAD_RETRY_COUNT).AndOn<TaskCanceledException>().For(UPLOAD_RETRY_COUNT).With(context =>
                 {
                     RestRequest request = new RestRequest("api/video/upload/chunk", HttpMethod.Post);
-                    request.AddParameter("vsid", (object)chnk.Vsid);
-                    request.AddParameter("hash", (object)chnk.hash);
-                    request.AddParameter("chunk_size", (object)chnk.chunk_size);
-                    request.AddParameter("file_size", (object)chnk.file_size);
-                    request.AddParameter("chunks_num", (object)chnk.chunks_num);
-                    request.AddParameter("chunk_index", (object)chnk.chunk_index);
-                    request.AddParameter("v3_protocol", (object)chnk.v3_protocol);
+                    request.AddParameter("vsid", chnk.Vsid);
+                    request.AddParameter("hash", chnk.hash);
+                    request.AddParameter("chunk_size", chnk.chunk_size);
+                    request.AddParameter("file_size", chnk.file_size);
+                    request.AddParameter("chunks_num", chnk.chunks_num);
+                    request.AddParameter("chunk_index", chnk.chunk_index);
+                    request.AddParameter("v3_protocol", chnk.v3_protocol);
                     Thread.Sleep(retryTimeout);
                     retryTimeout += UPLOAD_RETRY_TIMEOUT;
                     Almelio.Desktop.BackgroundApp.WebApi.Objects.Chunkv3Response chunkv3Response = this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Chunkv3Response>(request);
@@ -657,13 +657,13 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                         RestRequest req = new RestRequest(chunkv3Response.upload_url, HttpMethod.Post);
                         req.ContentCollectionMode = ContentCollectionMode.MultiPartForFileParameters;
                         foreach (string key in chunkv3Response.ordering.Split(','))
-                            req.AddParameter(key, (object)chunkv3Response.upload_params[key]);
+                            req.AddParameter(key, chunkv3Response.upload_params[key]);
                         req.AddFile(FileParameter.Create("FILE", chnk.FILE, chnk.file_name));
                         return Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(req).status;
                     }
                     this._log.Error("UploadChunk info failed");
                     return STATUS_VALUE.FAIL;
-                })).Value;
+                }).Value;
             }
             catch (Exception ex)
             {
@@ -678,12 +678,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("AddVideoMetadata request");
                 RestRequest request = new RestRequest("api/video/upload/meta", HttpMethod.Post);
-                request.AddParameter("vsid", (object)meta.Vsid);
-                request.AddParameter("theme_id", (object)meta.theme_id);
-                request.AddParameter("video_title", (object)meta.video_title);
+                request.AddParameter("vsid", meta.Vsid);
+                request.AddParameter("theme_id", meta.theme_id);
+                request.AddParameter("video_title", meta.video_title);
                 if (meta.audio_track_id != "0")
                 {
-                    request.AddParameter("audio_track_id", (object)meta.audio_track_id);
+                    request.AddParameter("audio_track_id", meta.audio_track_id);
                 }
                 return this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request).status;
             }
@@ -703,14 +703,14 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             try
             {
-                this._log.Info("CheckVideoStatus request vsid {0}", (object)vsid);
+                this._log.Info("CheckVideoStatus request vsid {0}", vsid);
                 RestRequest request = new RestRequest("/api/video/check", HttpMethod.Get);
-                request.AddParameter("vsid", (object)vsid);
-                request.AddParameter("with_drafts", (object)1);
+                request.AddParameter("vsid", vsid);
+                request.AddParameter("with_drafts", 1);
                 VideoStatus videoStatus = await this.ExecuteAsync<VideoStatus>(request);
                 if (videoStatus.status != STATUS_VALUE.OK)
-                    this._log.Error("CheckVideoStatus error: {0}", (object)videoStatus.error);
-                return videoStatus.status == STATUS_VALUE.OK ? videoStatus : (VideoStatus)null;
+                    this._log.Error("CheckVideoStatus error: {0}", videoStatus.error);
+                return videoStatus.status == STATUS_VALUE.OK ? videoStatus : null;
             }
             catch (Exception ex)
             {
@@ -725,7 +725,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         public async Task<VideoItem> GetMovie(string hash)
         {
-            this._log.Info("GetMyMovie request hash {0}", (object)hash);
+            this._log.Info("GetMyMovie request hash {0}", hash);
             RestRequest request = new RestRequest("api/video/" + hash, HttpMethod.Get);
             MySingleMovieResponse singleMovieResponse = await this.ExecuteAsync<MySingleMovieResponse>(request);
             if (singleMovieResponse != null && singleMovieResponse.status == STATUS_VALUE.OK)
@@ -740,8 +740,8 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                     url = singleMovieResponse.url,
                     date = singleMovieResponse.date
                 };
-            this._log.Error("GetMyMovie error: {0}", (object)singleMovieResponse?.error);
-            return (VideoItem)null;
+            this._log.Error("GetMyMovie error: {0}", singleMovieResponse?.error);
+            return null;
         }
 
         public async Task<STATUS_VALUE> DeleteMovie(string hash)
@@ -749,9 +749,9 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             STATUS_VALUE status_VALUE;
             try
             {
-                this._log.Info("Delete movie request hash {0}", (object)hash);
+                this._log.Info("Delete movie request hash {0}", hash);
                 RestRequest request = new RestRequest("api/video/del", HttpMethod.Post);
-                request.AddParameter("hash", (object)hash);
+                request.AddParameter("hash", hash);
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = await this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
                 status_VALUE = status.status;
             }
@@ -770,15 +770,15 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("GetMovieTheme request begin");
                 RestRequest request = new RestRequest("api/musiclib/themes", HttpMethod.Get);
-                request.AddParameter("lang", (object)CultureInfo.CurrentCulture.Name);
+                request.AddParameter("lang", CultureInfo.CurrentCulture.Name);
                 ThemeResponse themeResponse = await this.ExecuteAsync<ThemeResponse>(request);
                 this._log.Info("GetMovieTheme request end");
-                list = themeResponse.status == STATUS_VALUE.OK ? themeResponse.themes.ToList<Theme>() : (List<Theme>)null;
+                list = themeResponse.status == STATUS_VALUE.OK ? themeResponse.themes.ToList<Theme>() : null;
             }
             catch (Exception ex)
             {
                 this._log.Error("GetMovieTheme exception: ", (object)ex);
-                list = (List<Theme>)null;
+                list = null;
             }
             return list;
         }
@@ -788,16 +788,16 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             List<Track> list;
             try
             {
-                this._log.Info("GetTrackByTheme id  {0} request begin", (object)themeId);
+                this._log.Info("GetTrackByTheme id  {0} request begin", themeId);
                 RestRequest request = new RestRequest("api/musiclib/theme/" + themeId, HttpMethod.Get);
-                request.AddParameter("lang", (object)CultureInfo.CurrentCulture.Name);
+                request.AddParameter("lang", CultureInfo.CurrentCulture.Name);
                 TrackResponseByTheme byThemeResponse = await this.ExecuteAsync<TrackResponseByTheme>(request);
-                list = byThemeResponse.status == STATUS_VALUE.OK ? byThemeResponse.theme[0].track.ToList<Track>() : (List<Track>)null;
+                list = byThemeResponse.status == STATUS_VALUE.OK ? byThemeResponse.theme[0].track.ToList<Track>() : null;
             }
             catch (Exception ex)
             {
                 this._log.Error("GetTrackByTheme exception: ", (object)ex);
-                list = (List<Track>)null;
+                list = null;
             }
             return list;
         }
@@ -808,16 +808,16 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 this._log.Info("GetTrackByGenre request begin");
                 RestRequest request = new RestRequest("api/musiclib/genre/" + genreId, HttpMethod.Get);
-                request.AddParameter("lang", (object)CultureInfo.CurrentCulture.Name);
-                IList<Track> list = (IList<Track>)new List<Track>((IEnumerable<Track>)this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.TrackResponseByGenre>(request).genre[0].track);
-                this._log.Info("GetTrackByGenre request end: {0} tracks", (object)list.Count);
+                request.AddParameter("lang", CultureInfo.CurrentCulture.Name);
+                IList<Track> list = new List<Track>(this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.TrackResponseByGenre>(request).genre[0].track);
+                this._log.Info("GetTrackByGenre request end: {0} tracks", list.Count);
                 return list;
             }
             catch (Exception ex)
             {
                 this._log.Error("Problem in api client with GetTrackByGenre ->" + ex.Message);
             }
-            return (IList<Track>)null;
+            return null;
         }
 
         public async Task<STATUS_VALUE> CreateVideoAlbumForPC()
@@ -826,7 +826,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             try
             {
                 RestRequest request = new RestRequest("api/album/create", HttpMethod.Post);
-                request.AddParameter("title", (object)"PC");
+                request.AddParameter("title", "PC");
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = await this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
                 status_VALUE = status.status;
             }
@@ -845,12 +845,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 RestRequest request = new RestRequest("api/album/mine", HttpMethod.Get);
                 AlbumResponse albumResponse = await this.ExecuteAsync<AlbumResponse>(request);
-                albumList = (IList<Album>)new List<Album>((IEnumerable<Album>)albumResponse.albums);
+                albumList = new List<Album>(albumResponse.albums);
             }
             catch (Exception ex)
             {
                 this._log.Info("exception in ApiClient, method GetVideoAlbums {0}", ex.Message);
-                albumList = (IList<Album>)null;
+                albumList = null;
             }
             return albumList;
         }
@@ -862,12 +862,12 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             {
                 RestRequest request = new RestRequest("api/album/" + albumHash, HttpMethod.Get);
                 VideoFromAlbumResponse albumResponse = await this.ExecuteAsync<VideoFromAlbumResponse>(request);
-                videoItemList = (IList<VideoItem>)new List<VideoItem>((IEnumerable<VideoItem>)albumResponse.videos);
+                videoItemList = new List<VideoItem>(albumResponse.videos);
             }
             catch (Exception ex)
             {
                 this._log.Info("exception in ApiClient, method GetVideosFromAlbum {0}", ex.Message);
-                videoItemList = (IList<VideoItem>)null;
+                videoItemList = null;
             }
             return videoItemList;
         }
@@ -876,9 +876,9 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
         {
             try
             {
-                this._log.Info("album hash {0}", (object)albumHash);
+                this._log.Info("album hash {0}", albumHash);
                 RestRequest request = new RestRequest("api/album/add/" + albumHash, HttpMethod.Post);
-                request.AddParameter("video_hash", (object)videoHash);
+                request.AddParameter("video_hash", videoHash);
                 return this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request).status;
             }
             catch (Exception ex)
@@ -909,9 +909,9 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             catch (Exception ex)
             {
                 this._log.Error("GetCookiesFromSettings exception: ", ex);
-                return (CookieContainer)null;
+                return null;
             }
-            return (CookieContainer)null;
+            return null;
         }
 
         private void SaveCookiesToSettings()
@@ -926,13 +926,13 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             UpdateData updateData;
             try
             {
-                this._log.Info("CheckUpdate {0}", (object)clientVersion);
+                this._log.Info("CheckUpdate {0}", clientVersion);
                 RestRequest request = new RestRequest("api/windows/ver", HttpMethod.Get);
                 if (!string.IsNullOrEmpty(clientVersion))
-                    request.AddParameter("client_ver", (object)clientVersion);
+                    request.AddParameter("client_ver", clientVersion);
                 if (!string.IsNullOrEmpty(lang))
-                    request.AddParameter("lang", (object)lang);
-                IRestResponse<UpdateData> restResponse = await this._restClient.Execute<UpdateData>((IRestRequest)request);
+                    request.AddParameter("lang", lang);
+                IRestResponse<UpdateData> restResponse = await this._restClient.Execute<UpdateData>(request);
                 updateData = restResponse.Data;
             }
             catch (Exception ex)
