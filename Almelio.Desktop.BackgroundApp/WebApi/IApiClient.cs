@@ -27,7 +27,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApi
         STATUS_VALUE CancelVideoSession(long vsid);
         UploadSourceResponse UploadSourceVideo(UploadSource src);
         UploadSourceResponse UploadAudioTrack(UploadSource src);
-        STATUS_VALUE UploadChunk(Chunk chnk);
+        STATUS_VALUE UploadChunk(Chunk chunk);
         STATUS_VALUE AddVideoMetadata(VideoMetadata meta);
     }
 }

@@ -46,10 +46,10 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                 {
                     if (value != this._isAuthorized)
                     {
-                        bool isAuthorized = this._isAuthorized;
+                        bool wasAuthorized = this._isAuthorized;
                         if ((this._isAuthorized = value))
                             this._log.Debug("Client is now authorized {0}", this._isAuthorized);
-                        this.RaisePropertyChanged("IsAuthorized", isAuthorized, this._isAuthorized, true);
+                        this.RaisePropertyChanged("IsAuthorized", wasAuthorized, this._isAuthorized, true);
                     }
                 }
             }
@@ -240,9 +240,9 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             string empty = string.Empty;
             if (Regex.Match(HttpErrorMessage ?? string.Empty, "[0-9]{3}").Success)
             {
-                string str = Regex.Match(HttpErrorMessage, "[0-9]{3}").Groups[0].Value;
-                this._log.Info("autorize error code {0}", str);
-                switch (str)
+                string statusCode = Regex.Match(HttpErrorMessage, "[0-9]{3}").Groups[0].Value;
+                this._log.Info("autorize error code {0}", statusCode);
+                switch (statusCode)
                 {
                     case "400":
                         ViewModelLocator.CreateAccount.notifyWindowToError(Resources.Email_address_already_in_use);
@@ -370,28 +370,28 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             }
         }
 
-        public async Task<STATUS_VALUE> CreateAccount(string login, string password, string email)
+        public async Task<STATUS_VALUE> CreateAccount(string username, string password, string email)
         {
             try
             {
-                this._log.Info("CreateAccount login: {0}, username: {1}", email, login);
-                List<string> stringList = new List<string>(login.Split(' '));
-                string str1 = "";
-                string str2 = "";
-                if (stringList.Count == 1)
-                    str1 = stringList[0];
-                else if (stringList.Count > 1)
+                this._log.Info("CreateAccount login: {0}, username: {1}", email, username);
+                List<string> nameParts = new List<string>(username.Split(' '));
+                string firstName = "";
+                string lastName = "";
+                if (nameParts.Count == 1)
+                    firstName = nameParts[0];
+                else if (nameParts.Count > 1)
                 {
-                    str1 = stringList[0];
-                    stringList.RemoveAt(0);
-                    str2 = string.Join(" ", stringList);
+                    firstName = nameParts[0];
+                    nameParts.RemoveAt(0);
+                    lastName = string.Join(" ", nameParts);
                 }
                 RestRequest request = new RestRequest("api/account/create", HttpMethod.Post);
                 request.AddParameter("email", email);
                 request.AddParameter("password1", password);
-                request.AddParameter("first_name", str1);
-                request.AddParameter("last_name", str2);
-                request.AddParameter("referrer", login);
+                request.AddParameter("first_name", firstName);
+                request.AddParameter("last_name", lastName);
+                request.AddParameter("referrer", username);
                 request.AddParameter("lang", CultureInfo.CurrentCulture.Name);
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
                 this._log.Info("CreateAccount result: {0}", status.status);
@@ -631,24 +631,24 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             throw new NotSupportedException();
         }
 
-        public STATUS_VALUE UploadChunk(Almelio.Desktop.BackgroundApp.WebApi.Objects.Chunk chnk)
+        public STATUS_VALUE UploadChunk(Almelio.Desktop.BackgroundApp.WebApi.Objects.Chunk chunk)
         {
             try
             {
-                if (chnk == null)
+                if (chunk == null)
                     throw new ArgumentNullException("chunk");
                 this._log.Info("UploadChunk request");
                 var retryTimeout = 0;
                 return Retry.On<WebException>().For(UPLOAD_RETRY_COUNT).AndOn<HttpRequestException>().For(UPLOAD_RETRY_COUNT).AndOn<TaskCanceledException>().For(UPLOAD_RETRY_COUNT).With(context =>
                 {
                     RestRequest request = new RestRequest("api/video/upload/chunk", HttpMethod.Post);
-                    request.AddParameter("vsid", chnk.Vsid);
-                    request.AddParameter("hash", chnk.hash);
-                    request.AddParameter("chunk_size", chnk.chunk_size);
-                    request.AddParameter("file_size", chnk.file_size);
-                    request.AddParameter("chunks_num", chnk.chunks_num);
-                    request.AddParameter("chunk_index", chnk.chunk_index);
-                    request.AddParameter("v3_protocol", chnk.v3_protocol);
+                    request.AddParameter("vsid", chunk.Vsid);
+                    request.AddParameter("hash", chunk.hash);
+                    request.AddParameter("chunk_size", chunk.chunk_size);
+                    request.AddParameter("file_size", chunk.file_size);
+                    request.AddParameter("chunks_num", chunk.chunks_num);
+                    request.AddParameter("chunk_index", chunk.chunk_index);
+                    request.AddParameter("v3_protocol", chunk.v3_protocol);
                     Thread.Sleep(retryTimeout);
                     retryTimeout += UPLOAD_RETRY_TIMEOUT;
                     Almelio.Desktop.BackgroundApp.WebApi.Objects.Chunkv3Response chunkv3Response = this.Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Chunkv3Response>(request);
@@ -658,7 +658,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
                         req.ContentCollectionMode = ContentCollectionMode.MultiPartForFileParameters;
                         foreach (string key in chunkv3Response.ordering.Split(','))
                             req.AddParameter(key, chunkv3Response.upload_params[key]);
-                        req.AddFile(FileParameter.Create("FILE", chnk.FILE, chnk.file_name));
+                        req.AddFile(FileParameter.Create("FILE", chunk.FILE, chunk.file_name));
                         return Execute<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(req).status;
                     }
                     this._log.Error("UploadChunk info failed");
@@ -694,7 +694,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             }
         }
 
-        public string UploadSketch(Almelio.Desktop.BackgroundApp.WebApi.Objects.Sketch sktch)
+        public string UploadSketch(Almelio.Desktop.BackgroundApp.WebApi.Objects.Sketch sketch)
         {
             throw new NotSupportedException();
         }
@@ -746,21 +746,21 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         public async Task<STATUS_VALUE> DeleteMovie(string hash)
         {
-            STATUS_VALUE status_VALUE;
+            STATUS_VALUE result;
             try
             {
                 this._log.Info("Delete movie request hash {0}", hash);
                 RestRequest request = new RestRequest("api/video/del", HttpMethod.Post);
                 request.AddParameter("hash", hash);
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = await this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
-                status_VALUE = status.status;
+                result = status.status;
             }
             catch (Exception ex)
             {
                 this._log.Error("DeleteMovie exception: ", (object)ex);
-                status_VALUE = STATUS_VALUE.FAIL;
+                result = STATUS_VALUE.FAIL;
             }
-            return status_VALUE;
+            return result;
         }
 
         public async Task<List<Theme>> GetMovieTheme()
@@ -822,20 +822,20 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         public async Task<STATUS_VALUE> CreateVideoAlbumForPC()
         {
-            STATUS_VALUE status_VALUE;
+            STATUS_VALUE result;
             try
             {
                 RestRequest request = new RestRequest("api/album/create", HttpMethod.Post);
                 request.AddParameter("title", "PC");
                 Almelio.Desktop.BackgroundApp.WebApi.Objects.Status status = await this.ExecuteAsync<Almelio.Desktop.BackgroundApp.WebApi.Objects.Status>(request);
-                status_VALUE = status.status;
+                result = status.status;
             }
             catch (Exception ex)
             {
                 this._log.Info("exception in ApiClient - method Create VideoAlbum->{0}", ex.Message);
-                status_VALUE = STATUS_VALUE.FAIL;
+                result = STATUS_VALUE.FAIL;
             }
-            return status_VALUE;
+            return result;
         }
 
         public async Task<IList<Album>> GetVideoAlbums()
