@@ -57,8 +57,7 @@ namespace Almelio.Desktop.BackgroundApp.Model
         public async Task<VideoItem> GetMyMovie(string hash)
         {
             _log.Debug("Getting single movie");
-            VideoItem item = await _api.GetMovie(hash);
-            return item;
+            return await _api.GetMovie(hash);
         }
 
         public async void AddVideoToAlbum(string videoHash)

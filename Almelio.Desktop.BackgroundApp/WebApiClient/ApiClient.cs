@@ -81,8 +81,7 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
             this._activeUser = new SavedUser(Properties.Settings.Default.User);
             this._serviceUrl = new Uri(serviceUrl);
             this._restClient = new RestClient(this._serviceUrl);
-            string applicationUserAgent = Utils.GetApplicationUserAgent();
-            this._restClient.AddDefaultParameter("User-Agent", applicationUserAgent, ParameterType.HttpHeader);
+            this._restClient.AddDefaultParameter("User-Agent", Utils.GetApplicationUserAgent(), ParameterType.HttpHeader);
             this._restClient.CookieContainer = this.GetCookiesFromSettings();
             this._restClient.Proxy = WebRequest.DefaultWebProxy;
             // The saved session is tried once App's services and main window listen for IsAuthorized
@@ -237,7 +236,6 @@ namespace Almelio.Desktop.BackgroundApp.WebApiClient
 
         private void handleHttpError(string HttpErrorMessage, string email)
         {
-            string empty = string.Empty;
             if (Regex.Match(HttpErrorMessage ?? string.Empty, "[0-9]{3}").Success)
             {
                 string statusCode = Regex.Match(HttpErrorMessage, "[0-9]{3}").Groups[0].Value;
