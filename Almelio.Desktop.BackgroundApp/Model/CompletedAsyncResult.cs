@@ -19,7 +19,7 @@ namespace Almelio.Desktop.BackgroundApp.Model
 
         #region IAsyncResult Members
         public object AsyncState
-        { get { return (object)data; } }
+        { get { return data; } }
 
         /// <summary>
         /// Throws on access, so callers must rely on IsCompleted instead of waiting on a handle.
